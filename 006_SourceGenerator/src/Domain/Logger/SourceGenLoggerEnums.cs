@@ -1,0 +1,13 @@
+/*
+ * Severity and category values carried by each logged Message.
+ */
+namespace SourceGenerator.Domain.Logger;
+public enum Serverity
+{
+	Error,
+	Warning
+}
+public enum Category
+{
+	SourceGenerator = 0
+}

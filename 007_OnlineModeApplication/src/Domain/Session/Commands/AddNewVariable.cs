@@ -1,0 +1,1 @@
+namespace OnlineMode.Application.Domain.Session.Commands;

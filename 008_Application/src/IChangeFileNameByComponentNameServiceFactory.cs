@@ -1,0 +1,11 @@
+/*
+ * Contract for building a rename orchestrator from a per-request ChangeFileNameContext.
+ */
+using AgentModel.Implementations.Saga;
+
+namespace Application;
+
+public interface IChangeFileNameByComponentNameServiceFactory
+{
+    IOrchestrator Create(ChangeFileNameContext context);
+}

@@ -1,0 +1,8 @@
+/*
+ * Derives from Message rather than Event; a memberless reply with no status.
+ */
+using MessageBus;
+
+namespace LibraryManager.Messages.CommandResults;
+
+public sealed class InitResult : Message;
