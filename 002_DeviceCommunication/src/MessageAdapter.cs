@@ -17,6 +17,29 @@ internal sealed class MessageAdapter : MessageEndPoint
     private readonly ICancellationAgent _pollCancellation;
 
     /// <summary>
+    /// Every command of the context is forwarded to the process dispatcher as it is; only the stop
+    /// command first cancels the polls running on the polling cancellation agent's tokens.
+    /// </summary>
+    public MessageAdapter(
+        IAgent<Exception> errorHandler,
+        [InjectAgent(InjectingAgentType.ProcessDispatcher)] IAgent processDispatcher,
+        [InjectAgent(InjectingAgentType.PoolProcess)] ICancellationAgent pollCancellation)
+    {
+        _errorHandler = errorHandler;
+        _processDispatcher = processDispatcher;
+        _pollCancellation = pollCancellation;
+
+        RegisterCommandHandler<StartDevicePollingCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<StopDevicePollingCommand>(Handle);
+        RegisterCommandHandler<PauseDevicePollingCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<ResumeDevicePollingCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<WriteProjectToDeviceCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<OpenDeviceCommunicationSessionCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<CloseDeviceCommunicationSessionCommand>(c => _processDispatcher.Send(c));
+        RegisterCommandHandler<DisconnectDeviceCommand>(c => _processDispatcher.Send(c));
+    }
+
+    /// <summary>
     /// Polling is cancelled first, and Then sends the stop command to the process dispatcher only
     /// after that cancellation task.
     /// </summary>

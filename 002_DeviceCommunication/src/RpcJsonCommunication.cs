@@ -21,7 +21,7 @@ namespace DeviceCommunication
         /// One timeout shared by Login and IsConnected; AskApplicationInformation uses the timeout
         /// its caller passes instead.
         /// </summary>
-        private readonly TimeSpan _defaultTimeOut = TimeSpan.FromSeconds(30000);
+        private readonly TimeSpan _defaultTimeOut = TimeSpan.FromMilliseconds(30000);
         private readonly IPLCCommunicationLibrary _communication;
 
         public RpcJsonCommunication(IPLCCommunicationLibrary communication)
@@ -37,7 +37,7 @@ namespace DeviceCommunication
             {
                 var (ipAddress, port, user, password) = ParseSetting(deviceSetting);
                 // Target id, version and modification are copied from the setting as they are.
-                var deviceInfo = new DeviceInfo()
+                var deviceInfo = new PlcCommunicationLibrary.Public.DeviceInfo()
                 {
                     TargetID = deviceSetting.TargetId,
                     TargetVersion = deviceSetting.TargetVersion,

@@ -66,7 +66,7 @@ namespace SourceGenerator
                 CurLev += " ";
             }
 
-            _ = _internalCodeGen?.Logger?.Log($"{CurLev}{((node is ProjectNodeInternalInstanced tmp) ? tmp.InstanceName : "")}");
+            _internalCodeGen?.Logger?.Log($"{CurLev}{((node is ProjectNodeInternalInstanced tmp) ? tmp.InstanceName : "")}");
 
             var tmp_node2 = (node as ProjectNodeInternalInstanced)?.Nodes ?? Array.Empty<ProjectNodeInternal>();
             foreach (ProjectNodeInternal OneNode in tmp_node2)
@@ -121,7 +121,7 @@ namespace SourceGenerator
             var firstNode = _tree;
 
             // The tree is dumped only when a "debug" key holds exactly "1".
-            if (environmentDefines.Any(x => x.Key == "debug" && x.Value == "1"))
+            if (environmentDefines?.Any(x => x.Key == "debug" && x.Value == "1") == true)
             {
                 var currentLevel = 0;
                 ShowNodeWithSubNodes(currentLevel, firstNode);
@@ -133,7 +133,7 @@ namespace SourceGenerator
             var modifEnvironmentData = environmentDefines?.ToList() ?? [];
             // With no dest_path given, the folder of the executing assembly is used. This keeps
             // the mandatory dest_path check below from failing.
-            if (!environmentDefines.Any(x => x.Key == "dest_path"))
+            if (!modifEnvironmentData.Any(x => x.Key == "dest_path"))
             {
                 var executingAssemblyLocation = Assembly.GetExecutingAssembly().Location;
                 modifEnvironmentData.Add(new EnvironmentDefine() { Key = "dest_path", Value = Path.GetDirectoryName(executingAssemblyLocation) ?? "" });

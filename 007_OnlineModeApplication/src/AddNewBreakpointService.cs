@@ -132,7 +132,7 @@ internal class AddNewBreakpointService : Orchestrator
                             )
                         );
                     }),
-                onSuccessfully: _ => ContinueSaga(),
+                onSuccess: _ => ContinueSaga(),
                 onFailure: () => (_failedReason = new InvalidOperationException()).AsTask().Then(SagaFailure)
             )
         );

@@ -25,6 +25,7 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using OnlineMode.Application.Messages;
 using DisableOnlineModeResult = OnlineMode.Messages.CommandResults.DisableOnlineModeResult;
+using Breakpoint = PluginsBridge.Messages.Breakpoint;
 
 namespace OnlineMode.Application
 {

@@ -12,13 +12,10 @@ using System.Collections.Immutable;
 using System.Threading.Channels;
 using AgentModel;
 using AgentModel.Contract;
-using AgentModel.Extensions;
 using AgentModel.Implementations.Saga;
-using AgentModel.Implementations.Trees;
 using AgentModel.Messages;
 using EditorModule.Messages.OnlineMode;
 using FunctionalProgramming;
-using LanguageServerProxy.Extensions;
 using LanguageServerProxy.Messages.OnlineMode.Requests;
 using LanguageServerProxy.Messages.OnlineMode.Responses;
 using MessageBus;
@@ -30,7 +27,7 @@ using OnlineMode.Application.Domain.Session.Events;
 using OnlineMode.Messages;
 using OnlineMode.Messages.CommandResults;
 using OnlineMode.Messages.Events;
-using OwenGaltenix.Messages.Commands;
+using JalmenexGaltenix.Messages.Commands;
 using LanguageServerProxy.Messages;
 using PluginsBridge.Messages;
 using BreakpointLocation = LanguageServerProxy.Messages.OnlineMode.BreakpointLocation;
@@ -39,13 +36,14 @@ using CloseDeviceCommunicationSessionResult =
     DeviceCommunication.Messages.CommandResults.CloseDeviceCommunicationSessionResult;
 using Task = System.Threading.Tasks.Task;
 using Breakpoint = PluginsBridge.Messages.Breakpoint;
+using PossibleBreakpoint = PluginsBridge.Messages.PossibleBreakpoint;
+using DocumentRange = PluginsBridge.Messages.DocumentRange;
 using OpenDeviceCommunicationSessionResult =
     DeviceCommunication.Messages.CommandResults.OpenDeviceCommunicationSessionResult;
 using System.Runtime.InteropServices;
 using OnlineMode.Application.Messages;
 using OnlineMode.Application.Messages.ProjectRepository;
 using OnlineMode.Application.Messages.SessionRepository;
-using OnlineMode.Application.Utils.Tree;
 using static FunctionalProgramming.Prelude;
 
 namespace OnlineMode.Application;
@@ -234,7 +232,7 @@ public class EnableOnlineModeService : Orchestrator
     private Task CreateNewSession() => _sessionRepository.Send(new CreateNewSession(_connectedSessionId.Unwrap(),
         _domainHandlers.RegisterTransactionalHandler<SessionCreated>(_ => ContinueSaga())));
 
-    private Task RollbackCreateSession() => _sessionRepository.Send(new RemoveSession());
+    private Task RollbackCreateSession() => _sessionRepository.Send(new RemoveSession(onSuccess: CompensateSaga, onFailure: CriticalCompensationFailure));
 
     private Task RegisterChannels()
     {
@@ -294,8 +292,8 @@ public class EnableOnlineModeService : Orchestrator
         // names; with no files an empty array is sent, so plugins still enter online mode. The
         // step continues in HandleReply, not here.
         return optionalPossibleBreakpoints.Map(possibleBreakpoints => Task.WhenAll(possibleBreakpoints))
-            .OrElse(() => Array.Empty<PossibleBreakpoint>())
-            .Tap(possibleBreakpoints => _messageBus.Send(new PluginsBridge.Messages.Commands.EnableOnlineModeCommand(
+            .GetOrElse(() => Task.FromResult(Array.Empty<PossibleBreakpoint>()))
+            .Peek(possibleBreakpoints => _messageBus.Send(new PluginsBridge.Messages.Commands.EnableOnlineModeCommand(
                 _returnAddress.CreateSingleMessageChannel<EnableOnlineModeResult>(HandleReply),
                 possibleBreakpoints.ToImmutableArray(),
                 _connectedSessionId.Unwrap())))
@@ -345,9 +343,9 @@ public class EnableOnlineModeService : Orchestrator
 
     private Task HandleBreakpointLocationsFailure()
     {
-        // Unlike HandleFailure, this ends with SagaFailure rather than CompensateSaga.
+        // Like HandleFailure, this ends with CompensateSaga, so the steps already done are undone.
         return (_errorData = new ErrorData(false, Properties.Resources.LanguageServerFailedHeader,
-            Properties.Resources.EnterOnlineModeFailedMessage)).AsTask().Then(SagaFailure);
+            Properties.Resources.EnterOnlineModeFailedMessage)).AsTask().Then(CompensateSaga);
     }
 
     private Task HandleFailure()

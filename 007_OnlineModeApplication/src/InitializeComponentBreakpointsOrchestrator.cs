@@ -83,20 +83,20 @@ namespace OnlineMode.Application
             // is.
             AddReadOnlyStep
             (
-                name: nameof(CheckInitializationBreakpoints),
-                action: CheckInitializationBreakpoints
+                stepName: nameof(CheckInitializationBreakpoints),
+                execute: CheckInitializationBreakpoints
             );
 
             AddPivotingStep
             (
-                name: nameof(SetBreakpointsOnDevice), 
-                action: SetBreakpointsOnDevice
+                stepName: nameof(SetBreakpointsOnDevice), 
+                execute: SetBreakpointsOnDevice
             );
 
             AddRepeatableStep
             (
-                name: nameof(AddNewBreakpoints),
-                action: AddNewBreakpoints
+                stepName: nameof(AddNewBreakpoints),
+                execute: AddNewBreakpoints
             );
         }
 

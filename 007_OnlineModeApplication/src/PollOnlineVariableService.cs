@@ -38,7 +38,7 @@ internal sealed class PollOnlineVariableService : IPollOnlineVariableService
     /// takes three Signal calls before tcs.TrySetResult runs and the awaited task finishes.
     /// </summary>
     public Task PollVariables(int sessionId, Dictionary<Guid, Channel<OnlineVariable>> variableChannels) =>
-        _sessionRepository.Ask(new LoadPollingVariables(sessionId)).AsOption()
+        _sessionRepository.Ask<FList<Variable>>(new LoadPollingVariables(sessionId)).AsOption()
 		.Where(pollingVariables => CanRequestValues(pollingVariables, variableChannels))
 		.Tap(pollingVariables => Some(new TaskCompletionSource()).Map(tcs => (pollingVariables, tcs, trigger: Trigger.CreateByCount(pollingVariables.Count(), () => Task.CompletedTask.Then(tcs.TrySetResult)))).Tap(tuple =>
 		{

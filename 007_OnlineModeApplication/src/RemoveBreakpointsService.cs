@@ -75,7 +75,7 @@ internal sealed class RemoveBreakpointsService : Orchestrator
 	}
 
 	private Task LoadSessionId() =>
-		_sessionRepository.Ask(new LoadSessionId())
+		_sessionRepository.Ask<Option<int>>(new LoadSessionId())
 			.Match(sessionId =>
 				Task.FromResult<Option<int>>(_sessionId = sessionId).Then(ContinueSaga), 
 				() => Task.FromResult(_failedReason = new InvalidOperationException()).Then(SagaFailure));

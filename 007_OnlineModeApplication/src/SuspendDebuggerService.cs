@@ -178,8 +178,8 @@ internal sealed class SuspendDebuggerService
     _sessionRepository.Send(new Messages::SessionRepository.UpdateSession(
       session =>
         Task.CompletedTask
-          .Then(() => session.Execute(new Domain.Session.Commands.UpdateDebuggingTask(_lastDebuggingTask.Unwrap())))
-          .Then(() => session.Execute(new Domain.Session.Commands.UpdateDebuggingComponent(_lastDebuggingComponent.Unwrap()))),
+          .Then(() => session.Execute(new Domain.Session.Commands.UpdateDebuggingTask(_lastDebuggingTask)))
+          .Then(() => session.Execute(new Domain.Session.Commands.UpdateDebuggingComponent(_lastDebuggingComponent))),
       null,
       _ => CompensateSaga(),
       CriticalCompensationFailure));

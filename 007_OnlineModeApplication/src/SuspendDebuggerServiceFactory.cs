@@ -12,7 +12,6 @@ using AgentModel.Messages;
 using AgentModel;
 using MessageBus;
 using OnlineMode.Application.BoundaryObjects;
-using OnlineMode.Application.Commands;
 using OnlineMode.Application.Domain.Project;
 using OnlineMode.Application.Domain.Session;
 using OnlineMode.Application.Domain.Task;

@@ -19,12 +19,12 @@ using MessageBus;
 using OnlineMode.Application.Domain.Session;
 using OnlineMode.Application.Domain.Session.Commands;
 using OnlineMode.Application.Domain.Session.Events;
-using OnlineMode.Application.Exceptions;
 using OnlineMode.Application.Messages.SessionRepository;
 using OnlineMode.Messages;
 using OnlineMode.Messages.Events;
 using static FunctionalProgramming.Prelude;
 using Requests = LanguageServerProxy.Messages.OnlineMode.Requests;
+using CommandResults = OnlineMode.Messages.CommandResults;
 
 namespace OnlineMode.Application;
 

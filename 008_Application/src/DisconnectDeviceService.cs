@@ -65,7 +65,7 @@ namespace Application
                                         new Messages.MainPresenter.UpdateDeviceViewModel(
                                             ConnectionStatus.NotConnected,
                                             Resources.DeviceIdentification_DeviceNotDefined,
-                                            UpdateConnectionView: false)),
+                                            isApplicationOnDeviceRunning: false)),
                                     
                                     _projectTreePresenter.Send(
                                         new Messages.ProjectTree.UpdateDeviceConnectionStatus(

@@ -86,7 +86,7 @@ namespace Application
 
 		}
 
-		private Task ShowSelectConfiguratorDeviceView() => _context.ProjectTreePresenter.Send(new ShowConfiguratorDeviceSelectionView(OnSelected : selectedDeviceUId => selectedDeviceUId.Match(
+		private Task ShowSelectConfiguratorDeviceView() => _context.ProjectTreePresenter.Send(new ShowConfiguratorDeviceSelectionView(onClosed : selectedDeviceUId => selectedDeviceUId.Match(
 			guid => Task.CompletedTask.Then(() => _configuratorDeviceComponentUId = guid).Then(ContinueSaga),
 			() => RejectSaga("User choice"))));
 

@@ -168,7 +168,7 @@ internal sealed class OpenProjectOrchestrator : Orchestrator
                 Trigger.Create(
                     ContinueSaga, 
                     SagaFailure,
-                    Timeout.AsInfinite())))
+                    AgentModel.Timeout.AsInfinite())))
             .Start();
     }
 

@@ -11,11 +11,11 @@ using System.Runtime.InteropServices;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.Application.Properties;
 using ConfigurationEditor.Application.Services;
-using static ConfigurationEditor.DeviceCommunication.CsDevLibInterop;
+using ConfigurationEditor.DeviceCommunication.CsDevLibInterop;
 
 namespace ConfigurationEditor.Application;
 
-public class CsDevWrapper : ICsDevWrapper
+public partial class CsDevWrapper : ICsDevWrapper
 {
     /// <summary>
     /// PidVid values accepted by IsJalmenexPort, matched by exact, case-sensitive string comparison.

@@ -39,12 +39,12 @@ namespace ConfigurationEditor.Application
         /// <summary>
         /// Чтение конфигурации устройства, доступного по TCP/IP, в формате json
         /// </summary>
-        string GetDeviceConfigTcp(CsDevTcp device, string password);
+        string GetDeviceConfigTcp(CsDevTcp device, string password = "");
 
         /// <summary>
         /// Чтение конфигурации устройства, доступного по USB, в формате json
         /// </summary>
-        string GetDeviceConfigUsb(CsDevRtu device, string password);
+        string GetDeviceConfigUsb(CsDevRtu device, string password = "");
 
         /// <summary>
         /// Проверить, доступно ли устройство по TCP-соединению
@@ -108,13 +108,13 @@ namespace ConfigurationEditor.Application
         /// </summary>
         /// <param name="devTcp">Библиотечный C++ объект, содержащий хэндлер устройства</param>
         /// <param name="password">Пароль устройства</param>
-        int RebootDeviceTcp(CsDevTcp devTcp, string password);
+        int RebootDeviceTcp(CsDevTcp devTcp, string password = "");
 
         /// <summary>
         /// Перезагрузить устройство USB
         /// </summary>
         /// <param name="devRtu">Библиотечный C++ объект, содержащий хэндлер устройства</param>
         /// <param name="password">Пароль устройства</param>
-        int RebootDeviceRtu(CsDevRtu devRtu, string password);
+        int RebootDeviceRtu(CsDevRtu devRtu, string password = "");
     }
 }

@@ -22,8 +22,8 @@ namespace AgentModel
         /// SingleProducerConstrained hint, which lets the block skip some synchronization. The hint
         /// holds only if callers never send concurrently.
         /// </summary>
-        public static IAgent Start(string name, Func<object, Task> handle, Func<Exception, Task> errorCallback = null, Func<LogMessage, Task> writeLogMessage = null, TaskScheduler taskScheduler = null, bool singleProducer = false)
-            => new SimpleAgent(name, handle, new ExecutionDataflowBlockOptions { TaskScheduler = taskScheduler ?? TaskScheduler.Default, SingleProducerConstrained = singleProducer }, errorCallback, writeLogMessage);
+        public static IAgent Start(string name, Func<object, Task> handle, Func<Exception, Task> errorCallback = null, Func<LogMessage, Task> writeLogMessage = null, TaskScheduler taskScheduler = null, bool singleProducer = false, bool isParallel = false)
+            => new SimpleAgent(name, handle, new ExecutionDataflowBlockOptions { TaskScheduler = taskScheduler ?? TaskScheduler.Default, SingleProducerConstrained = singleProducer, MaxDegreeOfParallelism = isParallel ? Environment.ProcessorCount : 1 }, errorCallback, writeLogMessage);
 
         /// <summary>
         /// Same as the untyped Start, but handleAsk is also given, which makes it build a
@@ -39,8 +39,8 @@ namespace AgentModel
         public static IReplyAgent<TMessage> Start<TMessage>(string name, Func<TMessage, Task> handle, Func<TMessage, Task<object>> handleAsk, Func<Exception, Task> errorCallback = null, Func<LogMessage, Task> writeLogMessage = null, TaskScheduler taskScheduler = null, bool singleProducer = false)
             => new ReplyAgent<TMessage>(name, handle, handleAsk, new ExecutionDataflowBlockOptions { TaskScheduler = taskScheduler ?? TaskScheduler.Default, SingleProducerConstrained = singleProducer }, errorCallback, writeLogMessage);
 
-        public static IAgent<TMessage> Start<TMessage>(string name, Func<TMessage, Task> handle, Func<Exception, Task> errorCallback = null, Func<LogMessage, Task> writeLogMessage = null, TaskScheduler taskScheduler = null, bool singleProducer = false)
-            => new SimpleAgent<TMessage>(name, handle, new ExecutionDataflowBlockOptions { TaskScheduler = taskScheduler ?? TaskScheduler.Default, SingleProducerConstrained = singleProducer }, errorCallback, writeLogMessage);
+        public static IAgent<TMessage> Start<TMessage>(string name, Func<TMessage, Task> handle, Func<Exception, Task> errorCallback = null, Func<LogMessage, Task> writeLogMessage = null, TaskScheduler taskScheduler = null, bool singleProducer = false, bool isParallel = false)
+            => new SimpleAgent<TMessage>(name, handle, new ExecutionDataflowBlockOptions { TaskScheduler = taskScheduler ?? TaskScheduler.Default, SingleProducerConstrained = singleProducer, MaxDegreeOfParallelism = isParallel ? Environment.ProcessorCount : 1 }, errorCallback, writeLogMessage);
 
         /// <summary>
         /// Builds the same SimpleAgent&lt;TMessage&gt; as the typed Start and only exposes it as

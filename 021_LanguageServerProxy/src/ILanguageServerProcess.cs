@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using AgentModel.Contract;
 using LanguageServerGateway.Contract;
 using LanguageServerProxy.Messages;
-using OperatingSystem;
-using Microsoft.Extensions.Options;
 using System.Collections.Concurrent;
 using AgentModel;
 using System.Text.Json;

@@ -51,6 +51,11 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
     /// None.
     /// </summary>
     private bool _cancelled;
+    /// <summary>
+    /// Serializes SendMessage: requests and notifications are sent from concurrent flows, and two
+    /// writes must not interleave on the server's standard input.
+    /// </summary>
+    private readonly SemaphoreSlim _writeLock = new(1, 1);
 
     internal LanguageServerProcess(
         Process process,
@@ -87,10 +92,18 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
         // The length counts UTF-8 bytes, not characters: for {"a":"é"} the string has 9 characters
         // but the header says 10, because é takes two bytes.
         var messageString = $"{Header}{Encoding.UTF8.GetByteCount(json)}{LspNewLine}{LspNewLine}{json}";
-        await _process.StandardInput.WriteAsync(messageString.AsMemory(), token);
-        // Flushing pushes the message to the server now, instead of when the writer's buffer
-        // happens to fill.
-        await _process.StandardInput.FlushAsync(token);
+        await _writeLock.WaitAsync(token);
+        try
+        {
+            await _process.StandardInput.WriteAsync(messageString.AsMemory(), token);
+            // Flushing pushes the message to the server now, instead of when the writer's buffer
+            // happens to fill.
+            await _process.StandardInput.FlushAsync(token);
+        }
+        finally
+        {
+            _writeLock.Release();
+        }
     }
 
     /// <summary>
@@ -104,7 +117,7 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
            .Tap(_ => _cancelled = true)
            .Tap(_ => _process.ErrorDataReceived -= LogMessage)
            .Tap(
-               async _ => await TryCatch(
+               _ => TryCatch(
                    () => Some()
                          .Tap(_ => _process.Kill())
                          .Where(_ => Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length == 1)
@@ -116,7 +129,7 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
                               )
            )
            .Tap(_ => _process.Dispose())
-           .Ignore();
+           .AsTask();
 
     /// <summary>
     /// Releases the Process handle only; unlike Stop, it neither kills the server nor stops the
@@ -194,6 +207,7 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
                                                                                                )
                                                                                          )
                                                                     )
+                                                                    .Tap(message => client.Send(message))
             )
             .OnFailure(
                 exception => _errorHandler.Send(exception)
@@ -272,6 +286,9 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
             // partway through a line, that is an error.
             if (byteCount == 0)
             {
+                // The server has exited: the loop stops re-arming instead of spinning on an
+                // ended stream.
+                _cancelled = true;
                 if (readByteOffset != 0)
                     throw new InvalidOperationException();
                 return None;

@@ -275,65 +275,96 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
     );
     
     /// <summary>
-    /// Sends a completion request with no timeout and no failure callback. The result's items are
-    /// rewrapped as CompletionListResult before c.OnCompletionReceived runs.
+    /// Builds a completion context from the character before the caret and sends
+    /// textDocument/completion with a 20000 ms timeout. The translated items go to
+    /// c.OnCompletionReceived.
     /// </summary>
-    Task Handle(RequestCompletionListV2 c) => _languageServerProcess
-        .ThrowIfNone<InvalidOperationException>()
-        .Tap(process => process
-            .Tap(p => SendRequest(
-                    p,
-                    "textDocument/completion",
-                    new CompletionParams(new TextDocumentIdentifier
+    Task Handle(RequestCompletionListV2 c)
+    {
+        return _languageServerProcess.ThrowIfNone<InvalidOperationException>()
+            .Tap(process =>
+            {
+                // Example with trigger characters ["."]: a '.' before the caret gives
+                // TriggerCharacter with ".", while 'a' gives Invoked with no character. The
+                // document uri is c.Uri, or CreateUri(c.Identifier) when c.Uri is null.
+                return Some(c.LastCharacterBeforeCaret.ToString())
+                    .Map(symbolBeforeCaret => _completionTriggerCharacters.Contains(symbolBeforeCaret) switch
                     {
-                        Uri = CreateUri(c.Identifier)
-                    }),
-                    HandleResponse(HandleCompletionResponse(result =>
-                        c.OnCompletionReceived(new CompletionListResult(result.CompletionItems)))
-                    )
-                )
-            )
-        )
-        .Ignore();
-
-    /// <summary>
-    /// Completion request with a 10000 ms timeout that calls c.OnFailure. Exceptions thrown while
-    /// sending, such as a missing process, go to _errorHandler and then c.OnFailure.
-    /// </summary>
-    Task Handle(CompletionListRequest c) => TryCatch(() => _languageServerProcess
-            .ThrowIfNone<InvalidOperationException>()
-            .Tap(process => process
-                .Tap(p => SendRequest(
-                        p, 
-                        "textDocument/completion",
-                        new CompletionParams(new TextDocumentIdentifier
+                        true => new CompletionContext(CompletionTriggerKind.TriggerCharacter,
+                            symbolBeforeCaret),
+                        false => new CompletionContext(CompletionTriggerKind.Invoked, null)
+                    })
+                    .Map(context => (c.Uri ?? CreateUri(c.Identifier), context))
+                    .Tap(tuple => SendRequest(process, "textDocument/completion", new CompletionParams(
+                        new TextDocumentIdentifier
                         {
-                            Uri = CreateUri(c.Identifier)
-                        }),
-                        HandleResponse(HandleCompletionResponse(c.OnCompletionReceived)),
-                        timeoutMilliseconds: 10000,
-                        onTimeoutCallback: c.OnFailure
-                    )
-                )
-            )
-            .Ignore()
-        ).MatchError(ex => _errorHandler.Send(ex).Then(c.OnFailure));
+                            Uri = tuple.Item1
+                        }, new LanguageServerProtocol.Position
+                        {
+                            Line = c.LineNumber, Character = c.Offset
+                        }, tuple.Item2), HandleResponse(HandleCompletionResponse(response =>
+                        c.OnCompletionReceived.Invoke(response.CompletionList))), timeoutMilliseconds: 20000));
+            })
+            .Ignore();
+    }
 
     /// <summary>
-    /// The raw reply is wrapped as an option before deserializing into Completion, so the callback
-    /// runs only when that option has a value. CompletionItems are converted to an immutable array
-    /// for the CompletionListResponse.
+    /// Variant for CompletionListRequest: the uri always comes from c.Identifier, decoded results
+    /// go to c.OnSuccess, and the extra delegate after the timeout calls c.OnFailureV2.
     /// </summary>
-    static Func<object, Task> HandleCompletionResponse(Func<CompletionListResponse, Task> onCompletionReceived) => 
+    Task Handle(CompletionListRequest c)
+    {
+        // Exceptions thrown while the request is being set up, such as ThrowIfNone when no process
+        // is stored, are caught here.
+        try
+        {
+            return _languageServerProcess.ThrowIfNone<InvalidOperationException>()
+                .Tap(process =>
+                {
+                    return Some(c.LastCharacterBeforeCaret.ToString())
+                        .Map(symbolBeforeCaret => _completionTriggerCharacters.Contains(symbolBeforeCaret) switch
+                        {
+                            true => new CompletionContext(CompletionTriggerKind.TriggerCharacter,
+                                symbolBeforeCaret),
+                            false => new CompletionContext(CompletionTriggerKind.Invoked, null)
+                        })
+                        .Map(context => (CreateUri(c.Identifier), context))
+                        .Tap(tuple => SendRequest(process, "textDocument/completion", new CompletionParams(
+                            new TextDocumentIdentifier
+                            {
+                                Uri = CreateUri(c.Identifier)
+                            }, new LanguageServerProtocol.Position
+                            {
+                                Line = c.LineNumber, Character = c.Offset
+                            }, tuple.Item2), HandleResponse(HandleCompletionResponse(c.OnSuccess)),
+                            timeoutMilliseconds: 20000, () => c.OnFailureV2()));
+                })
+                .Ignore();
+        }
+        catch (Exception ex)
+        {
+            // The exception goes to _errorHandler first and c.OnFailureV2 follows, so the caller
+            // learns of the failure after it has been reported.
+            return _errorHandler.Send(ex).Then(c.OnFailureV2);
+        }
+    }
+
+    /// <summary>
+    /// Success handler for completion. A non-null result is decoded as a protocol CompletionList,
+    /// each item is converted with Translator.From, and the array goes to onCompletionReceived. A
+    /// null result sends an empty list, so the callback is called in both cases.
+    /// </summary>
+    private static Func<object, Task> HandleCompletionResponse(
+        Func<CompletionListResponse, Task> onCompletionReceived) =>
         result => result
             .AsOption()
-            .Map(Deserialize<Completion>)
-            .Map(completion => new CompletionListResponse
-            {
-                CompletionItems = completion.CompletionItems.AsImmutableArray()
-            })
-            .Tap(onCompletionReceived)
-            .Ignore();
+            .Tap(r => Deserialize<LanguageServerProtocol.CompletionList>(r)
+                .Map(deserialized => deserialized.Items.Select(item => Translator.From(item)).ToImmutableArray())
+                .Map(completionItems => new CompletionListResponse { CompletionList = completionItems })
+                .Tap(onCompletionReceived))
+            .IfNone(() =>
+                onCompletionReceived(
+                    new CompletionListResponse { CompletionList = ImmutableArray<Messages.Completion.CompletionItem>.Empty }));
 
     /// <summary>
     /// Requests full semantic tokens for c.Identifier's URI and passes only the Highlights part to

@@ -93,7 +93,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                         // the server's session id, which later commands pass back as c.SessionId.
                         await onConnected(response.SessionId);
                     },
-                    () => Task.Delay(Timeout.InfiniteTimeSpan));
+                    onFailure);
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
             .Tap(process => SendRequest(
                     process,
                     "debug/value/listFixed",
-                    new FixValuesParameters(c.SessionId),
+                    new FixValuesParameters(c.SessionId, null),
                     HandleResponse(HandleFixValuesResponse(c.OnSuccess), c.OnFailure),
                     timeoutMilliseconds: 20_000))
             .Ignore();
@@ -157,7 +157,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                     new ListDefinedValuesParameters(
                         c.SessionId,
                         new TextDocumentIdentifier { Uri = tuple.uri },
-                        StackFrameId: null,
+                        range: null,
                         TryGetFrameIdBy(tuple.uri)),
                     HandleResponse(HandleListDefinedValuesParametersResponse(c.OnSuccess), c.OnFailure),
                     timeoutMilliseconds: 20_000))
@@ -202,8 +202,8 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                                 HandleResponse(HandleReadValueResponse(c.OnSuccess), c.OnFailure),
                                 timeoutMilliseconds: 2_000,
                                 c.OnFailure));
-                        })),
-                    Overflow.Tear),
+                        }),
+                    Overflow.Tear)),
                 timeoutMilliseconds: 20_000))
             .Ignore();
 
@@ -231,8 +231,8 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                     "debug/value/children",
                     new ValueChildrenParameters(c.SessionId,
                         tuple.valueIdentifier,
-                        ContextsToLoad: null,
-                        StackFrameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
+                        groups: null,
+                        frameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
                     HandleResponse(HandleChildrenVariablesRequest(c.OnSuccess), c.OnFailure),
                     timeoutMilliseconds: 20_000))
             .Ignore();
@@ -261,10 +261,11 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                     tuple.process,
                     WriteValueMethodName,
                     new WriteValueParameters(c.SessionId, tuple.valueIdentifier, c.Value,
-                        Fix: c.Fix,
-                        IsJustMyValue: false,
-                        Verify: true,
-                        StackFrameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
+                        isForced: c.Fix,
+                        isWriteImmediately: false,
+                        clear: null,
+                        validate: true,
+                        frameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
                     HandleResponse(result => Deserialize<WriteValueResponse>(result)
                             .Tap(_ => c.OnSuccess())
                             .Ignore(),
@@ -284,62 +285,14 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                     tuple.process,
                     WriteValueMethodName,
                     new WriteValueParameters(c.SessionId, tuple.valueIdentifier, c.PreparedData.Value,
-                        Fix: c.PreparedData.Fix,
-                        IsJustMyValue: true,
-                        Verify: false,
-                        StackFrameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
+                        isForced: c.PreparedData.Fix,
+                        isWriteImmediately: true,
+                        clear: null,
+                        validate: false,
+                        frameId: TryGetFrameIdBy(tuple.valueIdentifier.TextDocumentIdentifier.Uri)),
                     HandleResponse(result => Deserialize<WriteValueResponse>(result)
                             .Tap(_ => c.OnSuccessfully()),
                         () => c.OnFailure()),
                     timeoutMilliseconds: 20_000))
-            .Ignore();
-
-    /// <summary>
-    /// An empty list sends nothing. Otherwise a transaction is created, and its id from
-    /// CreateBatchResponse tags every write in the batch.
-    /// </summary>
-    private Task Handle(WriteOnlineVariableValues c)
-        => _languageServerProcess
-            .ThrowIfNone<InvalidOperationException>()
-            .Where(_ => c.VariablesData.Length > 0)
-            .Tap(process => SendRequest(
-                process,
-                CreateTransactionMethodName,
-                new SessionParameters(c.SessionId),
-                HandleResponse(result => Deserialize<CreateBatchResponse>(result)
-                    .Map(response => response.Id)
-                    .Tap(async transactionId =>
-                    {
-                        // Each SendRequest is awaited before the next starts, so writes go out one
-                        // at a time in list order.
-                        foreach (var variableData in c.VariablesData)
-                        {
-                            // Every hash in the batch must have been listed before, since its
-                            // identifier comes from the cache.
-                            var valueIdentifier = _variableIdentifiers[variableData.VariableHash];
-                            // With Verify set, success is reported only when the reply
-                            // deserializes as a WriteValueResponse; without it, any reply counts
-                            // as success. Failures report false, and the message is always empty.
-                            await SendRequest(
-                                process,
-                                WriteValueMethodName,
-                                new WriteValueParameters(c.SessionId, valueIdentifier, variableData.Value,
-                                    variableData.Force,
-                                    false,
-                                    null,
-                                    variableData.Verify,
-                                    TryGetFrameIdBy(valueIdentifier.TextDocumentIdentifier.Uri),
-                                    transactionId),
-                                HandleResponse(writeResult => variableData.Verify
-                                        ? Deserialize<WriteValueResponse>(writeResult)
-                                            .Tap(_ => c.OnVariableWritten(true, string.Empty))
-                                            .Ignore()
-                                        : c.OnVariableWritten(true, string.Empty),
-                                    () => c.OnVariableWritten(false, string.Empty)),
-                                timeoutMilliseconds: 20_000);
-                        }
-                    })
-                    .Ignore()),
-            timeoutMilliseconds: 20_000))
             .Ignore();
 }

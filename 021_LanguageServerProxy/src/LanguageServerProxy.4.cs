@@ -27,53 +27,6 @@ namespace LanguageServerProxy;
 internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessage>
 {
     /// <summary>
-    /// Both branches first resume the target, then delete all breakpoints, and then send a request
-    /// with Forced set to false to turn forced online variables off before calling c.OnSuccess. One
-    /// branch also sends a delete for the ids in _breakpointIds before the unforce request. The
-    /// other branch sends a shutdown request after success has been reported. Each step is chained
-    /// onto the previous one, so the requests go out in the order written.
-    /// </summary>
-    private Task Handle(UnforceOnlineVariables c)
-    {
-        return _languageServerProcess
-            .ThrowIfNone<InvalidOperationException>()
-            .Where(_ => _breakpointIds.IsEmpty.Not())
-            .IfElse(process => _breakpointIds.IsEmpty,
-                process => process.ExecuteDebuggerCommand(new DebuggerCommandParameters(c.SessionId)
-                {
-                    DebuggerCommand = DebuggerCommand.ResumeTarget
-                })
-                .Combine(_ => process.SendRequest("debug/breakpoint/deleteAll", new BreakpointDeleteParameters
-                {
-                    DeleteAll = true
-                }))
-                .Combine(_ => process.SendRequest("debug/user/forceOnlineVariables", new ForceOnlineVariablesParameters(c.SessionId)
-                {
-                    Forced = false
-                }))
-                .Combine(_ => c.OnSuccess())
-                .Combine(_ => process.SendRequest("shutdown", new VoidParameters())),
-                process => process.ExecuteDebuggerCommand(new DebuggerCommandParameters(c.SessionId)
-                {
-                    DebuggerCommand = DebuggerCommand.ResumeTarget
-                })
-                .Combine(_ => process.SendRequest("debug/breakpoint/deleteAll", new BreakpointDeleteParameters
-                {
-                    DeleteAll = true
-                }))
-                .Combine(_ => process.SendRequest("debug/breakpoint/delete", new BreakpointDeleteParameters
-                {
-                    BreakpointIds = _breakpointIds
-                }))
-                .Combine(_ => process.SendRequest("debug/user/forceOnlineVariables", new ForceOnlineVariablesParameters(c.SessionId)
-                {
-                    Forced = false
-                }))
-                .Combine(_ => c.OnSuccess()))
-            .Ignore();
-    }
-
-    /// <summary>
     /// An empty parameter list does not contact the server and reports success with an empty
     /// breakpoint array.
     /// </summary>
@@ -170,7 +123,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
             .Map(tuple => (tuple.process, tuple.Item2, AgentModel.Trigger.CreateByCount(c.FileNames.Length,
                 () => c.OnSuccess(new BreakpointLocationsResponse
                 {
-                    Locations = [..tuple.Item2.SelectMany(p => p.Value.Select(location => location.From(p.Key)))]
+                    Locations = [..tuple.Item2.SelectMany(p => p.Value.Select(location => Translator.From(location, p.Key)))]
                 }).Then(() => _possibleLocations = tuple.Item2.ToDictionary()),
                 () => c.OnFailure())))
             .Tap(tuple => tuple.Apply(async (process, locations, trigger) =>

@@ -25,14 +25,11 @@ using LanguageServerProxy.Messages.OnlineMode;
 using LanguageServerProxy.Messages.OnlineMode.Requests;
 using AgentModel;
 using AgentModel.Contract;
-using AgentModel.Extensions;
-using AgentModel.Factory;
 using AgentModel.Implementations;
-using FunctionalProgramming.Advanced;
-using LanguageServerProxy.Messages.OnlineMode.Data;
 using MessageBus;
 using static FunctionalProgramming.Prelude;
 using RequestMessage = LanguageServerProxy.LanguageServerProtocol.RequestMessage;
+using BreakpointLocation = LanguageServerProxy.LanguageServerProtocol.OnlineMode.BreakpointLocation;
 
 namespace LanguageServerProxy;
 
@@ -202,22 +199,22 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
     /// <summary>
     /// The handler is registered before the message is sent, so even a fast reply finds it. The
     /// deadline is the current tick count plus the lifetime in milliseconds, 20000 by default. The
-    /// id is incremented only after sending.
+    /// id is incremented before sending, so a request that is not awaited never reuses it.
     /// </summary>
     private Task SendRequest(
         ILanguageServerProcess process, 
         string method, 
         object? parameters,
         Func<ResponseMessage, Task> handleResponseAction, 
-        int requestLifeTime = 20000,
-        Func<Task>? timeToLiveExpired = null) =>
-        Some(_requestId)
+        int timeoutMilliseconds = 20000,
+        Func<Task>? onTimeoutCallback = null) =>
+        Some(_requestId++)
             .Map(requestId => new PendingRequest(requestId, handleResponseAction,
-                Environment.TickCount64 + requestLifeTime,
-                () => Self.Send(new TimeToLiveExpired(requestId, method, timeToLiveExpired))))
+                Environment.TickCount64 + timeoutMilliseconds,
+                () => Self.Send(new TimeToLiveExpired(requestId, method, onTimeoutCallback))))
             .Tap(request => _responseHandlers.Add(request.Id, request))
             .Map(request => new RequestMessage(request.Id, method, parameters))
-            .Tap(message => process.SendMessage(message)).Then(() => _requestId++);
+            .Tap(message => process.SendMessage(message));
 
     /// <summary>
     /// Notifications get a fixed deadline of 5000 ms, and when it runs out the shared _cts is

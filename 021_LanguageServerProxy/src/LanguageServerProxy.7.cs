@@ -34,7 +34,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
     /// the third response, never earlier. An empty PreparedData sends nothing and never calls
     /// OnWritten.
     /// </summary>
-    private Task WriteOnlineVariableValues
+    private Task Handle
     (
         WriteOnlineVariableValues writeData
     )
@@ -91,7 +91,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
     /// the array has length one, so SingleOrDefault returns that element and the throw fires only
     /// for a null hash. An empty array sends nothing and never calls OnUnforced.
     /// </summary>
-    private Task UnforceOnlineVariables
+    private Task Handle
     (
         UnforceOnlineVariables unforceVariables
     )
@@ -172,7 +172,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
     /// leaves [A] and [1]. The failure callback runs OnFailure and does not touch either list. With
     /// no process or no parameters, OnSuccess is invoked at once.
     /// </summary>
-    private Task RemoveBreakpoints
+    private Task Handle
     (
         RemoveBreakpointsCommand command
     )

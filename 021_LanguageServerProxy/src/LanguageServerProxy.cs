@@ -77,7 +77,7 @@ internal partial class LanguageServerProxy: BaseReplyAgent<ILanguageServerMessag
 
     private ImmutableArray<BreakpointParameters> _breakpoints = ImmutableArray<BreakpointParameters>.Empty;
     private ImmutableArray<int> _breakpointIds = ImmutableArray<int>.Empty;
-    private readonly Dictionary<string, ImmutableArray<BreakpointLocation>> _possibleLocations = new ();
+    private Dictionary<string, ImmutableArray<BreakpointLocation>> _possibleLocations = new ();
     private Option<ThreadInfo> _suspendedThread = None;
 
     private readonly Dictionary<string, ValueIdentifier> _variableIdentifiers = new ();
@@ -282,6 +282,7 @@ internal partial class LanguageServerProxy: BaseReplyAgent<ILanguageServerMessag
                    _ => throw new InvalidOperationException(),
                    () =>
                        Some(_runLanguageServerProcess.Run(Self))
+                           .Tap(_ => GaltenixProject.ProjectFilePath = GaltenixProject.FindProjectFile(c.StFilesRootPath))
                            .Tap(process =>
                                SendRequest(
                                    process,
@@ -293,31 +294,28 @@ internal partial class LanguageServerProxy: BaseReplyAgent<ILanguageServerMessag
                                            new TextDocumentClientCapabilities(
                                                new CompletionClientCapabilities(
                                                    new CompletionItemCapabilities(
-                                                       CompletionItemKindValueSet: true,
-                                                       InsertTextModeValueSet: true,
-                                                       SnippetSupport: true
+                                                       snippetSupport: true
                                                    )),
                                                new TextDocumentSyncClientCapabilities(
-                                                   DynamicRegistration: false,
-                                                   WillSave: false,
-                                                   DidSave: false,
-                                                   WillSaveWaitUntil: false
+                                                   dynamicRegistration: false,
+                                                   willSave: false,
+                                                   disSave: false,
+                                                   willSaveWaitUntil: false
                                                ),
                                                new SemanticTokensClientCapabilities(
-                                                   Requests: new Requests(Full: true),
-                                                   TokenTypes: c.TokenTypes,
-                                                   TokenModifiers: ImmutableArray<string>.Empty,
-                                                   Formats: ImmutableArray<string>.Empty,
-                                                   OverlappingTokenSupport: false
+                                                   requests: new Requests(full: true),
+                                                   tokenTypes: c.TokenTypes,
+                                                   tokenModifiers: ImmutableArray<string>.Empty,
+                                                   formats: ImmutableArray<string>.Empty
                                                )
                                            ),
-                                           new ExperimentalFunctions(OnlineModeSupport: true)
+                                           new ExperimentalFunctions(onlineModeSupport: true)
                                        ),
                                        new EndPointInfo("GaltenixIDE", "1.0.0")
                                    ),
                                    HandleResponse(
                                        HandleInitializeResponse(c.OnInitialized)),
-                                   RequestTimeoutMs: 20000
+                                   timeoutMilliseconds: 20000
                                ))
                            .Tap(process => _languageServerProcess = Some(process)))
                .Ignore();
@@ -337,20 +335,21 @@ internal partial class LanguageServerProxy: BaseReplyAgent<ILanguageServerMessag
                         .Map(res =>
                             (res.GetProperty("completionProvider"u8.ToArray())
                                 .GetProperty("triggerCharacters"u8.ToArray())
-                                .OfType<string>()
+                                .EnumerateArray().Select(e => e.GetString()!)
                                 .ToImmutableArray(),
                                 res.GetProperty("semanticTokensProvider"u8.ToArray())
                                    .GetProperty("legend"u8.ToArray())
                                    .GetProperty("tokenTypes"u8.ToArray())
-                                   .OfType<string>()
+                                   .EnumerateArray().Select(e => e.GetString()!)
                                    .ToImmutableArray()))
                         .Tap(res => _completionTriggerCharacters = res.Item1)
                         .Otherwise(() => onInitialized((ImmutableArray<string>.Empty, ImmutableArray<string>.Empty)))
                         .Tap(onInitialized)
                         .Tap(_ => _cts.Dispose())
                         .Tap(_ => _cts = new CancellationTokenSource())
-                        .Bind(_ => Register(_notifyBoxAgent, Channel.GaltenixNotify))
-                        .Bind(_ => Register(_messagesFromOnlineServer, Channel.GaltenixToGaltenix))
+                        .Tap(_ => SendNotifyMessage(CreateNotificationMessage("initialized", new { }), _languageServerProcess.Value!))
+                        .Tap(_ => _isInitialized = true)
+                        .Tap(_ => _messageStash.UnstashAllTo(Self))
                         .Bind(_ => SendNotification(
                             _languageServerProcess.Value!,
                             "workspace/didChangeWatchedFiles",

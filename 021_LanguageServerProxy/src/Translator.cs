@@ -39,7 +39,7 @@ using RangeMessage = Messages.Range;
 using DiagnosticMessageSeverityMessage = Messages.Diagnostics.DiagnosticMessageSeverity;
 using BreakpointLocationMessage = Messages.OnlineMode.BreakpointLocation;
 using BreakpointLocationLsp = LanguageServerProtocol.OnlineMode.BreakpointLocation;
-using Gateway = LanguageServerGateway.Contract;
+using Gateway = global::LanguageServerGateway.Contract;
 
 /// <summary>
 /// Stateless set of overloads. The argument type alone picks which conversion runs, so a From or

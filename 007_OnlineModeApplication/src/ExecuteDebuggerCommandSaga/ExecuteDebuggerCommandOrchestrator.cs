@@ -221,9 +221,9 @@ internal sealed class ExecuteDebuggerCommandOrchestrator : Orchestrator
                             new UpdatePollingVariablesContext(
                                 debuggingComponent.ComponentUId, 
                                 Trigger.CreateByCount(
-                                    eventCount: 1, 
-                                    onSuccess: ContinueSaga,
-                                    onFailure: SagaFailure),
+                                    count: 1, 
+                                    completedFunc: ContinueSaga,
+                                    errorFunc: SagaFailure),
                                 debuggingComponent.PluginUrn)))
                     .Tap(orchestrator=>orchestrator.Send(new ConfigureForRemoveVariables()))
                     .Tap(orchestrator=>orchestrator.Start()))
@@ -258,8 +258,8 @@ internal sealed class ExecuteDebuggerCommandOrchestrator : Orchestrator
                     session.AsTask()
                         .Peek(s=>s.Execute(new UpdateDebuggingComponent(None)))
                         .Peek(s=>s.Execute(new UpdateDebuggingTask(None))),
-                success: _ => ContinueSaga(),
-                failure: SagaFailure));
+                onSuccess: _ => ContinueSaga(),
+                onFailure: SagaFailure));
 
     /// <summary>
     /// The reply is sent first, and the header is completed only after that send finishes.

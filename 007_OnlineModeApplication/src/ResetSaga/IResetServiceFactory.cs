@@ -14,7 +14,6 @@ using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
 using FunctionalProgramming;
-using FunctionalProgramming.Extensions.Option;
 using MessageBus;
 using OnlineMode.Application.Domain.Task;
 
@@ -67,7 +66,10 @@ internal sealed class ResetService : Orchestrator
                 // The three sends are awaited together with Task.WhenAll. Their order does not
                 // matter because every callback signals the same trigger once.
                 return Task.WhenAll(
-                    _projectRepo.Send(new ResetRepository(_ => trigger.Signal())),
+                    // The cleared project repository gets a fresh empty project at once: opening a
+                    // saved project (unlike creating one) sends no ProjectCreationStartedEvent, and
+                    // its ComponentOpenedEvents need a project to update.
+                    _projectRepo.Send(new ResetRepository(_ => _projectRepo.Send(new Messages.ProjectRepository.CreateNewProject(_ => trigger.Signal())))),
                     _sessionRepo.Send(new ResetRepository(_ => trigger.Signal())),
                     _taskRepository.Send(new ResetRepository(_ => trigger.Signal())));
             });

@@ -28,6 +28,7 @@ using OnlineMode.Messages.Events;
 using PluginsBridge.Messages.Commands;
 using PluginsBridge.Messages.CommandResults;
 using static FunctionalProgramming.Prelude;
+using SessionRepository = OnlineMode.Application.Messages.SessionRepository;
 
 namespace OnlineMode.Application.UpdatePollingVariablesSaga;
 
@@ -229,14 +230,14 @@ class UpdatePollingVariablesOrchestrator : Orchestrator
             return ContinueSaga();
         }
 
-        // On failure the device flag is set before SagaFailure, so OnSagaFailed also publishes the
+        // On failure the device flag is set before CompensateSaga, so OnSagaFailed also publishes the
         // language-server failure event.
         return _lspDispatcher.Send(new RequestRootOnlineVariables
         {
             FileName = _fileName.Unwrap(),
             SessionId = _sessionId.Unwrap(),
             OnSuccess = variables => Task.CompletedTask.Then(() => _receivedRootVariables = variables).Then(ContinueSaga),
-            OnFailure = () => Task.CompletedTask.Then(() => _requestToDeviceFailed = true).Then(SagaFailure)
+            OnFailure = () => Task.CompletedTask.Then(() => _requestToDeviceFailed = true).Then(CompensateSaga)
         });
     }
 
@@ -273,7 +274,7 @@ class UpdatePollingVariablesOrchestrator : Orchestrator
                                 SessionId = _sessionId.Unwrap(),
                                 OwnerVariableHash = ownerVariable.Hash,
                                 OnSuccess = children => Task.CompletedTask.Then(() => tuple.childVariables[ownerVariable.VariableId] = children).Then(tuple.trigger.Signal),
-                                OnFailure = () => Task.CompletedTask.Then(() => _requestToDeviceFailed = true).Then(SagaFailure)
+                                OnFailure = () => Task.CompletedTask.Then(() => _requestToDeviceFailed = true).Then(CompensateSaga)
                             }
                         );
                     }))

@@ -16,7 +16,6 @@ using AgentModel.Messages;
 using FunctionalProgramming;
 using OnlineMode.Application.Domain.Project;
 using OnlineMode.Application.Domain.Project.Commands;
-using OnlineMode.Application.Exceptions;
 using OnlineMode.Application.Messages.ProjectRepository;
 using ProjectTree.Messages;
 using static FunctionalProgramming.Prelude;

@@ -23,7 +23,7 @@ using ProjectTree.Messages.Responses;
 using static FunctionalProgramming.Prelude;
 using static FunctionalProgramming.TaskEx;
 using static FunctionalProgramming.OptionExtensions;
-using static Application.Handlers.SagaHandlerExtensions;
+using ProjectTree.Messages.CommandResults;
 
 namespace Application.AddNewComponentSaga;
 
@@ -151,17 +151,16 @@ internal sealed class AddNewComponentOrchestrator : Orchestrator
     private Task CheckComponentAddingPossibility() => 
         _context
             .ProjectTreePresenter
-            .Send(returnAddress => 
+            .Send(
                 new CanAddComponentQuery(
-                    returnAddress, _context.ParentComponentUId, _context.TargetComponentId))
-                .OnComplete(response => response switch
+                    _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<Message>(response => response switch
                 {
                     CanAddComponentResponse r => ContinueSaga(),
                     CanNotAddComponentResponse r => (_rejectReason = r.Reason)
                                                         .AsTask()
                                                         .Then(() => RejectSaga(r.Reason)),
                     _ => throw new NotSupportedException()
-                });
+                })), _context.ParentComponentUId, _context.TargetComponentId));
 
     /// <summary>
     /// Goes through the message bus rather than the presenter; a failure reply starts compensation,
@@ -169,16 +168,15 @@ internal sealed class AddNewComponentOrchestrator : Orchestrator
     /// </summary>
     private Task AddComponent() =>
         _messageBus
-            .Send(returnAddress => new AddNewComponentCommand(
-                returnAddress,
+            .Send(new AddNewComponentCommand(
+                _returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<AddNewComponentResult>(response => response.IsFailure
+                ? CompensateSaga()
+                : ContinueSaga()
+            )),
                 _newComponentUId.Unwrap(),
                 _context.ParentComponentUId,
                 _deviceUniqueId.Unwrap(),
                 _context.TargetComponentId,
                 _newComponentInstanceName.Unwrap()
-            ))
-            .OnComplete(response => response.IsFailure
-                ? CompensateSaga()
-                : ContinueSaga()
-            );
+            ));
 }

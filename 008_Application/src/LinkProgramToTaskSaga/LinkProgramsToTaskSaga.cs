@@ -134,11 +134,9 @@ namespace Application.LinkProgramToTaskSaga
                 .Tap(selectedProgramNames
                         => Some(_context.StartLinkIndex)
                             .Map(startIndex => selectedProgramNames.Select(_ => startIndex++).ToImmutableArray())
-                            .Tap(newLinkIndexes => _returnAddress
-                                .Create<AddProgramLinksToTaskResult>(header =>
-                                    new AddProgramLinksToTaskCommand(header,
-                                        _context.TaskComponentUId, newLinkIndexes, selectedProgramNames))
-                                .Tap(command => _messageBus.Send(command))))
+                            .Tap(newLinkIndexes => SendAddProgramLinksToTaskCommand(
+                                    new AddProgramLinksToTaskCommand(_returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<AddProgramLinksToTaskResult>(HandleAddingProgramLinksToTaskResult)),
+                                        _context.TaskComponentUId, newLinkIndexes, selectedProgramNames))))
                 .Ignore();
         }
 

@@ -68,7 +68,7 @@ public sealed class PlcCommunicationSession
 		// Each service gets this session object. The constructor runs before any initializer
 		// assigns the connection.
 		HotReload = new HotReloadService(this) ?? throw new ServiceCreateException("HotReload");
-		PLCfiles = new FileService(this) ?? throw new ServiceCreateException("FilesSerivce");
+		PLCfiles = new Public.ServiceFiles.FileService(this) ?? throw new ServiceCreateException("FilesSerivce");
 		SymbolsIO = new SymbolsService(this) ?? throw new ServiceCreateException("SymbolIO");
 		Debug = new DebugService(this) ?? throw new ServiceCreateException("Debug");
 	}

@@ -104,6 +104,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         var state = new MockDeviceState 
         { 
             RtuDevice = device, 
+            Device = new CsDevTcp { Info = device.Info }, // identity that DeviceParametersMock.GetConfigJson reads
             IsOnline = true,
             CurrentComPort = comPort
         };
@@ -530,6 +531,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         var state = new MockDeviceState
         {
             RtuDevice = newDevice,
+            Device = new CsDevTcp { Info = newDevice.Info }, // identity that DeviceParametersMock.GetConfigJson reads
             IsOnline = true,
             CurrentComPort = "1",
         };

@@ -17,7 +17,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using ConfigurationEditor.Application.Properties;
-using ConfigurationEditor.Application.ViewModels;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.DeviceCommunication.CsDevLibInterop;
 using UniformResourceName;

@@ -64,7 +64,7 @@ namespace AgentModel.Implementations
             _workers = Enumerable
                 .Range(0, Environment.ProcessorCount)
                 .Select(i => Agent.Start<InternalMessage>($"{Name}/worker{i + 1}",
-                    HandlePart, errorHandler.Send, logAgent != null ? new Func<LogMessage, Task>(logAgent.Send) : null, internalThreadPoolScheduled: true
+                    HandlePart, errorHandler.Send, logAgent != null ? new Func<LogMessage, Task>(logAgent.Send) : null, isParallel: true
                 ))
                 .ToList();
             _registrator.RegisterUnhandledMessageHandler(UnhandledMessage);

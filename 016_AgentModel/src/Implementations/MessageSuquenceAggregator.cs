@@ -27,7 +27,7 @@ namespace AgentModel.Implementations
         {
             // Errors go to the error handler's Send and log messages to the optional log agent's
             // Send.
-            _self = Agent.Start(name, handle, errorHandler.Send, logAgent?.Send);
+            _self = Agent.Start(name, handle, errorHandler.Send, logAgent != null ? logAgent.Send : null);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace AgentModel.Implementations
             // While no last message has been seen, lastMessageNumber is -1, which no count can
             // equal.
             var suquence =
-                messageSuquences.GetValueOrDefault(msg.Header.MessageSequenceId, (-1, new List<TMessage>()));
+                messageSuquences.GetValueOrDefault(msg.Header.MessageSequenceId, (lastMessageNumber: -1, messages: new List<TMessage>()));
             var lastMessageNumber = suquence.lastMessageNumber;
             var msgs = suquence.messages;
             if (msg.Header.IsLastMessage)

@@ -395,9 +395,17 @@ namespace LanguageServerProxy.LanguageServerProtocol
         [JsonPropertyName("completeSnippetsAsText")]
         internal bool CompleteSnippetsAsText { get; }
 
-        internal ExperimentalFunctions(bool completeSnippetsAsText)
+        /// <summary>
+        /// Tells the server that the client uses the debug/* online-mode methods.
+        /// </summary>
+        [JsonInclude]
+        [JsonPropertyName("onlineModeSupport")]
+        internal bool? OnlineModeSupport { get; }
+
+        internal ExperimentalFunctions(bool completeSnippetsAsText = false, bool? onlineModeSupport = null)
         {
             CompleteSnippetsAsText = completeSnippetsAsText;
+            OnlineModeSupport = onlineModeSupport;
         }
     }
 
@@ -536,6 +544,8 @@ namespace LanguageServerProxy.LanguageServerProtocol
 
     internal sealed class Requests
     {
+        [JsonInclude]
+        [JsonPropertyName("full")]
         internal bool? Full { get; }
 
         internal Requests(bool? full)

@@ -380,7 +380,7 @@ namespace SourceGenerator.Domain.SourcesGen
                     "bool" => typeof(bool),
                     "byte" => typeof(byte),
                     "sint" => typeof(sbyte),
-                    "usint" => typeof(sbyte),
+                    "usint" => typeof(byte),
                     "word" => typeof(UInt16),
                     "int" => typeof(Int16),
                     "uint" => typeof(UInt16),
@@ -388,9 +388,9 @@ namespace SourceGenerator.Domain.SourcesGen
                     "dint" => typeof(Int32),
                     "udint" => typeof(UInt32),
                     "real" => typeof(float),
-                    "lword" => typeof(Int64),
+                    "lword" => typeof(UInt64),
                     "lint" => typeof(Int64),
-                    "ulint" => typeof(Int64),
+                    "ulint" => typeof(UInt64),
                     "lreal" => typeof(double),
                     "string" => null,
                     "wstring" => null,
@@ -866,20 +866,20 @@ namespace SourceGenerator.Domain.SourcesGen
 
             // Every missing field is filled: the size from IEC61131_Info when not given, type and
             // mode from the configuration, and min and max from the type limits. A mode found on
-            // neither throws, and subindex is always uint.MaxValue here.
+            // neither throws, and subindex is the channel's own, null when it has none.
             var completeChannelData = new ChannelData
                                                   {
                                                       DisplayName = ChannelDataIterior?.DisplayName,
                                                       Name        = ChannelDataIterior?.Name,
                                                       Id          = ChannelDataIterior?.Id ?? -1,
                                                       Description = ChannelDataIterior?.Description,
-                                                      type_size      = ChannelDataIterior?.type_size ?? IEC61131_Info.GetIEC61131_Sizeof(type_canal).Item2,
+                                                      type_size      = ChannelDataIterior?.type_size ?? IEC61131_Info.GetIEC61131_Sizeof(type_canal, null).Item2,
                                                       type           = ChannelDataIterior?.type ?? oneConfiguration.Type,
                                                       min            = ChannelDataIterior?.min            ?? ( minv_TypeOfChannel   is not null  ? oq.GetProperty("Min") : null  ),
                                                       max            = ChannelDataIterior?.max            ?? ( maxv_TypeOfChannel   is not null  ? oq.GetProperty("Max") : null  ),
                                                       default_mode   = ChannelDataIterior?.default_mode,
                                                       fix_var_name   = ChannelDataIterior?.fix_var_name,
-                                                      subindex       = UInt32.MaxValue,
+                                                      subindex       = ChannelDataIterior?.subindex,
                                                       mode           = ChannelDataIterior?.mode ?? oneConfiguration.Mode ?? throw new SourceGeneratorException(Strings.UnknownChannelMode),
                                                       def_var_name   = ChannelDataIterior?.def_var_name,
                                                       defaultValue   = od ?? ChannelDataIterior?.defaultValue ?? parentChannal?.defaultValue ?? oq.GetProperty("Def"),

@@ -282,11 +282,11 @@ namespace SourceGenerator.Domain.SourcesGen
                             // current_task. Only links whose FromTaskName is this task contribute,
                             // and each one contributes the content for the link's own instance,
                             // resolved with that link's bit and channel data.
-                            if ((y.link == CodeGenLinkType.Input) ||
+                            if ((y.link == CodeGenLinkType.InputVariable) ||
                                 (y.link == CodeGenLinkType.OutputVarible))
                             {
                                 List<VariableLinkInfo>? listOfLinks = null;
-                                if (y.link == CodeGenLinkType.Input)
+                                if (y.link == CodeGenLinkType.InputVariable)
                                 {
                                     Task2listOfInputVariablesAtAll?.
                                         TryGetValue(current_task,

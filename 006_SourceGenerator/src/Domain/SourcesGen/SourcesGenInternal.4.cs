@@ -281,6 +281,17 @@ namespace SourceGenerator.Domain.SourcesGen
             AscendedSortedSectionsDictionary = TransformComponentSections2SortedDictionary(AllComponentsSectionsList, true, token);
             DescendedSortedSectionsDictionary = TransformComponentSections2SortedDictionary(AllComponentsSectionsList, false, token);
 
+            // The section engine of PrepareFillTasksAndProgramms (.7) writes the files: it expands
+            // the {%...%} markers of every component section and of the target's sources, and
+            // copies the binary files, into SourceFilesList. It runs on the thread pool, so a
+            // caller's synchronization context cannot block the wait.
+            Task.Run(() => PrepareFillTasksAndProgramms(AllComponentsSectionsList, enviroment, token).AsTask(), token).GetAwaiter().GetResult();
+            Logger?.Log(Properties.Strings.SrcGenComplete);
+            return SourceFilesList;
+#if SAVE_SOURCES_BY_LEAF_TEMPLATES
+            // The former back end, left out of the build: it files each component's "code" lines
+            // through per-leaf templates (Domain.Templates), a subsystem this code base lacks.
+
             Logger?.Log(@"Сохраненение всех файлов внутри code секций которые привязаны были созданы в проекте");
             // The bag is shared by all parallel workers below. ConcurrentBag keeps no order, so
             // the final list is not in component order. Each Parallel.ForEachAsync is blocked on
@@ -573,6 +584,7 @@ namespace SourceGenerator.Domain.SourcesGen
             res.AddRange(parallelListOfSources.ToList());
             Logger?.Log(Properties.Strings.SrcGenComplete);
             return res.AsReadOnly();
+#endif
         }
 
 

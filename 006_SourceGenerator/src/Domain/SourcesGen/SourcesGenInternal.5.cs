@@ -188,7 +188,7 @@ namespace SourceGenerator.Domain.SourcesGen
             // A null input gives null, not an empty list; otherwise each property becomes a
             // PropertyDataForOneChannel in a read-only list.
             if (Properties == null) { return null; }
-            return Properties.Select(x => new PropertyDataForOneChannel(x.name, x.value, x.devices, x.index_device)).ToList().AsReadOnly();
+            return PropertyToPropertyInternal.ToInternal(Properties);
         }
     }
 }

@@ -103,6 +103,10 @@ namespace SourceGenerator.Domain.SourcesGen
                         ProjectNodeContainer model = ComponentsInProjectWithThisIdInModules?.First() ?? new ProjectNodeStandart() { Id = "::nonono", InstanceName = "nononon" };
                         ProjectNodeInternal? modelpast = ProjectNodeToProjectNodeInternal(model);
                         (modelpast as ProjectNodeInternalInstanced)?.SetNodes(tempNodes);
+                        // The children collected above hang on the user's node, as they do on a
+                        // generated node below.
+                        foreach (var child in tempNodes)
+                            child?.SetParent(modelpast);
 
                         // Removed so PrepareFullTreeBasedOnTarget does not report it as unlinked
                         // and later lookups cannot claim it again.

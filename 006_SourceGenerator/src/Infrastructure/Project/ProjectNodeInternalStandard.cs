@@ -46,10 +46,10 @@ internal class ProjectNodeInternalStandard : ProjectNodeInternalInstanced
                 switch ( oneNode )
                 {
                     case ProjectNodePOU pou when pou is ProjectNodeProgram:
-                        listNodesInternal.Add( new ProjectNodeInternalFileSource( pou, int.MaxValue, the_parent : this ) );
+                        listNodesInternal.Add( new ProjectNodeInternalProgramm( ( ProjectNodeProgram )pou, int.MaxValue, the_parent : this ) );
                         break;
                     case ProjectNodePOU pou1:
-                        listNodesInternal.Add( new ProjectNodeInternalProgramm( ( ProjectNodeProgram )pou1, int.MaxValue, the_parent : this ) );
+                        listNodesInternal.Add( new ProjectNodeInternalFileSource( pou1, int.MaxValue, the_parent : this ) );
                         break;
                     case ProjectNodeGVL gvl:
                         // The id and file name come from the GVL, and the instance name is "gvl"

@@ -17,8 +17,8 @@ namespace OnlineMode.Application.Messages.SessionRepository
 
         public Option<DomainEventHandler> Handler { get; }
 
-        public UpdateSession(Func<Session, Task> update, Func<Unit, Task> onSuccess, Func<Task> onFailure, 
-            DomainEventHandler handler = null) : base(onSuccess, onFailure)
+        public UpdateSession(Func<Session, Task> update, DomainEventHandler handler = null,
+            Func<Unit, Task> onSuccess = null, Func<Task> onFailure = null) : base(onSuccess ?? (_ => Task.CompletedTask), onFailure)
         {
             Handler = handler;
             UpdateFunc = update;

@@ -39,7 +39,7 @@ namespace Application.Messages.ProjectTree
         public static UpdateProjectTreeItemIcon AsDefault(Guid componentUId)
         {
             return new UpdateProjectTreeItemIcon(componentUId,
-                ProjectTreeNodeMessage.AsDefault());
+                ProjectTreeNodeMessage.AsDefault(string.Empty));
         }
     }
 }

@@ -23,6 +23,12 @@ using OnlineMode.Application.Messages;
 using OnlineMode.Application.UnlinkProgramFromTaskSaga;
 using OnlineMode.Messages.Commands;
 using OnlineMode.Application.ExecuteDebuggerCommandSaga;
+using UpdateProjectSaga = OnlineMode.Application.UpdateProjectSaga;
+using ResetSaga = OnlineMode.Application.ResetSaga;
+using RenameTaskSaga = OnlineMode.Application.RenameTaskSaga;
+using RenameProjectComponent = OnlineMode.Application.RenameProjectComponent;
+using PollBreakpointsSaga = OnlineMode.Application.PollBreakpointsSaga;
+using LinkProgramToTaskSaga = OnlineMode.Application.LinkProgramToTaskSaga;
 
 namespace OnlineMode.Infrastructure.Adapters;
 
@@ -275,8 +281,6 @@ internal sealed class MessageAdapter : MessageEndPoint
         RegisterEventHandler<JalmenexGaltenix.Messages.Events.ProjectCreationStartedEvent>(e =>
                             coordinator
                                 .Forward(Handle(e)));
-        
-        RegisterEventHandler<PluginsBridge.Messages.Events.OnlineMode.VariableValueWasResetEvent>(Handle);
 
         // Breakpoint additions, removals and state changes, and the language server's suspension
         // event, are all forwarded without an id array.

@@ -453,7 +453,7 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
     //  Публичные методы (exclusive queue)
     // ======================================================================
 
-    public async Task<(OperationResult result, DeviceParameters? loadedConfig)> LoadConfigAsync(CancellationToken ct = default)
+    public async Task<(OperationResult, DeviceParameters?)> LoadConfigAsync(CancellationToken ct = default)
     {
         // Exclusive через очередь
         var tcs = new TaskCompletionSource<(OperationResult, DeviceParameters?)>();
@@ -472,7 +472,7 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
         return await tcs.Task;
     }
 
-    public async Task<(OperationResult result, DeviceParameters? data)> ReadConfigAsync(CancellationToken ct = default)
+    public async Task<(OperationResult, DeviceParameters?)> ReadConfigAsync(CancellationToken ct = default)
     {
         var tcs = new TaskCompletionSource<(OperationResult, DeviceParameters?)>();
         EnqueueExclusiveOperation(new ExclusiveOperation(
@@ -487,7 +487,7 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
         return await tcs.Task;
     }
 
-    public async Task<(OperationResult result, DeviceParameters? data)> ReadParametersAsync(
+    public async Task<(OperationResult, DeviceParameters?)> ReadParametersAsync(
         List<Parameter> parameters, CancellationToken ct = default)
     {
         var tcs = new TaskCompletionSource<(OperationResult, DeviceParameters?)>();

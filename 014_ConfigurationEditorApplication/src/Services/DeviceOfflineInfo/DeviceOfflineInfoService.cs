@@ -7,10 +7,8 @@
  * disk again. ReadDeviceParameters stands apart: it turns one program file into device parameters
  * through the wrapper, JSON deserialization and a mapper.
  */
-using AgentModel.Contract.Mapping.Domain;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.DeviceCommunication.Mapping;
-using MessageBus.Interfaces;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -8,8 +8,6 @@
 using AgentModel.Contract;
 using DeviceConfigModel;
 using ConfigurationEditor.Application.Domain;
-using ConfigurationEditor.Application.Interfaces;
-using ConfigurationEditor.Application.Services.DeviceOperations.Interfaces;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.DeviceCommunication.Mapping;
 using System.Text.Encodings.Web;

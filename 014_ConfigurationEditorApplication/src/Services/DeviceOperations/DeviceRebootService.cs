@@ -5,8 +5,6 @@
  */
 using AgentModel.Contract;
 using ConfigurationEditor.Application.Domain;
-using ConfigurationEditor.Application.Interfaces;
-using ConfigurationEditor.Application.Services.DeviceOperations.Interfaces;
 using ConfigurationEditor.DeviceCommunication;
 
 namespace ConfigurationEditor.Application.Services.DeviceOperations;

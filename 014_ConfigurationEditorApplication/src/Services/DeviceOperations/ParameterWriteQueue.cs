@@ -6,13 +6,6 @@ using System.Threading.Channels;
 
 namespace ConfigurationEditor.Application.Services.DeviceOperations;
 
-public enum DeviceOperationType
-{
-    WriteConfig,
-    ReadParameters,
-    Reboot
-}
-
 internal record ExclusiveOperation(
     DeviceOperationType Type,
     Func<CancellationToken, Task> Execute,

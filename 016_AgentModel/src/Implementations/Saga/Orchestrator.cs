@@ -233,9 +233,9 @@ public abstract class Orchestrator : BaseReplyAgent, IOrchestrator
     /// <summary>
     /// Read by TryComplete, so it must be set in the initializer before the saga reaches an ending.
     /// </summary>
-    internal SagaOptions Options { get; init; } = null!;
+    internal SagaOptions Options { get; init; }
 
-    internal SagaStatus Status { get; private set; } = SagaStatus.New;
+    internal SagaStatus Status { get; private set; } = SagaStatus.Idle;
 
     /// <summary>
     /// Disposables for the handlers added by TestOn; TestOff disposes them to remove those

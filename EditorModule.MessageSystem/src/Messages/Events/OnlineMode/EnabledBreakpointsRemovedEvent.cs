@@ -1,0 +1,13 @@
+/*
+ * Raised by a plug-in when the user removed breakpoints.
+ */
+using System.Collections.Immutable;
+using EditorModule.MessageSystem;
+using EditorModule.Messages.OnlineMode;
+
+namespace EditorModule.Messages.Events.OnlineMode;
+
+public sealed class EnabledBreakpointsRemovedEvent : Event
+{
+    public ImmutableArray<Breakpoint> Breakpoints { get; init; }
+}

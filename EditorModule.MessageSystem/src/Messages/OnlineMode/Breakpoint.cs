@@ -1,0 +1,18 @@
+/*
+ * A breakpoint as a plug-in holds it: the component and file it is in, its line and offset, and
+ * whether it is enabled.
+ */
+namespace EditorModule.Messages.OnlineMode;
+
+public sealed class Breakpoint
+{
+    public Guid ComponentUId { get; init; }
+
+    public string FileName { get; init; }
+
+    public uint LineNumber { get; init; }
+
+    public uint Offset { get; init; }
+
+    public bool IsEnabled { get; init; }
+}

@@ -1,0 +1,30 @@
+/*
+ * The Output tool's view: the log text, read-only, kept scrolled to its end.
+ */
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Media;
+using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
+
+namespace JalmenexGaltenix.Views;
+
+public sealed class OutputView : UserControl
+{
+    public OutputView()
+    {
+        var text = new TextBox
+        {
+            IsReadOnly = true,
+            AcceptsReturn = true,
+            TextWrapping = TextWrapping.NoWrap,
+            FontFamily = new FontFamily("monospace"),
+            [!TextBox.TextProperty] = new Binding(nameof(OutputPresenter.Text))
+        };
+        text.PropertyChanged += (_, e) =>
+        {
+            if (e.Property == TextBox.TextProperty)
+                text.CaretIndex = text.Text?.Length ?? 0;
+        };
+        Content = text;
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Extra marks of a completion item.
+ */
+namespace LanguageServerProxy.Messages.Completion;
+
+public enum CompletionItemTag
+{
+    Deprecated
+}

@@ -1,0 +1,9 @@
+/*
+ * Resumes the suspended thread with no stop condition.
+ */
+namespace LanguageServerProxy.Messages.OnlineMode.Requests;
+
+public sealed class ContinueExecutingCommand : Command
+{
+    public int SessionId { get; init; }
+}

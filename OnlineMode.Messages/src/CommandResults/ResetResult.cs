@@ -1,0 +1,11 @@
+/*
+ * Reply to the online-mode ResetCommand. The flag is true when the command failed or was cancelled.
+ */
+using MessageBus;
+
+namespace OnlineMode.Messages.CommandResults;
+
+public sealed class ResetResult(bool isFailure) : Message
+{
+    public bool IsFailure { get; } = isFailure;
+}

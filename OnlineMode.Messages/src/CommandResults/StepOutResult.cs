@@ -1,0 +1,11 @@
+/*
+ * Reply to StepOutCommand. The flag is true when the command failed or was cancelled.
+ */
+using MessageBus;
+
+namespace OnlineMode.Messages.CommandResults;
+
+public sealed class StepOutResult(bool isFailure) : Message
+{
+    public bool IsFailure { get; } = isFailure;
+}

@@ -1,0 +1,20 @@
+/*
+ * Asks ProjectTree to remove a configurator device, naming the plug-in that edits it; the reply is
+ * a RemoveComponentResult.
+ */
+using MessageBus;
+using MessageBus.MessageHeaders;
+using ProjectTree.Messages.CommandResults;
+using UniformResourceName;
+
+namespace ProjectTree.Messages.Commands;
+
+public class RemoveConfiguratorDeviceCommand(
+    ReturnAddressHeader<RemoveComponentResult> header,
+    Guid removingComponentUId,
+    Urn consumerUrn) : Command<ReturnAddressHeader<RemoveComponentResult>>(header)
+{
+    public Guid RemovingComponentUId { get; } = removingComponentUId;
+
+    public Urn ConsumerUrn { get; } = consumerUrn;
+}
