@@ -1,3 +1,11 @@
+/*
+ * CompletionBox: a text box with a completion popup. Typing "." or "(", a word character, or
+ * Ctrl+Space runs UpdateCompletionListCommand with (Parameter, text, caret), which refills
+ * Completions; a non-empty list opens the popup under the caret. Enter inserts the selected item,
+ * Tab replaces the word with it, Esc closes the list, arrows/Home/End move through it and a click
+ * completes. Its look is the ControlTheme of CompletionBox.axaml (PART_TextBox, PART_Popup,
+ * PART_ListBox).
+ */
 using System.Collections.ObjectModel;
 using Avalonia;
 using Avalonia.Controls;
@@ -86,12 +94,12 @@ public class CompletionBox : TemplatedControl
     /// The handlers are attached only while the text box has focus and are removed again on
     /// LostFocus. This handler unsubscribes itself so the set is never added twice.
     /// </summary>
-    private void OnTextBoxGotFocus(object? sender, GotFocusEventArgs e)
+    private void OnTextBoxGotFocus(object? sender, FocusChangedEventArgs e)
     {
         // AddHandler is used because the TextBox handles these events itself, and these handlers
         // must still run before the text changes.
-        _textEditBox.AddHandler(InputElement.KeyDownEvent, OnTextBoxKeyDown);
-        _textEditBox.AddHandler(InputElement.TextInputEvent, OnTextBoxTextInput);
+        _textEditBox.AddHandler(InputElement.KeyDownEvent, OnTextBoxKeyDown, RoutingStrategies.Tunnel);
+        _textEditBox.AddHandler(InputElement.TextInputEvent, OnTextBoxTextInput, RoutingStrategies.Tunnel);
         // The editor shows Text when focus arrives. On LostFocus it is reset to Text, so edits are
         // not written back here.
         _textEditBox.Text = Text;
@@ -226,7 +234,7 @@ public class CompletionBox : TemplatedControl
     }
     private void OnLoaded(object? sender, RoutedEventArgs e)
     {
-        _completionListBox.AddHandler(InputElement.PointerPressedEvent, OnListBoxPointerPressed);
+        _completionListBox.AddHandler(InputElement.PointerPressedEvent, OnListBoxPointerPressed, RoutingStrategies.Tunnel);
         // The first item starts selected each time the list loads, so Enter or Tab work without
         // any navigation.
         _completionListBox.SelectedIndex = 0;

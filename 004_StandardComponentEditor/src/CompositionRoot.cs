@@ -25,13 +25,20 @@ public class CompositionRoot : PluginCompositionRoot, IDocumentFactoryV2, IDocum
     private readonly StandardKernel _kernel;
 
     public CompositionRoot(AgentModel.Contract.IAgent<Exception> errorHandler,
-        AgentModel.Contract.IAgent<AgentModel.Contract.LogMessage> logAgent, IEventHandler eventHandler)
+        AgentModel.Contract.IAgent<AgentModel.Contract.LogMessage> logAgent, IEventHandler eventHandler,
+        MessageBus.IMessageBus messageBus, [Optional] LanguageServerGateway.Contract.ILanguageServerGateway? languageServerGateway)
     {
         DocumentUrn = Urn.FromNss(Application.Constants.PluginName);
         _kernel = new StandardKernel(new InjectModule());
         _kernel.Bind<AgentModel.Contract.IAgent<AgentModel.Contract.LogMessage>>().ToConstant(logAgent).InSingletonScope();
         _kernel.Bind<AgentModel.Contract.IAgent<Exception>>().ToConstant(errorHandler).InSingletonScope();
         _kernel.Bind<IEventHandler>().ToConstant(eventHandler).InSingletonScope();
+        // The bus asks ProjectTree about a component opened for the first time; the language-server
+        // gateway (a core service of the program, absent when none is loaded) completes the
+        // channel fields.
+        _kernel.Bind<MessageBus.IMessageBus>().ToConstant(messageBus).InSingletonScope();
+        if (languageServerGateway is not null)
+            _kernel.Bind<LanguageServerGateway.Contract.ILanguageServerGateway>().ToConstant(languageServerGateway).InSingletonScope();
         // These resolutions come after the three constant bindings so that anything they depend on
         // can find the host's agents, including the dispatcher factories that ask the kernel for
         // IAgent<Exception> and IAgent<LogMessage>.

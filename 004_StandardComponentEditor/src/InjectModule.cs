@@ -58,7 +58,9 @@ class InjectModule : NinjectModule
         Bind<IResetAllService>().To<ResetAllService>().InSingletonScope();
         Bind<IParameterValueConverter>().To<ParameterValueConverter>().InSingletonScope();
         
-        Bind<IDomainHandlers>().To<DomainHandlers>().InSingletonScope();
+        // AgentModel's DomainHandlers is internal to it: started through Agents, as 017 and 020 do.
+        Bind<IDomainHandlers>().ToMethod(c =>
+            Agents.StartDomainHandlers(c.Kernel.Get<IAgent<Exception>>(), c.Kernel.Get<IAgent<LogMessage>>())).InSingletonScope();
         Bind<IValidateParameterService>().To<ValidateParameterService>().InSingletonScope();
         // ParameterSerializer is the second IAgent binding, and its Serialize metadata separates
         // it from VariableRepository.

@@ -82,7 +82,7 @@ public class MainInjectModule: NinjectModule
         // Tagged under both keys with DocumentDock so code using either attribute type can find
         // the same dock instance.
         Bind<IAgent, IReplyAgent, CustomDocumentDock>().To<CustomDocumentDock>().InSingletonScope()
-            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.DocumentDock)
+            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.CustomDocumentDock)
             .WithMetadata(injectAgentAttributeFullNameJalmenexGaltenix, JalmenexGaltenix.Infrastructure.InjectingAgentType.DocumentDock);
 
         // The same presenter plays different roles per key: ProjectTree under the JalmenexGaltenix key,
@@ -90,7 +90,7 @@ public class MainInjectModule: NinjectModule
         Bind(typeof(IAgent), typeof(ProjectTreePresenter))
             .To<ProjectTreePresenter>().InSingletonScope()
             .WithMetadata(injectAgentAttributeFullNameJalmenexGaltenix, JalmenexGaltenix.Infrastructure.InjectingAgentType.ProjectTree)
-            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.Menu);
+            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.ProjectTreePresenter);
         
         // Bound only to itself, so it is never returned as an IAgent.
         Bind<PropertiesPresenter>().ToSelf().InSingletonScope();
@@ -108,7 +108,7 @@ public class MainInjectModule: NinjectModule
         // IAgent has many bindings in this module; an unconstrained single Get of IAgent would
         // match all of them and fail in Ninject, so the metadata is what separates them.
         Bind<IAgent>().To<CloseMainViewService>().InSingletonScope()
-            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.Main);
+            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.CloseMainViewService);
         
         Bind<IAgent<Exception>>().To<ErrorHandler>().InSingletonScope();
 
@@ -122,7 +122,7 @@ public class MainInjectModule: NinjectModule
 
         Bind(typeof(NewProjectPresenter), typeof(IAgent))
             .ToSelf().InSingletonScope()
-            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.OpenNewProjectTab);
+            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.NewProjectPresenter);
 
         Bind<MainPresenter, IAgent, ISyncAgent>().To<MainPresenter>().InSingletonScope()
                 .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.MainPresenter);
@@ -174,7 +174,7 @@ public class MainInjectModule: NinjectModule
         }).InSingletonScope();
         
         Bind<IAgent>().To<UnsavedTabsManager>().InSingletonScope()
-            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.UnsavedTabManagerAgent);
+            .WithMetadata(injectAgentAttributeFullName, Application.InjectingAgentType.UnsavedTabsManager);
         
         Bind<IDisconnectDeviceService>().To<DisconnectDeviceService>().InSingletonScope();
 

@@ -4,8 +4,8 @@
  * (any message but an event) goes to the endpoint named "<first namespace segment>Context", else
  * to the one named "<first namespace segment>": ProjectTree.Messages.Commands.X goes to
  * "ProjectTreeContext", JalmenexGaltenix.Messages.X to "JalmenexGaltenix". An event goes to every
- * endpoint whose CanHandle is true. An exception thrown by an endpoint's handler goes to that
- * endpoint's UnhandledError; a message no endpoint takes goes to the error agent as an exception.
+ * endpoint whose CanHandle is true (none is no error). An exception thrown by an endpoint's handler goes to that
+ * endpoint's UnhandledError; a command no endpoint takes goes to the error agent as an exception.
  */
 using AgentModel.Contract;
 using Ninject;
@@ -42,13 +42,8 @@ public class MessageBroker(IKernel kernel, IAgent<Exception> errorHandler) : IMe
 
     private async Task Publish(Event @event)
     {
-        var endPoints = (await AllEndPoints()).Where(endPoint => endPoint.CanHandle(@event)).ToArray();
-
-        if (endPoints.Length == 0)
-            await errorHandler.Send(new InvalidOperationException(
-                $"No message endpoint handles the event {@event.GetType().FullName}."));
-        else
-            await Task.WhenAll(endPoints.Select(endPoint => Deliver(endPoint, @event)));
+        var endPoints = (await AllEndPoints()).Where(endPoint => endPoint.CanHandle(@event));
+        await Task.WhenAll(endPoints.Select(endPoint => Deliver(endPoint, @event)));
     }
 
     private static async Task Deliver(IMessageEndPoint endPoint, Message message)

@@ -1,7 +1,9 @@
 /*
  * The project-building context as the main kernel builds it (endpoint "ProjectBuildingContext").
- * No message is addressed to it yet: it handles no event, a command sent to it fails (the broker
- * hands that failure to UnhandledError) and its errors go to the host's error agent.
+ * No message is addressed to it: Project > Build and Write go to ProjectTree, whose
+ * BuildProjectService builds (006 SourceGenerator, then fort through FortProxy). It handles no
+ * event, a command sent to it fails (the broker hands that failure to UnhandledError) and its
+ * errors go to the host's error agent.
  */
 using AgentModel.Contract;
 using MessageBus;

@@ -70,16 +70,16 @@ namespace Galtenix.Tests.Foundation
         }
 
         [Fact]
-        public async Task Event_ReachesEveryEndpointThatHandlesIt_AndAnUnhandledOneTheErrorAgent()
+        public async Task Event_ReachesOnlyTheEndpointsThatHandleIt_AndOneNobodyHandlesIsNoError()
         {
             var (bus, log) = Bus();
 
             await bus.Send(new TickEvent());
-            Assert.Equal(["Gauge Tick", "ProbeContext Tick"], log.Handled.Order());
-            Assert.Empty(log.Errors);
-
             await bus.Send(new NobodyEvent());
-            Assert.Single(log.Errors);
+
+            Assert.Equal(["Gauge Tick", "ProbeContext Tick"], log.Handled.Order());
+            Assert.Empty(log.Unhandled);
+            Assert.Empty(log.Errors);
         }
 
         [Fact]

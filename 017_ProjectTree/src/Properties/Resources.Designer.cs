@@ -1,6 +1,6 @@
 /*
- * The texts of ProjectTree's refusals and errors (Resources.resx), read through a
- * ResourceManager named "ProjectTree.Properties.Resources".
+ * The texts of ProjectTree's refusals and errors and of its build and write-to-device log
+ * (Resources.resx), read through a ResourceManager named "ProjectTree.Properties.Resources".
  */
 #nullable enable
 using System.Globalization;
@@ -16,6 +16,51 @@ internal static class Resources
         _resourceManager ??= new ResourceManager("ProjectTree.Properties.Resources", typeof(Resources).Assembly);
 
     internal static CultureInfo? Culture { get; set; }
+
+    /// <summary>
+    /// Looks up a localized string similar to Build of the project {0} failed.
+    /// </summary>
+    internal static string BuildFailed => ResourceManager.GetString("BuildFailed", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to fort build ended with exit code {0}.
+    /// </summary>
+    internal static string BuildFortFailed => ResourceManager.GetString("BuildFortFailed", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to fort could not be run: {0}
+    /// </summary>
+    internal static string BuildFortNotRun => ResourceManager.GetString("BuildFortNotRun", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Generating the sources into {0}.
+    /// </summary>
+    internal static string BuildGeneratingSources => ResourceManager.GetString("BuildGeneratingSources", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Building the application with fort into {0}.
+    /// </summary>
+    internal static string BuildRunningFort => ResourceManager.GetString("BuildRunningFort", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Source generation failed: {0}
+    /// </summary>
+    internal static string BuildSourceGenerationFailed => ResourceManager.GetString("BuildSourceGenerationFailed", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to {0} source files generated.
+    /// </summary>
+    internal static string BuildSourcesGenerated => ResourceManager.GetString("BuildSourcesGenerated", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Build of the project {0} (revision {1}) for the target {2} started.
+    /// </summary>
+    internal static string BuildStarted => ResourceManager.GetString("BuildStarted", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Build succeeded: {0} ({1}).
+    /// </summary>
+    internal static string BuildSucceeded => ResourceManager.GetString("BuildSucceeded", Culture)!;
 
     /// <summary>
     /// Looks up a localized string similar to A component with the id {0} is already in the project.
@@ -126,6 +171,26 @@ internal static class Resources
     /// Looks up a localized string similar to The target package "{0}" is not in the Targets folder.
     /// </summary>
     internal static string TargetPackageNotFound => ResourceManager.GetString("TargetPackageNotFound", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Writing the project {0} to the device failed: {1}
+    /// </summary>
+    internal static string WriteFailed => ResourceManager.GetString("WriteFailed", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to The project was not written to the device: it could not be built.
+    /// </summary>
+    internal static string WriteNotBuilt => ResourceManager.GetString("WriteNotBuilt", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to Writing the project {0} to the device: {1}.
+    /// </summary>
+    internal static string WriteStarted => ResourceManager.GetString("WriteStarted", Culture)!;
+
+    /// <summary>
+    /// Looks up a localized string similar to The project {0} was written to the device.
+    /// </summary>
+    internal static string WriteSucceeded => ResourceManager.GetString("WriteSucceeded", Culture)!;
 
     /// <summary>
     /// Looks up a localized string similar to The file {0} is not a project file (.galtenix).

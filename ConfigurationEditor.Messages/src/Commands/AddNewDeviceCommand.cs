@@ -1,12 +1,16 @@
 /*
  * Asks the configuration editor to create a device component: CorrelationId becomes its id, and
- * it gets the name and the folder it is stored in. Answered with an AddNewDeviceResult.
+ * it gets the name and the folder it is stored in. Answered with an AddNewDeviceResult sent to the
+ * header's channel.
  */
+using ConfigurationEditor.Messages.CommandResults;
 using MessageBus;
+using MessageBus.MessageHeaders;
 
 namespace ConfigurationEditor.Messages.Commands;
 
-public class AddNewDeviceCommand : Command
+public class AddNewDeviceCommand(ReturnAddressHeader<AddNewDeviceResult> header)
+    : Command<ReturnAddressHeader<AddNewDeviceResult>>(header)
 {
     public Guid CorrelationId { get; init; }
 

@@ -1,8 +1,8 @@
 /*
  * The updates agent (Help > Check for updates). CheckForUpdates scans the program folder's
  * manifest.json files against the signed manifests of their update servers, with the public key
- * update-public-key.pem beside the program, and hands the outdated products to OnChecked (none
- * when the check fails). InstallUpdates downloads those products' files into place and tells
+ * update-public-key.pem beside the program, and hands the outdated products to OnChecked, or runs
+ * OnFailed when the check cannot be made (e.g. no key). InstallUpdates downloads those products' files into place and tells
  * OnInstalled whether that succeeded. Every step is written to the log.
  */
 using System.Collections.Immutable;
@@ -14,7 +14,7 @@ namespace JalmenexGaltenix.Infrastructure.Details;
 
 public interface IUpdatesAgentMessages;
 
-public sealed record CheckForUpdates(Func<ImmutableArray<OutdatedProduct>, Task> OnChecked) : IUpdatesAgentMessages;
+public sealed record CheckForUpdates(Func<ImmutableArray<OutdatedProduct>, Task> OnChecked, Func<Task> OnFailed) : IUpdatesAgentMessages;
 
 public sealed record InstallUpdates(ImmutableArray<OutdatedProduct> Products, Func<bool, Task> OnInstalled) : IUpdatesAgentMessages;
 
@@ -47,6 +47,8 @@ public sealed class UpdatesAgent : BaseAgent<IUpdatesAgentMessages>, ISyncAgent<
         catch (Exception exception)
         {
             await _logger.Send(new LogMessage("The update check failed: {0}", exception.Message));
+            await c.OnFailed();
+            return;
         }
 
         await c.OnChecked(products.ToImmutable());

@@ -22,8 +22,9 @@ public sealed class OutputView : UserControl
         };
         text.PropertyChanged += (_, e) =>
         {
+            // The caret goes to the start of the last line: the view scrolls down, not sideways.
             if (e.Property == TextBox.TextProperty)
-                text.CaretIndex = text.Text?.Length ?? 0;
+                text.CaretIndex = (text.Text?.LastIndexOf('\n') ?? -1) + 1;
         };
         Content = text;
     }

@@ -13,7 +13,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
 
-namespace JalmenexGaltenix.Infrastructure.Views;
+namespace JalmenexGaltenix.Views;
 
 public partial class ProjectTreeView : UserControl
 {

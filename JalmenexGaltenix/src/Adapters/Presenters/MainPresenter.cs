@@ -210,7 +210,7 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
             ConnectionStatus.ConnectionStarted => $"Device: connecting{address}",
             ConnectionStatus.ConnectionFailed => $"Device: connection failed{address}",
             ConnectionStatus.Connected => $"Device: connected{address}{(device.IsApplicationOnDeviceRunning ? " (application running)" : " (application stopped)")}",
-            _ => $"Device: not connected{address}"
+            _ => string.IsNullOrEmpty(device.DeviceIpAddress) ? "Device: not connected" : $"Device: not connected ({device.DeviceIpAddress})"
         };
     }
 
@@ -281,7 +281,7 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     [RelayCommand(CanExecute = nameof(CanDisconnectDevice))]
     private Task DisconnectDevice() => _kernel.Get<IDisconnectDeviceService>().Disconnect(IsOnlineModeEnabled, this);
 
-    private bool CanEnableOnlineMode() => IsProjectOpen && !IsOnlineModeEnabled;
+    private bool CanEnableOnlineMode() => IsProjectOpen && ConnectionStatus == ConnectionStatus.Connected && !IsOnlineModeEnabled;
 
     /// <summary>
     /// The project tree adds the project's id and revision and asks OnlineMode to go online.
@@ -383,7 +383,7 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
                     Dialogs.ShowMessage(new MessageData(
                         succeeded ? "The updates were downloaded." : "The updates could not be downloaded; see Output.",
                         MessageBoxButtons.Ok, succeeded ? MessageBoxImages.Info : MessageBoxImages.Warning, "Updates"))));
-        }));
+        }, () => Dialogs.ShowMessage(new MessageData("The update check failed; see Output.", MessageBoxButtons.Ok, MessageBoxImages.Warning, "Updates"))));
 
     private static string IdeVersion =>
         Assembly.GetEntryAssembly() is { Location: { Length: > 0 } location }

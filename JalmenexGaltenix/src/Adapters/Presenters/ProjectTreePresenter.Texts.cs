@@ -1,5 +1,5 @@
 /*
- * The texts the project tree shows: context-menu entries, dialog titles and questions, name
+ * The texts the project tree shows: context-menu entries, removal questions, dialog texts, name
  * checks and the device connection line.
  */
 namespace JalmenexGaltenix.Infrastructure.Adapters.Presenters;
@@ -20,13 +20,8 @@ public static class ProjectTreeTexts
 
     public const string RemoveQuestionFormat = "Remove {0} \"{1}\" from the project?";
     public const string RemoveLinkQuestionFormat = "Remove the link of program \"{0}\" from task \"{1}\"?";
-    public const string DoNotAskAgain = "Do not ask again";
-    public const string ConfirmationTitle = "Confirm";
-    public const string Yes = "Yes";
-    public const string No = "No";
     public const string Ok = "OK";
     public const string Cancel = "Cancel";
-    public const string MessageTitle = "Project";
 
     public const string SelectProgramsTitle = "Link programs to task {0}";
     public const string SelectProgramsHint = "Programs to link:";

@@ -10,18 +10,20 @@
  *   UpdateDeviceConnectionStatus, ShowAddingComponent (a new item with an inline name box; the
  *   saga gets ContinueAdding or CancelAdding), RemoveComponentFromTree, ShowMessageView,
  *   ShowConfirmationView, ShowConfiguratorDeviceSelectionView, ShowSelectProgramView,
- *   CancelNameEditing, UpdateProjectTreeItemIcon, MarkComponentNameAsSynced (and the never-sent
- *   MarkComponentNameAsUnsynced, UpdateComponentName, DisableOnlineMode, MarkTasksAsExecuting,
- *   MarkTasksAsPaused); CanAddComponentQuery (ProjectTree.Messages.Query) is forwarded to the bus,
+ *   CancelNameEditing, UpdateProjectTreeItemIcon, MarkComponentNameAsSynced, and those the
+ *   shell maps from bus events: MarkComponentNameAsUnsynced, UpdateComponentInstanceName (reloads
+ *   the tree), DisableOnlineMode, MarkTasksAsExecuting, MarkTasksAsPaused, UpdateComponentName.
+ *   CanAddComponentQuery (ProjectTree.Messages.Query) is forwarded to the bus,
  *   so ProjectTreeContext answers its return address.
  * - from the shell: the MessageAdapter (endpoint "JalmenexGaltenix") hands every
  *   ProjectTree.Messages.Events event it receives to Send(event) unchanged: ProjectCreatedEvent,
  *   ComponentOpenedEvent, PouComponentAddedEvent, ComponentRemovedEvent, ComponentNameChangedEvent,
  *   ComponentInstanceNameChangedEvent, ProgramLinkedToTaskEvent, ProgramUnlinkedFromTaskEvent (its
  *   CanHandle should be true for them; any other event of that namespace reloads the tree as a
- *   change, events of other namespaces are only logged). MainPresenter sends ReloadProjectTree.Instance when an open
- *   or create has ended (ProjectCreationEnded). Each of these reloads the tree with ProjectTree's
- *   LoadProjectTreeQuery; the changes (added, removed, renamed, linked) mark the project modified.
+ *   change, events of other namespaces are only logged). MainPresenter sends
+ *   ReloadProjectTree.Instance when an open or create has ended (ProjectCreationEnded). Each of
+ *   these reloads the tree with ProjectTree's LoadProjectTreeQuery; the changes (added, removed,
+ *   renamed, linked) mark the project modified, which MainPresenter shows (UpdateTitle).
  * The context menu of ProjectTreeView starts the 008 jobs through their factories
  * (ProjectTreePresenter.Jobs.cs); double-click opens a component in the CustomDocumentDock.
  */
@@ -37,7 +39,8 @@ using Application.Messages.ProjectTree.OnlineDebug;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using FunctionalProgramming;
-using JalmenexGaltenix.Infrastructure.Views.Dialogs;
+using JalmenexGaltenix.Infrastructure.Details;
+using JalmenexGaltenix.Views;
 using MessageBus;
 using ProjectTree.Messages.Events;
 using ProjectTree.Messages.Query;
@@ -52,6 +55,7 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
     private readonly IMessageBus _messageBus;
     private readonly IReturnAddress _returnAddress;
     private readonly IAgent _documentDock;
+    private readonly IAgent _mainPresenter;
     private readonly IAddNewComponentOrchestratorFactory _addNewComponentFactory;
     private readonly IRemoveComponentOrchestratorFactory _removeComponentFactory;
     private readonly IRenameComponentOrchestratorFactory _renameComponentFactory;
@@ -84,7 +88,8 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
         IAgent<LogMessage> logAgent,
         IMessageBus messageBus,
         IReturnAddress returnAddress,
-        [InjectAgent(InjectingAgentType.CustomDocumentDock)] IAgent documentDock,
+        [global::Application.InjectAgent(global::Application.InjectingAgentType.CustomDocumentDock)] IAgent documentDock,
+        [global::Application.InjectAgent(global::Application.InjectingAgentType.MainPresenter)] IAgent mainPresenter,
         IAddNewComponentOrchestratorFactory addNewComponentFactory,
         IRemoveComponentOrchestratorFactory removeComponentFactory,
         IRenameComponentOrchestratorFactory renameComponentFactory,
@@ -99,6 +104,7 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
         _messageBus = messageBus;
         _returnAddress = returnAddress;
         _documentDock = documentDock;
+        _mainPresenter = mainPresenter;
         _addNewComponentFactory = addNewComponentFactory;
         _removeComponentFactory = removeComponentFactory;
         _renameComponentFactory = renameComponentFactory;
@@ -118,7 +124,7 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
         _mailbox.On<CanAddComponentQuery>(query => _messageBus.Send(query));
         _mailbox.On<ShowAddingComponent>(message => OnUi(() => ShowAddingComponent(message)));
         _mailbox.On<RemoveComponentFromTree>(message => OnUi(() => RemoveItem(message.ComponentUId)));
-        _mailbox.On<ShowMessageView>(message => Detach(() => OnUi(() => ProjectTreeDialogs.ShowMessage(message.Message))));
+        _mailbox.On<ShowMessageView>(message => Detach(() => Dialogs.ShowMessage(message.Message)));
         _mailbox.On<ShowConfirmationView>(Handle);
         _mailbox.On<ShowConfiguratorDeviceSelectionView>(Handle);
         _mailbox.On<ShowSelectProgramView>(Handle);
@@ -127,6 +133,7 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
         _mailbox.On<MarkComponentNameAsSynced>(message => OnUi(() => SetNameUnsynced(message.ComponentUId, false)));
         _mailbox.On<MarkComponentNameAsUnsynced>(message => OnUi(() => SetNameUnsynced(message.ComponentUId, true)));
         _mailbox.On<UpdateComponentName>(message => OnUi(() => Rename(message.ComponentUId, message.NewName)));
+        _mailbox.On<UpdateComponentInstanceName>(_ => LoadAsModified());
         _mailbox.On<DisableOnlineMode>(_ => OnUi(() => SetTasksExecuting(_ => false)));
         _mailbox.On<MarkTasksAsExecuting>(_ => OnUi(() => SetTasksExecuting(_ => true)));
         _mailbox.On<MarkTasksAsPaused>(message => OnUi(() => SetTasksExecuting(task => task.UniqueId != message.TaskComponentUId && task.IsExecuting)));
@@ -157,7 +164,12 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
 
     public StopWaiting Stop() => _mailbox.Stop();
 
-    partial void OnIsModifiedChanged(bool value) => _isModifiedFlag = value;
+    partial void OnIsModifiedChanged(bool value)
+    {
+        _isModifiedFlag = value;
+        if (ProjectFileName.Length > 0)
+            Detach(() => _mainPresenter.Send(new Application.Messages.MainPresenter.UpdateTitle(Path.GetFileNameWithoutExtension(ProjectFileName), value)));
+    }
 
     private async Task Handle(ResetTree message)
     {
@@ -174,18 +186,18 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
     private Task Handle(ShowConfirmationView message) =>
         Detach(async () =>
         {
-            var result = await OnUi(() => ProjectTreeDialogs.Confirm(message.Message, message.NotAskMoreState));
+            var result = await Dialogs.ShowConfirmation(message.Message, message.NotAskMoreState);
             await message.OnClosed(result);
         });
 
     private Task Handle(ShowConfiguratorDeviceSelectionView message) =>
         Detach(async () =>
         {
-            var selected = await OnUi(() => ProjectTreeDialogs.SelectConfiguratorDevice(
-                _components.Values
-                    .Where(item => item.Kind == ProjectTreeItem.ConfiguratorDeviceKind && !item.IsPending)
-                    .Select(item => (item.UniqueId, item.Name))
-                    .ToList()));
+            var devices = await OnUi(() => _components.Values
+                .Where(item => item.Kind == ProjectTreeItem.ConfiguratorDeviceKind && !item.IsPending)
+                .Select(item => (item.UniqueId, item.Name))
+                .ToList());
+            var selected = await Dialogs.Show(() => new ProjectTreeConfiguratorDeviceSelectionDialog(devices));
             await message.OnClosed(selected is { } uid ? uid : Prelude.None);
         });
 
@@ -196,18 +208,18 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
     private Task Handle(ShowSelectProgramView message) =>
         Detach(async () =>
         {
-            var selected = await OnUi(() =>
+            var programs = await OnUi(() =>
             {
                 var task = _components.Values.FirstOrDefault(item =>
                     item.Kind == ProjectTreeItem.TaskKind && string.Equals(item.Name, message.TaskName, StringComparison.OrdinalIgnoreCase));
-                var programs = _components.Values
+                return _components.Values
                     .Where(item => item.Kind == ProjectTreeItem.ProgramKind && !item.IsPending)
                     .Select(item => item.Name)
                     .Where(name => task is null || !task.ProgramLinks.Contains(name, StringComparer.OrdinalIgnoreCase))
                     .Order(StringComparer.OrdinalIgnoreCase)
                     .ToList();
-                return ProjectTreeDialogs.SelectPrograms(message.TaskName, programs);
             });
+            var selected = await Dialogs.Show(() => new ProjectTreeSelectProgramsDialog(message.TaskName, programs));
             await message.OnSuccess(selected.ToFList());
         });
 
@@ -275,6 +287,9 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
 
         return Dispatcher.UIThread.InvokeAsync(action).GetTask();
     }
+
+    private static Task<T> OnUi<T>(Func<T> function) =>
+        Dispatcher.UIThread.CheckAccess() ? Task.FromResult(function()) : Dispatcher.UIThread.InvokeAsync(function).GetTask();
 
     private static Task<T> OnUi<T>(Func<Task<T>> function) =>
         Dispatcher.UIThread.CheckAccess() ? function() : Dispatcher.UIThread.InvokeAsync(function);

@@ -3,41 +3,39 @@
  * (ShowConfiguratorDeviceSelectionView): the project's configurator devices by name; OK (or a
  * double-click) hands back the chosen one's id, Cancel (or closing the window) none.
  */
+using Avalonia;
 using Avalonia.Controls;
 using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
 
-namespace JalmenexGaltenix.Infrastructure.Views.Dialogs;
+namespace JalmenexGaltenix.Views;
 
-public sealed class ProjectTreeConfiguratorDeviceSelectionDialog : Window
+public sealed class ProjectTreeConfiguratorDeviceSelectionDialog : DialogWindow<Guid?>
 {
-    private readonly IReadOnlyList<(Guid UniqueId, string Name)> _devices;
-    private readonly ListBox _list;
-
     public ProjectTreeConfiguratorDeviceSelectionDialog(IReadOnlyList<(Guid UniqueId, string Name)> devices)
+        : base(ProjectTreeTexts.SelectConfiguratorDeviceTitle, null)
     {
-        ProjectTreeDialogs.Prepare(this, ProjectTreeTexts.SelectConfiguratorDeviceTitle);
-        _devices = devices;
-
-        _list = new ListBox { ItemsSource = devices.Select(device => device.Name).ToList(), SelectionMode = SelectionMode.Single, MaxHeight = 360 };
-        var ok = ProjectTreeDialogs.Button(ProjectTreeTexts.Ok, Accept, isDefault: true);
+        var list = new ListBox
+        {
+            ItemsSource = devices.Select(device => device.Name).ToList(),
+            SelectionMode = SelectionMode.Single,
+            MaxHeight = 360,
+            Margin = new Thickness(0, 8, 0, 0)
+        };
+        var ok = DialogButton(ProjectTreeTexts.Ok, Accept, isDefault: true);
         ok.IsEnabled = false;
-        _list.SelectionChanged += (_, _) => ok.IsEnabled = _list.SelectedIndex >= 0;
-        _list.DoubleTapped += (_, _) => Accept();
+        list.SelectionChanged += (_, _) => ok.IsEnabled = list.SelectedIndex >= 0;
+        list.DoubleTapped += (_, _) => Accept();
 
-        Content = ProjectTreeDialogs.Body(
-            ProjectTreeDialogs.Text(devices.Count == 0 ? ProjectTreeTexts.NoConfiguratorDevices : ProjectTreeTexts.SelectConfiguratorDeviceHint),
-            _list,
-            ProjectTreeDialogs.ButtonRow(ok, ProjectTreeDialogs.Button(ProjectTreeTexts.Cancel, Close, isCancel: true)));
-    }
+        var body = new StackPanel { Margin = new Thickness(16) };
+        body.Children.Add(Text(devices.Count == 0 ? ProjectTreeTexts.NoConfiguratorDevices : ProjectTreeTexts.SelectConfiguratorDeviceHint));
+        body.Children.Add(list);
+        body.Children.Add(ButtonRow(ok, DialogButton(ProjectTreeTexts.Cancel, () => CloseWith(null), isCancel: true)));
+        Content = body;
 
-    public Guid? Result { get; private set; }
-
-    private void Accept()
-    {
-        if (_list.SelectedIndex < 0)
-            return;
-
-        Result = _devices[_list.SelectedIndex].UniqueId;
-        Close();
+        void Accept()
+        {
+            if (list.SelectedIndex >= 0)
+                CloseWith(devices[list.SelectedIndex].UniqueId);
+        }
     }
 }

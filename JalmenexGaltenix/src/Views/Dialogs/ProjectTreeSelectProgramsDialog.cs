@@ -3,39 +3,31 @@
  * be linked to the task, each with a box to tick; OK hands back the ticked names in list order,
  * Cancel (or closing the window) none.
  */
+using Avalonia;
 using Avalonia.Controls;
 using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
 
-namespace JalmenexGaltenix.Infrastructure.Views.Dialogs;
+namespace JalmenexGaltenix.Views;
 
-public sealed class ProjectTreeSelectProgramsDialog : Window
+public sealed class ProjectTreeSelectProgramsDialog : DialogWindow<IReadOnlyList<string>>
 {
-    private readonly List<CheckBox> _programs;
-
     public ProjectTreeSelectProgramsDialog(string taskName, IReadOnlyList<string> programs)
+        : base(string.Format(ProjectTreeTexts.SelectProgramsTitle, taskName), [])
     {
-        ProjectTreeDialogs.Prepare(this, string.Format(ProjectTreeTexts.SelectProgramsTitle, taskName));
+        var boxes = programs.Select(program => new CheckBox { Content = program }).ToList();
+        var list = new StackPanel { Spacing = 4, Margin = new Thickness(0, 8, 0, 0) };
+        list.Children.AddRange(boxes);
 
-        _programs = programs.Select(program => new CheckBox { Content = program, Tag = program }).ToList();
-        var list = new StackPanel { Spacing = 4 };
-        list.Children.AddRange(_programs);
-
-        var ok = ProjectTreeDialogs.Button(ProjectTreeTexts.Ok, Accept, isDefault: true);
+        var ok = DialogButton(ProjectTreeTexts.Ok,
+            () => CloseWith(boxes.Where(box => box.IsChecked == true).Select(box => (string)box.Content!).ToList()), isDefault: true);
         ok.IsEnabled = false;
-        foreach (var program in _programs)
-            program.IsCheckedChanged += (_, _) => ok.IsEnabled = _programs.Any(box => box.IsChecked == true);
+        foreach (var box in boxes)
+            box.IsCheckedChanged += (_, _) => ok.IsEnabled = boxes.Any(candidate => candidate.IsChecked == true);
 
-        Content = ProjectTreeDialogs.Body(
-            ProjectTreeDialogs.Text(programs.Count == 0 ? ProjectTreeTexts.NoProgramsToLink : ProjectTreeTexts.SelectProgramsHint),
-            new ScrollViewer { Content = list, MaxHeight = 360 },
-            ProjectTreeDialogs.ButtonRow(ok, ProjectTreeDialogs.Button(ProjectTreeTexts.Cancel, Close, isCancel: true)));
-    }
-
-    public IReadOnlyList<string> Result { get; private set; } = [];
-
-    private void Accept()
-    {
-        Result = _programs.Where(box => box.IsChecked == true).Select(box => (string)box.Tag!).ToList();
-        Close();
+        var body = new StackPanel { Margin = new Thickness(16) };
+        body.Children.Add(Text(programs.Count == 0 ? ProjectTreeTexts.NoProgramsToLink : ProjectTreeTexts.SelectProgramsHint));
+        body.Children.Add(new ScrollViewer { Content = list, MaxHeight = 360 });
+        body.Children.Add(ButtonRow(ok, DialogButton(ProjectTreeTexts.Cancel, () => CloseWith([]), isCancel: true)));
+        Content = body;
     }
 }
