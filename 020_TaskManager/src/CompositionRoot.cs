@@ -24,7 +24,7 @@ public class CompositionRoot : PluginCompositionRoot
     private readonly TaskManagerDocumentFactory _taskManagerDocumentFactory;
 
     public CompositionRoot(IAgent<System.Exception> errorHandler, IAgent<LogMessage> logAgent,
-        IEventHandler eventHandler)
+        IEventHandler eventHandler, MessageBus.IMessageBus messageBus)
     {
         var kernel = new StandardKernel(new InjectModule());
         // The host's agents are bound here, after the module loads but before any Get, because the
@@ -33,6 +33,7 @@ public class CompositionRoot : PluginCompositionRoot
         kernel.Bind<IAgent<LogMessage>>().ToConstant(logAgent).InSingletonScope();
         kernel.Bind<IAgent<System.Exception>>().ToConstant(errorHandler).InSingletonScope();
         kernel.Bind<IEventHandler>().ToConstant(eventHandler).InSingletonScope();
+        kernel.Bind<MessageBus.IMessageBus>().ToConstant(messageBus).InSingletonScope();
         _taskMessageAdapter = kernel.Get<TaskMessageAdapter>();
         _taskManagerMessageAdapter = kernel.Get<TaskManagerMessageAdapter>();
         _taskDocumentFactory = kernel.Get<TaskDocumentFactory>();

@@ -28,6 +28,7 @@ namespace LanguageServerProxy;
 /// Keeps no record of the Guid-keyed documents it opens, so a caller must hold on to the Guid
 /// returned by RegisterControl to change, query or close that control later.
 /// </summary>
+[MicroKernel.CoreService]
 internal sealed class LanguageServerGateway : ILanguageServerGateway
 {
     /// <summary>

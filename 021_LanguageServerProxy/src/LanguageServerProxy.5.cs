@@ -138,7 +138,11 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
             _ => throw new NotSupportedException()
         };
 
-    private static string CreateUriPath(string fileName) => $"file:///{fileName}";
+    /// <summary>
+    /// A rooted path becomes its escaped file URI ("/tmp/a b.st" gives file:///tmp/a%20b.st, C:\a.st
+    /// gives file:///C:/a.st), which CreateFilePath turns back into the same path.
+    /// </summary>
+    private static string CreateUriPath(string fileName) => Path.IsPathFullyQualified(fileName) ? new Uri(fileName).AbsoluteUri : $"file:///{fileName}";
 
     /// <summary>
     /// For example, ComponentId 7, ComponentName Pump and ChannelId 3 give

@@ -1,11 +1,12 @@
 /*
  * The extensions bridge's side of the bus. When a project is created or opened (ProjectTree's
  * ProjectCreatedEvent, or the first ComponentOpenedEvent since the last reset) it sends the
- * library manager its InitCommand once; ResetExtensionsCommand sends it ResetCommand and replies
- * when the library manager has answered. Without a library manager on the bus, init is skipped and
- * the reset is answered at once.
+ * library manager its InitCommand once; ResetExtensionsCommand sends it ResetCommand, and the
+ * configuration editor its ResetCommand, and replies when both have answered. An extension not on
+ * the bus is skipped (the reset is answered at once when neither is).
  */
 using AgentModel.Contract;
+using ConfiguratorMessages = ConfigurationEditor.Messages;
 using ExtensionsBridge.Messages.CommandResults;
 using ExtensionsBridge.Messages.Commands;
 using LibraryManager.Messages.CommandResults;
@@ -22,6 +23,7 @@ internal sealed class MessageAdapter : MessageEndPoint
     private readonly IAgent<Exception> _errorHandler;
     private readonly IAgent<LogMessage> _logAgent;
     private readonly bool _hasLibraryManager;
+    private readonly bool _hasConfigurationEditor;
 
     /// <summary>
     /// 1 once the library manager was told about the current project, 0 after a reset.
@@ -36,6 +38,7 @@ internal sealed class MessageAdapter : MessageEndPoint
         _errorHandler = errorHandler;
         _logAgent = logAgent;
         _hasLibraryManager = extensionEndPoints.Contains(ExtensionEndPoints.EndPointName(typeof(InitCommand)));
+        _hasConfigurationEditor = extensionEndPoints.Contains(ExtensionEndPoints.EndPointName(typeof(ConfiguratorMessages.Commands.ResetCommand)));
 
         RegisterCommandHandler<ResetExtensionsCommand>(Handle);
         RegisterEventHandler<ProjectCreatedEvent>(_ => InitOnce());
@@ -48,7 +51,13 @@ internal sealed class MessageAdapter : MessageEndPoint
     {
         Interlocked.Exchange(ref _initialized, 0);
 
-        if (!_hasLibraryManager)
+        // The reply goes out when the last of the extensions to reset has answered.
+        var pending = (_hasLibraryManager ? 1 : 0) + (_hasConfigurationEditor ? 1 : 0);
+        Task Answered() => Interlocked.Decrement(ref pending) == 0
+            ? command.Header.ResultChannel.Send(new ResetExtensionsResult(false))
+            : Task.CompletedTask;
+
+        if (pending == 0)
         {
             await command.Header.ResultChannel.Send(new ResetExtensionsResult(false));
             return;
@@ -56,9 +65,12 @@ internal sealed class MessageAdapter : MessageEndPoint
 
         try
         {
-            await _messageBus.Send(new ResetCommand(_returnAddress.CreateHeader(
-                _returnAddress.CreateSingleMessageChannel<ResetResult>(_ =>
-                    command.Header.ResultChannel.Send(new ResetExtensionsResult(false))))));
+            if (_hasConfigurationEditor)
+                await _messageBus.Send(new ConfiguratorMessages.Commands.ResetCommand(_returnAddress.CreateHeader(
+                    _returnAddress.CreateSingleMessageChannel<ConfiguratorMessages.CommandResults.ResetResult>(_ => Answered()))));
+            if (_hasLibraryManager)
+                await _messageBus.Send(new ResetCommand(_returnAddress.CreateHeader(
+                    _returnAddress.CreateSingleMessageChannel<ResetResult>(_ => Answered()))));
         }
         catch (Exception exception)
         {

@@ -11,8 +11,10 @@
  *
  * Usage: PlcStandIn [port] [--dir folder] [--user name --password pw] [--single-session]
  *                   [--model m] [--version v] [--modification m] [--target-id id] [--target-version v]
+ *                   [--session-timeout seconds]
  * Port defaults to 8090, the folder to <temp>/PlcStandIn. Without --user/--password any
- * non-empty credentials are accepted. Error codes: 7 wrong state, 10 wrong credentials,
+ * non-empty credentials are accepted. A session no call has used for the session timeout (60 s by
+ * default) ends. Error codes: 7 wrong state, 10 wrong credentials,
  * 11 another session is open (only with --single-session), 12 unknown session, -32601 unknown method.
  */
 using System.Net;
@@ -26,7 +28,7 @@ internal static class Program
 {
     private const int ChunkSize = 4096;
     private const int MaxFileSize = 64 * 1024 * 1024;
-    private const int SessionTimeoutSeconds = 60;
+    private static int SessionTimeoutSeconds = 60;
     private const int WrongState = 7, WrongCredentials = 10, SessionBusy = 11, WrongSession = 12, UnknownMethod = -32601;
 
     private static readonly Dictionary<string, string> Options = new();
@@ -67,6 +69,7 @@ internal static class Program
             else if (int.TryParse(args[i], out var p)) port = p;
         }
 
+        if (Options.TryGetValue("session-timeout", out var timeout)) SessionTimeoutSeconds = int.Parse(timeout);
         var folder = Path.GetFullPath(Options.GetValueOrDefault("dir") ?? Path.Combine(Path.GetTempPath(), "PlcStandIn"));
         _filesFolder = Directory.CreateDirectory(Path.Combine(folder, "files")).FullName;
         _stateFile = Path.Combine(folder, "state.json");

@@ -2,8 +2,8 @@
  * Fills a new editor tab with a component and remembers which tab shows which component. The work
  * runs off the UI thread: a component the plug-in has not loaded yet is looked up in ProjectTree
  * (its name, target component and project file) and loaded from its file or, without one, made
- * from the target; then the tab gets the component, its parameters and variables. A failure goes
- * to the error agent and is shown in the tab.
+ * from the target (Load, which the tag import uses too); then the tab gets the component, its
+ * parameters and variables. A failure goes to the error agent and is shown in the tab.
  */
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -26,6 +26,11 @@ public interface IShowParametersInEditorService
     /// The tab that shows the component, null when none does.
     /// </summary>
     EditorPresenter? EditorOf(Guid componentUId);
+
+    /// <summary>
+    /// The component, loaded first when the plug-in has not loaded it yet.
+    /// </summary>
+    Task<Component> Load(Guid componentUId);
 
     void ForgetEditors();
 }
@@ -52,21 +57,26 @@ internal sealed class ShowParametersInEditorService(
 
     public void ForgetEditors() => _editors.Clear();
 
+    public async Task<Component> Load(Guid componentUId)
+    {
+        var component = await components.Ask<Option<Component>>(new GetComponent(componentUId));
+        if (!component.IsSome)
+        {
+            var info = await projectTree.Find(componentUId);
+            await (File.Exists(info.FileName)
+                ? initializeComponentFromFile.Handle(new InitializeComponentFromFile(info))
+                : addNewComponent.Handle(new AddNewComponent(info)));
+            component = await components.Ask<Option<Component>>(new GetComponent(componentUId));
+        }
+
+        return component.Unwrap();
+    }
+
     private async Task Show(ShowParametersInEditor c)
     {
         try
         {
-            var component = await components.Ask<Option<Component>>(new GetComponent(c.ComponentUId));
-            if (!component.IsSome)
-            {
-                var info = await projectTree.Find(c.ComponentUId);
-                await (File.Exists(info.FileName)
-                    ? initializeComponentFromFile.Handle(new InitializeComponentFromFile(info))
-                    : addNewComponent.Handle(new AddNewComponent(info)));
-                component = await components.Ask<Option<Component>>(new GetComponent(c.ComponentUId));
-            }
-
-            await c.Presenter.Show(component.Unwrap(),
+            await c.Presenter.Show(await Load(c.ComponentUId),
                 await parameters.Ask<ImmutableArray<Parameter>>(new GetParameters(c.ComponentUId)),
                 await variables.Ask<ImmutableArray<Variable>>(new GetVariables(c.ComponentUId)));
         }

@@ -6,8 +6,10 @@
  * and offers the device jobs: read all or selected parameters, prepare values (checked by the
  * validation service), write the prepared values, reboot, poll, cancel, connect and disconnect;
  * save writes the component file, revert reloads it. Events of the device service come from other
- * threads: the view marshals Changed to the UI thread.
+ * threads: the view marshals Changed to the UI thread, and the tab's title and modified mark are
+ * set on the UI thread.
  */
+using Avalonia.Threading;
 using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Application.Domain;
 using ConfigurationEditor.Application.Helpers;
@@ -89,7 +91,8 @@ internal sealed class ParameterTreePresenter : TabDocument
                 return;
             }
 
-            Title = device.InstanceName is { Length: > 0 } name ? name : device.GetFactoryName();
+            var title = device.InstanceName is { Length: > 0 } name ? name : device.GetFactoryName();
+            OnUiThread(() => Title = title);
             ConnectionState = DescribeOnlineStatus(_controller.GetDeviceService(ComponentUId)?.OnlineStatus);
             _hadPreparedValues = HasPreparedValues;
             SetStatus(device.IncompleteData
@@ -221,7 +224,7 @@ internal sealed class ParameterTreePresenter : TabDocument
     {
         if (_controller.Save(ComponentUId))
         {
-            IsModified = false;
+            OnUiThread(() => IsModified = false);
             SetStatus("Saved.");
         }
 
@@ -236,7 +239,7 @@ internal sealed class ParameterTreePresenter : TabDocument
         try
         {
             _controller.Rollback(ComponentUId);
-            IsModified = false;
+            OnUiThread(() => IsModified = false);
             await PreparedValuesChanged();
             SetStatus("Reloaded from the file.");
             TreeChanged?.Invoke();
@@ -255,7 +258,7 @@ internal sealed class ParameterTreePresenter : TabDocument
 
     private async Task PreparedValuesChanged()
     {
-        IsModified = true;
+        OnUiThread(() => IsModified = true);
         var hasPrepared = HasPreparedValues;
         if (hasPrepared != _hadPreparedValues)
         {
@@ -333,6 +336,17 @@ internal sealed class ParameterTreePresenter : TabDocument
         Changed?.Invoke();
     }
 
+    /// <summary>
+    /// The tab's own dock properties (title, modified mark) belong to the UI thread.
+    /// </summary>
+    private static void OnUiThread(Action action)
+    {
+        if (Dispatcher.UIThread.CheckAccess())
+            action();
+        else
+            Dispatcher.UIThread.Post(action);
+    }
+
     private void SetStatus(string status)
     {
         Status = status;
@@ -345,7 +359,6 @@ internal sealed class ParameterTreePresenter : TabDocument
         DeviceOnlineStatus.OffLine => "offline",
         DeviceOnlineStatus.Error => "connection error",
         DeviceOnlineStatus.Pause => "paused",
-        null => "not connected",
-        _ => "connecting"
+        _ => "not connected"
     };
 }

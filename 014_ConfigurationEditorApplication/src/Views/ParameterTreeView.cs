@@ -53,7 +53,14 @@ internal sealed class ParameterTreeView : UserControl
                 await _presenter.TogglePolling();
         };
 
-        _tree.SelectionChanged += (_, _) => ShowSelected();
+        _tree.SelectionChanged += (_, _) =>
+        {
+            _error.Text = string.Empty;
+            _value.Text = Selected() is { } parameter
+                ? ParameterValues.PreparedText(parameter) is { Length: > 0 } prepared ? prepared : ParameterValues.DeviceText(parameter)
+                : string.Empty;
+            ShowSelected();
+        };
         _prepare.Click += async (_, _) => await PrepareText();
         _value.KeyDown += async (_, e) =>
         {

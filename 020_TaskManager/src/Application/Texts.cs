@@ -21,6 +21,7 @@ public static class Texts
     public const string InvalidProgramLinkMessage = "The task {0} runs the program {1}, which the project does not have.";
     public const string NoTaskFile = "The task {0} has no file to be saved in: no project is open.";
     public const string NoProjectOpen = "No project is open.";
+    public const string NothingSaved = "The task was never saved: there is no saved state to go back to.";
     public const string Loading = "Loading…";
     public const string Saved = "Saved.";
     public const string RolledBack = "The last saved state is back.";

@@ -5,7 +5,8 @@
  * dock) and the progress window of a long operation (show/close by operation id). Events it shows:
  * the device's polling and connection state (status bar and project tree), online mode and the
  * debugger (debug actions, task marks), language-server failures (a message), and the project and
- * component events the project tree follows. Dialogs are shown without holding up the sender.
+ * component events the project tree follows (with the configuration editor's device add request).
+ * Dialogs are shown without holding up the sender.
  */
 using System.Collections.Concurrent;
 using AgentModel.Contract;
@@ -96,6 +97,8 @@ public sealed class MessageAdapter : MessageEndPoint
         RegisterEventHandler<TreeEvents.ComponentNameChangedEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.ProgramLinkedToTaskEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.ProgramUnlinkedFromTaskEvent>(e => _projectTree.Send(e));
+        // A device added from the configuration editor's adding tab becomes a component of the tree.
+        RegisterEventHandler<ConfigurationEditor.Messages.Events.AddDeviceRequestCreatedEvent>(e => _projectTree.Send(e));
     }
 
     public override Task UnhandledError(Exception exception) => _errorHandler.Send(exception);

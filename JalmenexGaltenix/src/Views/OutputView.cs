@@ -16,15 +16,15 @@ public sealed class OutputView : UserControl
         {
             IsReadOnly = true,
             AcceptsReturn = true,
-            TextWrapping = TextWrapping.NoWrap,
+            TextWrapping = TextWrapping.Wrap,
             FontFamily = new FontFamily("monospace"),
             [!TextBox.TextProperty] = new Binding(nameof(OutputPresenter.Text))
         };
         text.PropertyChanged += (_, e) =>
         {
-            // The caret goes to the start of the last line: the view scrolls down, not sideways.
+            // The caret goes to the end: the view scrolls down to the last (wrapped) line.
             if (e.Property == TextBox.TextProperty)
-                text.CaretIndex = (text.Text?.LastIndexOf('\n') ?? -1) + 1;
+                text.CaretIndex = text.Text?.Length ?? 0;
         };
         Content = text;
     }

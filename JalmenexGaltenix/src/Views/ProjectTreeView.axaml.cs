@@ -39,7 +39,8 @@ public partial class ProjectTreeView : UserControl
 
         _tree.AddHandler(KeyDownEvent, OnKeyDown, RoutingStrategies.Tunnel);
         _tree.AddHandler(LostFocusEvent, OnLostFocus, RoutingStrategies.Bubble);
-        _tree.AddHandler(DoubleTappedEvent, OnDoubleTapped, RoutingStrategies.Bubble);
+        // handledEventsToo: an item with children handles the double-tap itself (expands or collapses).
+        _tree.AddHandler(DoubleTappedEvent, OnDoubleTapped, RoutingStrategies.Bubble, handledEventsToo: true);
         _tree.AddHandler(ContextRequestedEvent, OnContextRequested, RoutingStrategies.Bubble);
         _tree.AddHandler(PointerPressedEvent, OnPointerPressed, RoutingStrategies.Tunnel);
         _tree.AddHandler(PointerMovedEvent, OnPointerMoved, RoutingStrategies.Tunnel);

@@ -1,7 +1,9 @@
 /*
  * Asks the plug-in named by PluginUrn (the editor of the slave device) to import the tags of a
  * configurator device into the slave device; the configurator device's files are where its tag
- * map is kept. The reply is an ImportTagsResult sent to the channel. Sent by ProjectTree.
+ * map is kept, and TagMap is that map as the configuration editor gives it (JSON,
+ * {"Parameters":[{"Type","Name","AccessRights","Optional","ModbusDesc":{"Addr","SizeBytes"}}]}).
+ * The reply is an ImportTagsResult sent to the channel. Sent by ProjectTree.
  */
 using System.Collections.Immutable;
 using MessageBus;
@@ -21,4 +23,6 @@ public class ImportTagsCommand(IMessageChannel<ImportTagsResult> channel)
     public Guid ConfiguratorDeviceComponentUId { get; init; }
 
     public ImmutableArray<string> ConfiguratorDeviceFileNames { get; init; } = ImmutableArray<string>.Empty;
+
+    public string TagMap { get; init; } = string.Empty;
 }

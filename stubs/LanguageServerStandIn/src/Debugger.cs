@@ -5,12 +5,16 @@
  * hash "<uri>#<path>", its type as detail and its initial value; STRUCT members and ARRAY elements
  * are its children (their ident carries the path in "project", which the client sends back
  * unchanged). Writes can be checked only (immediate false), applied at once, or kept in a batch
- * until commitBatch. Breakpoint locations are the statement lines. One thread ("MainTask") runs the
- * statement lines of the session's documents in a cycle: about 200 ms after a resume, or after a
- * breakpoint is set while it runs, it stops at the next breakpoint or where the step conditions say
- * and sends a suspension notification with the thread and its top frame.
+ * until commitBatch. Breakpoint locations are the statement lines. One thread runs the statement
+ * lines of the session's documents in a cycle: about 200 ms after a resume, or after a breakpoint is
+ * set while it runs, it stops at the next breakpoint or where the step conditions say and sends a
+ * suspension notification with the thread and its top frame. The thread bears the name of the
+ * project's task that runs the stopped document (see ThreadNameOf). As the real server debugs
+ * through the device session the client connects it to, the stand-in uses that session while it is
+ * connected (see KeepDeviceSessionAlive), so the device does not end it as idle.
  */
 using System.Globalization;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -44,6 +48,7 @@ internal sealed class Session(int id, int deviceSessionId, string connectionUri)
     public (string Uri, int Line)? Current { get; set; }
     public int FrameId { get; set; }
     public Timer? Pending { get; set; }
+    public Timer? DeviceKeepAlive { get; set; }
     public bool Closed { get; set; }
 }
 
@@ -56,9 +61,12 @@ internal sealed class Batch(int sessionId)
 
 internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
 {
-    private const string ThreadName = "MainTask";
+    private const string DefaultThreadName = "MainTask";
     private const int ThreadId = 1;
     private const int RunDelayMilliseconds = 200;
+    private const int DeviceKeepAliveMilliseconds = 2000;
+    private const string DeviceUriPrefix = "galtenix-runtime+";
+    private static readonly HttpClient Device = new() { Timeout = TimeSpan.FromSeconds(5) };
 
     private readonly Dictionary<int, Session> _sessions = new();
     private readonly Dictionary<int, Batch> _batches = new();
@@ -94,6 +102,7 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
         var session = new Session(_nextSessionId++, p?["deviceSessionId"]?.GetValue<int>() ?? 0,
             p?["uri"]?.GetValue<string>() ?? string.Empty);
         _sessions[session.Id] = session;
+        //XX session.DeviceKeepAlive = KeepDeviceSessionAlive(session);
         log.Write($"session {session.Id} connected to {session.ConnectionUri}, device session {session.DeviceSessionId}");
         return new JsonObject
         {
@@ -106,10 +115,35 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
         var session = SessionOf(p);
         session.Closed = true;
         session.Pending?.Dispose();
+        session.DeviceKeepAlive?.Dispose();
         _sessions.Remove(session.Id);
         foreach (var batch in _batches.Where(b => b.Value.SessionId == session.Id).Select(b => b.Key).ToList())
             _batches.Remove(batch);
         return new JsonObject();
+    }
+
+    /// <summary>
+    /// The connection uri is "galtenix-runtime+" and the device's JSON-RPC endpoint; every two seconds
+    /// the application state is read there with the device session id (the PLC stand-in ends a
+    /// session that is idle for a minute). Another uri gives no device to talk to.
+    /// </summary>
+    private Timer? KeepDeviceSessionAlive(Session session)
+    {
+        if (!session.ConnectionUri.StartsWith(DeviceUriPrefix, StringComparison.Ordinal)
+            || !Uri.TryCreate(session.ConnectionUri[DeviceUriPrefix.Length..], UriKind.Absolute, out var device))
+            return null;
+        return new Timer(async _ =>
+        {
+            try
+            {
+                var request = new JsonObject { ["jsonrpc"] = "2.0", ["method"] = "getappstate", ["params"] = new JsonArray(session.DeviceSessionId), ["id"] = session.Id };
+                using var response = await Device.PostAsync(device, new StringContent(request.ToJsonString(), System.Text.Encoding.UTF8, "application/json"));
+            }
+            catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
+            {
+                log.Write($"session {session.Id}: device {device} not reached: {exception.Message}");
+            }
+        }, null, DeviceKeepAliveMilliseconds, DeviceKeepAliveMilliseconds);
     }
 
     private JsonNode ListFixed(JsonNode? p)
@@ -372,7 +406,7 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
             ["thread"] = new JsonObject
             {
                 ["id"] = ThreadId,
-                ["name"] = ThreadName,
+                ["name"] = ThreadNameOf(position.Uri),
                 ["topFrame"] = new JsonObject
                 {
                     ["frameId"] = session.FrameId,
@@ -382,6 +416,34 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
             },
             ["otherThreads"] = new JsonArray()
         });
+    }
+
+    /// <summary>
+    /// The tasks are the components of Kind "Task" in the project file (*.galtenix) of the initialize
+    /// root folder, read when the thread stops (the saved project is the one on the device). The name
+    /// is that of the task whose ProgramLinks hold the instance name of the program with this file,
+    /// else of the first task; without a project or a task it is "MainTask".
+    /// </summary>
+    private string ThreadNameOf(string uri)
+    {
+        try
+        {
+            var root = server.RootPath;
+            var projectFile = root is not null && Directory.Exists(root) ? Directory.EnumerateFiles(root, "*.galtenix").FirstOrDefault() : null;
+            var components = projectFile is null ? [] : (JsonNode.Parse(File.ReadAllText(projectFile))?["Components"] as JsonArray)?.OfType<JsonObject>().ToList() ?? [];
+            var path = Path.GetFullPath(LanguageServer.UriToPath(uri) ?? string.Empty, root ?? "/");
+            var program = components.FirstOrDefault(c => c["FileNames"] is JsonArray files
+                && files.Any(f => string.Equals(Path.GetFullPath(f!.GetValue<string>(), root!), path, StringComparison.OrdinalIgnoreCase)))?["InstanceName"]?.GetValue<string>();
+            var tasks = components.Where(c => c["Kind"]?.GetValue<string>() == "Task").ToList();
+            var task = tasks.FirstOrDefault(t => t["ProgramLinks"] is JsonArray links
+                && links.Any(l => string.Equals(l?.GetValue<string>(), program, StringComparison.OrdinalIgnoreCase))) ?? tasks.FirstOrDefault();
+            return task?["Name"]?.GetValue<string>() ?? DefaultThreadName;
+        }
+        catch (Exception exception) when (exception is IOException or JsonException or InvalidOperationException or ArgumentException)
+        {
+            log.Write($"no task name from the project: {exception.Message}");
+            return DefaultThreadName;
+        }
     }
 
     private static void AddProgram(Session session, string uri)

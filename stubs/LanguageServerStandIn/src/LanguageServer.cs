@@ -51,6 +51,9 @@ internal sealed class LanguageServer
 
     public IReadOnlyDictionary<string, Document> Documents => _documents;
 
+    /// <summary>The folder of the initialize request's rootUri: the project's folder.</summary>
+    public string? RootPath { get; private set; }
+
     /// <summary>
     /// Handles one incoming message; returns the exit code once "exit" arrives, else null.
     /// Responses from the client (no method) are ignored.
@@ -183,6 +186,7 @@ internal sealed class LanguageServer
         var offered = p?["capabilities"]?["textDocument"]?["semanticTokens"]?["tokenTypes"]?.AsArray()
             .Select(n => n?.GetValue<string>()).OfType<string>().ToArray();
         _tokenTypes = offered is { Length: > 0 } ? offered : DefaultTokenTypes;
+        RootPath = UriToPath(p?["rootUri"]?.GetValue<string>() ?? string.Empty);
         _log.Write($"initialize from {p?["clientInfo"]?["name"]} pid {p?["processId"]}, root {p?["rootUri"]}");
 
         return new JsonObject

@@ -50,7 +50,8 @@ internal sealed class MessageAdapter : MessageEndPoint
             {
                 SlaveDeviceComponentUId = c.SlaveDeviceComponentUId,
                 ConfiguratorDeviceComponentUId = c.ConfiguratorDeviceComponentUId,
-                ConfiguratorDeviceFileNames = c.ConfiguratorDeviceFileNames
+                ConfiguratorDeviceFileNames = c.ConfiguratorDeviceFileNames,
+                TagMap = c.TagMap
             }));
             return ImportTagsResult.AsSuccessfully();
         }, ImportTagsResult.AsFailure));

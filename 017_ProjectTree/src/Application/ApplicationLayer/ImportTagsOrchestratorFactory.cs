@@ -1,14 +1,18 @@
 /*
  * The job of ImportTagsCommand: the slave device and the configurator device must be components of
- * the project (the latter of kind ConfiguratorDevice); the plug-in named by the command's URN then
- * imports the configurator device's tags into the slave device (PluginsBridge ImportTagsCommand,
- * with the configurator device's files) and its answer is the outcome. Replies ImportTagsResult.
+ * the project (the latter of kind ConfiguratorDevice); the configuration editor gives the
+ * configurator device's tag map (GetTagMapQuery, with the device's files; its failure fails the
+ * job); the plug-in named by the command's URN then imports the tags into the slave device
+ * (PluginsBridge ImportTagsCommand, with the configurator device's files and the tag map) and its
+ * answer is the outcome. Replies ImportTagsResult.
  */
 using AgentModel;
 using FunctionalProgramming;
 using AgentModel.Contract;
 using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
+using ConfigurationEditor.Messages.Query;
+using ConfigurationEditor.Messages.Responses;
 using MessageBus;
 using ProjectTree.Application.Domain;
 using ProjectTree.Application.Domain.Project;
@@ -41,8 +45,10 @@ internal sealed class ImportTagsOrchestrator : ProjectOrchestrator
 {
     private readonly IReturnAddress _returnAddress;
     private readonly ImportTagsCommand _command;
+    private readonly CompletionHeader _header;
     private OpenProject? _project;
     private ComponentSnapshot? _configuratorDevice;
+    private string _tagMap = string.Empty;
 
     public ImportTagsOrchestrator(
         IAgent<Exception> errorHandler,
@@ -55,8 +61,10 @@ internal sealed class ImportTagsOrchestrator : ProjectOrchestrator
     {
         _returnAddress = returnAddress;
         _command = command;
+        _header = header;
 
         AddReadOnlyStep(nameof(FindDevices), FindDevices);
+        AddReadOnlyStep(nameof(GetTagMap), GetTagMap);
         AddReadOnlyStep(nameof(ImportTags), ImportTags);
     }
 
@@ -87,15 +95,34 @@ internal sealed class ImportTagsOrchestrator : ProjectOrchestrator
         await RejectSaga(reason);
     }
 
-    private Task ImportTags() =>
-        Bus.Send(new PluginsImportTagsCommand(
+    private Task GetTagMap() =>
+        Bus.Send(new GetTagMapQuery(_returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<TagMapResponse>(response =>
+        {
+            _tagMap = response.TagMap;
+            return response.IsFailure ? SagaFailure() : ContinueSaga();
+        })))
+        {
+            ComponentUId = _configuratorDevice!.UniqueId,
+            FileNames = [.. _configuratorDevice.FileNames.Select(_project!.FullPath)]
+        });
+
+    /// <summary>
+    /// The project is not read any more, so the jobs and queries after this one go on at once: the
+    /// plug-in may ask for the project tree (LoadProjectTreeQuery) while it imports.
+    /// </summary>
+    private Task ImportTags()
+    {
+        _header.Complete();
+        return Bus.Send(new PluginsImportTagsCommand(
             _returnAddress.CreateSingleMessageChannel<PluginsImportTagsResult>(result => result.Handle(ContinueSaga, () => SagaFailure())))
         {
             PluginUrn = _command.PluginUrn,
             SlaveDeviceComponentUId = _command.SlaveDeviceComponentUId,
             ConfiguratorDeviceComponentUId = _command.ConfiguratorDeviceComponentUId,
-            ConfiguratorDeviceFileNames = [.. _configuratorDevice!.FileNames.Select(_project!.FullPath)]
+            ConfiguratorDeviceFileNames = [.. _configuratorDevice!.FileNames.Select(_project!.FullPath)],
+            TagMap = _tagMap
         });
+    }
 
     protected override Task Reply(bool isFailure) => _command.Header.ResultChannel.Send(new ImportTagsResult(isFailure));
 }

@@ -2,10 +2,11 @@
  * ProjectTree's door on the bus (behind CompositionRoot, endpoint "ProjectTreeContext"). Each
  * command of ProjectTree.Messages starts its job; the jobs run one after another through the
  * confirming dispatcher, each completing its header when it has replied. The queries are answered
- * in the same order. Build, write-to-device and enable-online-mode go to their agents. The plug-in
- * events of PluginsBridge that change the project (links of tasks, a renamed component) go to
- * their agents as domain messages; an applied connection setting starts device polling. A
- * handler's error goes to the error agent.
+ * in the same order. The configuration editor's request to add a found device
+ * (AddDeviceRequestCreatedEvent) is an add job too. Build, write-to-device and enable-online-mode
+ * go to their agents. The plug-in events of PluginsBridge that change the project (links of
+ * tasks, a renamed component) go to their agents as domain messages; an applied connection
+ * setting starts device polling. A handler's error goes to the error agent.
  */
 using System.Collections.Immutable;
 using AgentModel;
@@ -13,6 +14,7 @@ using AgentModel.Contract;
 using AgentModel.Implementations;
 using AgentModel.Implementations.Saga;
 using AgentModel.Messages;
+using ConfigurationEditor.Messages.Events;
 using FunctionalProgramming;
 using MessageBus;
 using MessageBus.MessageHeaders;
@@ -65,7 +67,8 @@ internal sealed class MessageAdapter : MessageEndPoint
         IAgent<ProgramsLinkedToTask> programsLinkedToTask,
         IAgent<ProgramUnlinkedFromTask> programUnlinkedFromTask,
         IAgent<ProgramLinkOrderChanged> programLinkOrderChanged,
-        IAgent<ComponentNameChanged> componentNameChanged)
+        IAgent<ComponentNameChanged> componentNameChanged,
+        AddRequestedDeviceService addRequestedDevice)
     {
         _errorHandler = errorHandler;
         _dispatcher = dispatcher;
@@ -78,6 +81,13 @@ internal sealed class MessageAdapter : MessageEndPoint
         RegisterCommandHandler<CanAddComponentQuery>(q => dispatcher.Forward(async () =>
             await Answer(q.Header, await addingPossibility.Check(q.ParentComponentUId, q.TargetComponentId))));
         RegisterCommandHandler<AddNewComponentCommand>(c => Run(header => addNewComponent.Create(c, header)));
+        RegisterEventHandler<AddDeviceRequestCreatedEvent>(e => dispatcher.Forward(async header =>
+        {
+            if (await addRequestedDevice.CommandOf(e) is { } command)
+                await addNewComponent.Create(command, header).Start();
+            else
+                header.Complete();
+        }));
 
         RegisterCommandHandler<RemovePouComponentCommand>(c => Run(header => removeComponent.Create(c.RemovingComponentUId, c.Header, header)));
         RegisterCommandHandler<RemoveTaskComponentCommand>(c => Run(header => removeComponent.Create(c.RemovingComponentUId, c.Header, header)));

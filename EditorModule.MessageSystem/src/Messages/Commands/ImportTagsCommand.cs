@@ -1,6 +1,7 @@
 /*
  * Forwarded to the plug-in that edits a slave device: import into it the tags of a configurator
- * device, whose files (where its tag map is kept) are named.
+ * device, whose files (where its tag map is kept) are named; TagMap is the map itself (JSON,
+ * {"Parameters":[{"Type","Name","AccessRights","Optional","ModbusDesc":{"Addr","SizeBytes"}}]}).
  */
 using System.Collections.Immutable;
 
@@ -13,4 +14,6 @@ public sealed class ImportTagsCommand
     public Guid ConfiguratorDeviceComponentUId { get; init; }
 
     public ImmutableArray<string> ConfiguratorDeviceFileNames { get; init; } = ImmutableArray<string>.Empty;
+
+    public string TagMap { get; init; } = string.Empty;
 }

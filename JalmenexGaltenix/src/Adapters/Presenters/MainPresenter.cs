@@ -1,7 +1,7 @@
 /*
  * The main window's presenter (its DataContext) and the agent the application jobs report to. It
  * offers the menu commands that start the jobs: File (new, open, save, exit), Project (build, write
- * to device), Device (connect, disconnect, online mode on/off), Debug (step into/over/out,
+ * to device, libraries), Device (connect, disconnect, online mode on/off), Debug (step into/over/out,
  * continue, show location, remove all breakpoints, write prepared values, unforce all) and Help
  * (about, check for updates); it passes itself to the jobs as their main presenter. As an agent it
  * takes, one at a time, the outcome of opening/creating a project, the device state for the status
@@ -59,7 +59,7 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     private string _title = ProgramName;
 
     [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(SaveProjectCommand), nameof(BuildProjectCommand), nameof(WriteProjectToDeviceCommand), nameof(EnableOnlineModeCommand))]
+    [NotifyCanExecuteChangedFor(nameof(SaveProjectCommand), nameof(BuildProjectCommand), nameof(WriteProjectToDeviceCommand), nameof(EnableOnlineModeCommand), nameof(OpenLibraryManagerCommand))]
     private bool _isProjectOpen;
 
     [ObservableProperty]
@@ -246,6 +246,16 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
 
     [RelayCommand(CanExecute = nameof(CanUseProject))]
     private Task WriteProjectToDevice() => _kernel.Get<IAgent<WriteProjectToDevice>>().Send(new WriteProjectToDevice());
+
+    /// <summary>
+    /// Opens the tab of the library-manager extension (its document "urn:libraryManager:libraries",
+    /// which belongs to no component) for the open project.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanUseProject))]
+    private Task OpenLibraryManager() =>
+        ShellAgent(InjectingAgentType.DocumentDock).Send(new Application.Messages.ActivateOrOpenTab(
+            Guid.Empty, new UniformResourceName.Urn(new UniformResourceName.Nid("libraryManager"), "libraries"),
+            _ => Task.CompletedTask, () => Task.CompletedTask));
 
     // ----- Device -----
 

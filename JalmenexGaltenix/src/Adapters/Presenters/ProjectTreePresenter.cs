@@ -20,7 +20,8 @@
  *   ComponentOpenedEvent, PouComponentAddedEvent, ComponentRemovedEvent, ComponentNameChangedEvent,
  *   ComponentInstanceNameChangedEvent, ProgramLinkedToTaskEvent, ProgramUnlinkedFromTaskEvent (its
  *   CanHandle should be true for them; any other event of that namespace reloads the tree as a
- *   change, events of other namespaces are only logged). MainPresenter sends
+ *   change, events of other namespaces are only logged), and the configuration editor's
+ *   AddDeviceRequestCreatedEvent (ProjectTree adds the device: a change). MainPresenter sends
  *   ReloadProjectTree.Instance when an open or create has ended (ProjectCreationEnded). Each of
  *   these reloads the tree with ProjectTree's LoadProjectTreeQuery; the changes (added, removed,
  *   renamed, linked) mark the project modified, which MainPresenter shows (UpdateTitle).
@@ -148,6 +149,7 @@ public sealed partial class ProjectTreePresenter : ObservableObject, IAgent
         _mailbox.On<ComponentInstanceNameChangedEvent>(_ => LoadAsModified());
         _mailbox.On<ProgramLinkedToTaskEvent>(_ => LoadAsModified());
         _mailbox.On<ProgramUnlinkedFromTaskEvent>(_ => LoadAsModified());
+        _mailbox.On<ConfigurationEditor.Messages.Events.AddDeviceRequestCreatedEvent>(_ => LoadAsModified());
         _mailbox.On<Event>(OtherEvent);
 
         // The loading of the tree (ProjectTreePresenter.Loading.cs).
