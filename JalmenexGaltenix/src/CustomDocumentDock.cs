@@ -52,7 +52,9 @@ public sealed class CustomDocumentDock : DocumentDock, IReplyAgent
         SaveTabs c => Save(c),
         CloseDocument c => Ui(() =>
         {
-            if (VisibleDockables?.FirstOrDefault(document => document.Id == c.DocumentId) is { } document && (c.ForceClose || !document.IsModified))
+            // A document is named by its id or by the id of its component.
+            if (VisibleDockables?.FirstOrDefault(document => document.Id == c.DocumentId
+                    || (document as TabDocument)?.ComponentUId.ToString() == c.DocumentId) is { } document && (c.ForceClose || !document.IsModified))
                 Remove(document);
         }),
         CloseAllDocuments => Ui(() =>

@@ -19,6 +19,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Galtenix.Tests.Plugins;
+using Galtenix.Tests.Shell;
 using LibraryManager.Application.Services;
 using LibraryManager.Infrastructure.UI.Presenters;
 using LibraryManager.Infrastructure.UI.ViewModels;
@@ -98,12 +99,11 @@ public sealed class LibraryManagerTests : IDisposable
     [Fact]
     public Task Detaching_AsksOverTheMainWindow_AndDontAskAgainSkipsTheQuestionNextTime() => Headless.Run(async () =>
     {
+        OpenWindows.Track();
         var owner = new Window();
         owner.Show();
-        var lifetime = new ClassicDesktopStyleApplicationLifetime { MainWindow = owner };
-        var application = Avalonia.Application.Current!;
-        var previous = application.ApplicationLifetime;
-        application.ApplicationLifetime = lifetime;
+        var lifetime = (IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!;
+        lifetime.MainWindow = owner;
         try
         {
             await Ask<InitResult>(header => _root.Handle(new InitCommand(header)));
@@ -112,8 +112,7 @@ public sealed class LibraryManagerTests : IDisposable
                 await tab.AllPackages.Single(package => package.Name == name).InstallCommand.ExecuteAsync(null);
 
             var removing = tab.ConnectedPackages.Single(package => package.Name == "PidControl").RemoveCommand.ExecuteAsync(null);
-            await Headless.Until(() => lifetime.Windows.OfType<RemoveLibraryDialog>().Any(), () => "the detach confirmation");
-            var dialog = lifetime.Windows.OfType<RemoveLibraryDialog>().Single();
+            var dialog = await OpenWindows.Find<RemoveLibraryDialog>();
             dialog.GetLogicalDescendants().OfType<CheckBox>().Single().IsChecked = true;
             dialog.GetLogicalDescendants().OfType<Button>().Single(button => button.Classes.Contains("dialog-primary")).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             await removing;
@@ -121,11 +120,11 @@ public sealed class LibraryManagerTests : IDisposable
 
             await tab.ConnectedPackages.Single(package => package.Name == "StringUtils").RemoveCommand.ExecuteAsync(null);
             Assert.DoesNotContain("StringUtils", FortState);
-            Assert.DoesNotContain(lifetime.Windows, window => window is RemoveLibraryDialog);
+            Assert.Empty(OpenWindows.Of<RemoveLibraryDialog>());
         }
         finally
         {
-            application.ApplicationLifetime = previous;
+            lifetime.MainWindow = null;
             owner.Close();
         }
     });

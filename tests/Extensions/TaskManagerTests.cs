@@ -58,15 +58,17 @@ public sealed class TaskManagerTests : IDisposable
         var factories = root.GetDocumentFactoryV2().ToDictionary(factory => factory.DocumentUrn);
         var tab = (TaskPresenter)await factories[Constants.TaskPluginUrn].CreateDocument(_task);
         await Headless.Until(() => tab.Editor.IsShown, () => tab.Editor.Status);
-        Assert.Equal(("Task1", ["Main", "Second"]), (tab.Title, tab.Editor.AvailablePrograms.ToArray()));
+        Assert.Equal("Task1", tab.Title);
+        Assert.Equal(["Main", "Second"], tab.Editor.AvailablePrograms);
+
+        var manager = (TaskManagerPresenter)await factories[Constants.TaskManagerPluginUrn].CreateDocument(_manager);
+        await Headless.Until(() => manager.Editor.Tasks.Count == 1, () => manager.Editor.Status);
 
         tab.Editor.SelectedProgram = "Second";
         await tab.Editor.LinkCommand.ExecuteAsync(null);
-        var linked = Assert.IsType<ProgramsLinkedToTaskEvent>(_events.First());
+        var linked = Assert.IsType<ProgramsLinkedToTaskEvent>(Assert.Single(_events));
         Assert.Equal((_task, "Second", 0), (linked.TaskComponentUId, linked.ProgramNames.Single(), linked.ProgramExecutionOrder.Single()));
-        var manager = (TaskManagerPresenter)await factories[Constants.TaskManagerPluginUrn].CreateDocument(_manager);
-        await Headless.Until(() => manager.Editor.Tasks.Count == 1, () => manager.Editor.Status);
-        Assert.Equal(("Task1", "Second"), (manager.Editor.Tasks[0].Name, manager.Editor.Tasks[0].Programs));
+        await Headless.Until(() => manager.Editor.Tasks[0] is { Name: "Task1", Programs: "Second" }, () => manager.Editor.Tasks[0].Programs);
 
         await tab.Save();
         await Headless.Until(() => !tab.IsModified, () => tab.Editor.Status);
@@ -142,7 +144,7 @@ public sealed class TaskManagerTests : IDisposable
         var invalid = Assert.Single(_events.OfType<ProgramLinkBecameInvalidEvent>());
         Assert.Equal((_task, "Main", 0), (invalid.TaskComponentUId, invalid.ProgramName, invalid.ProgramLinkOrder));
         Assert.Equal(_task, Assert.Single(_events.OfType<ComponentErrorDetectedEvent>()).ComponentUId);
-        Assert.Equal(["Task1: The task Task1 runs the program Main, which the project does not have."], (await build.Handle(new BuildTask(_manager))).Value);
+        Assert.Equal("Task1: The task Task1 runs the program Main, which the project does not have.", Assert.Single((await build.Handle(new BuildTask(_manager))).Value));
         await editor.Until(state => state.Problems.Length == 1);
 
         Tree(["Main"]);

@@ -30,6 +30,8 @@ using MessageBus.MessageHeaders;
 using MicroKernel;
 using Ninject;
 using PluginsBridge.Application.Messages;
+using ResetPluginsCommand = PluginsBridge.Messages.Commands.ResetPluginsCommand;
+using ResetPluginsResult = PluginsBridge.Messages.CommandResults.ResetPluginsResult;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Commands;
 using ProjectTree.Messages.Query;
@@ -103,21 +105,21 @@ internal sealed class OnlineHost : IAsyncDisposable
     /// <summary>
     /// Creates the project as 008's create saga does (ProjectCreationStartedEvent, then ProjectTree),
     /// adds program Main with the test program and task Fast running it, saves it, puts that revision
-    /// on the PLC stand-in and connects to the device the way Device > Connect does.
+    /// (or another) on the PLC stand-in and connects to the device the way Device > Connect does.
     /// </summary>
-    public async Task Start(string taskName = "Fast")
+    public async Task Start(string? deviceRevision = null)
     {
         await Bus.Send(new ProjectCreationStartedEvent([], ProjectFile, ProjectUId));
         Assert.False((await Ask<CreateNewProjectResult>(h => new CreateNewProjectCommand(h, "demo.zip", "DEMO", ProjectFile, "Standard", "Tester", ProjectUId, new Version(1, 2, 3, 4)))).IsFailure);
         var tree = await Tree();
         Main = await Add(tree.Nodes.Single(n => n.ParentUId == Guid.Empty).UniqueId, "program", "Main");
-        Fast = await Add(tree.Nodes.Single(n => n.Kind == "TaskManager").UniqueId, "task", taskName);
+        Fast = await Add(tree.Nodes.Single(n => n.Kind == "TaskManager").UniqueId, "task", "Fast");
         Assert.False((await Ask<AddProgramLinksToTaskResult>(h => new AddProgramLinksToTaskCommand(h, Fast, [0], ["Main"]))).IsFailure);
         MainFile = (await Tree()).Nodes.Single(n => n.UniqueId == Main).FileNames.First();
         await File.WriteAllTextAsync(MainFile, Program);
         await Ask<SaveProjectResult>(h => new SaveProjectCommand(h));
 
-        StartDevice(JsonNode.Parse(await File.ReadAllTextAsync(ProjectFile))!["Revision"]!.ToString());
+        await StartDevice(deviceRevision ?? JsonNode.Parse(await File.ReadAllTextAsync(ProjectFile))!["Revision"]!.ToString());
         await Bus.Send(new DeviceCommands.StartDevicePollingCommand { Login = "admin", Password = "secret", IpAddress = "127.0.0.1", Port = _port.ToString() });
         await Next<DeviceConnectedEvent>();
     }
@@ -133,7 +135,7 @@ internal sealed class OnlineHost : IAsyncDisposable
 
     /// <summary>Device > Online mode on: ProjectTree adds the project's id and revision.</summary>
     public Task<OnlineMode.Messages.CommandResults.EnableOnlineModeResult> Enable() =>
-        Ask<OnlineMode.Messages.CommandResults.EnableOnlineModeResult>(h => new EnableOnlineModeCommand(h));
+        Ask<OnlineMode.Messages.CommandResults.EnableOnlineModeResult>(h => new global::ProjectTree.Messages.Commands.EnableOnlineModeCommand(h));
 
     /// <summary>Device > Online mode off; true when it was switched off.</summary>
     public async Task<bool> Disable()
@@ -151,6 +153,25 @@ internal sealed class OnlineHost : IAsyncDisposable
         var presenter = Tabs[componentUId];
         await Until(() => presenter.IsLoaded ? presenter : null, "the tab loaded");
         return presenter;
+    }
+
+    /// <summary>The user closes the tab.</summary>
+    public void Close(ProgramEditorPresenter tab)
+    {
+        tab.OnClose();
+        Tabs.TryRemove(tab.ComponentUId, out _);
+    }
+
+    /// <summary>
+    /// What 008's reset-all saga does before a project is opened: plug-ins (the program editor stops
+    /// the language server), ProjectTree and OnlineMode are reset, and the tabs go.
+    /// </summary>
+    public async Task ResetAll()
+    {
+        Assert.False((await Ask<ResetPluginsResult>(h => new ResetPluginsCommand(h.ResultChannel))).IsFailure);
+        Assert.False((await Ask<ResetResult>(h => new ResetCommand(h))).IsFailure);
+        Assert.False((await Ask<OnlineMode.Messages.CommandResults.ResetResult>(h => new OnlineMode.Messages.Commands.ResetCommand(h))).IsFailure);
+        Tabs.Clear();
     }
 
     /// <summary>Sends the command made with a fresh reply header and waits for the reply.</summary>
@@ -180,7 +201,7 @@ internal sealed class OnlineHost : IAsyncDisposable
         }
     }
 
-    private void StartDevice(string revision)
+    private async Task StartDevice(string revision)
     {
         var deviceFolder = Directory.CreateDirectory(Path.Combine(Folder, "device"));
         File.WriteAllText(Path.Combine(deviceFolder.FullName, "state.json"), JsonSerializer.Serialize(new
@@ -189,7 +210,7 @@ internal sealed class OnlineHost : IAsyncDisposable
         }));
         Directory.CreateDirectory(Path.Combine(deviceFolder.FullName, "files"));
         File.WriteAllText(Path.Combine(deviceFolder.FullName, "files", "application.bin"), "built");
-        var listening = new TaskCompletionSource();
+        var listening = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         _device = new Process
         {
             StartInfo = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "..", "..", "out", "Stubs", "PlcStandIn", "PlcStandIn"),
@@ -201,7 +222,7 @@ internal sealed class OnlineHost : IAsyncDisposable
         _device.OutputDataReceived += (_, e) => { if (e.Data?.Contains("listening") == true) listening.TrySetResult(); };
         _device.Start();
         _device.BeginOutputReadLine();
-        Assert.True(listening.Task.Wait(Timeout), "the PLC stand-in did not start");
+        await listening.Task.WaitAsync(Timeout);
     }
 
     private static int FreePort()
@@ -213,18 +234,28 @@ internal sealed class OnlineHost : IAsyncDisposable
         return port;
     }
 
-    /// <summary>Stops device polling and the language server, then the device; no error may have been reported.</summary>
+    /// <summary>
+    /// Stops device polling and the language server, then the device (also when a test failed); no
+    /// error may have been reported.
+    /// </summary>
     public async ValueTask DisposeAsync()
     {
-        await Ask<DeviceResults.StopDevicePollingResult>(h => new DeviceCommands.StopDevicePollingCommand(h));
-        var stopped = new TaskCompletionSource();
-        await Kernel.Get<IAgent<ILanguageServerMessage>>().Send(new StopV2(() => { stopped.TrySetResult(); return Task.CompletedTask; }));
-        await stopped.Task.WaitAsync(Timeout);
-        if (_device is { HasExited: false }) _device.Kill();
-        _device?.WaitForExit();
-        _device?.Dispose();
-        try { Directory.Delete(Folder, recursive: true); }
-        catch (IOException) { }
+        try
+        {
+            await Ask<DeviceResults.StopDevicePollingResult>(h => new DeviceCommands.StopDevicePollingCommand(h));
+            var stopped = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            await Kernel.Get<IAgent<ILanguageServerMessage>>().Send(new StopV2(() => { stopped.TrySetResult(); return Task.CompletedTask; }));
+            await stopped.Task.WaitAsync(Timeout);
+        }
+        finally
+        {
+            if (_device is { HasExited: false }) _device.Kill();
+            if (_device is not null) await _device.WaitForExitAsync();
+            _device?.Dispose();
+            try { Directory.Delete(Folder, recursive: true); }
+            catch (IOException) { }
+        }
+
         Assert.Empty(Errors.Items);
     }
 

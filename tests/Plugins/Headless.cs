@@ -2,10 +2,13 @@
  * What the plug-in tests (tests/Plugins, tests/ConfigurationEditor) share: the one Avalonia headless
  * session of the test assembly (the plug-ins' tabs are Dock documents, Avalonia objects that belong
  * to the UI thread; every test body runs on the session's dispatcher), a wait for a condition that
- * lets the dispatcher work meanwhile, and an agent that records what it is sent.
+ * lets the dispatcher work meanwhile, and an agent that records what it is sent. The session's
+ * application has a desktop lifetime without a main window.
  */
 using System.Collections.Concurrent;
 using AgentModel.Contract;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 
 namespace Galtenix.Tests.Plugins;
@@ -32,7 +35,19 @@ internal static class Headless
         }
     }
 
-    public sealed class TestApp : Avalonia.Application;
+    /// <summary>
+    /// Has a desktop lifetime, as the program has, but no main window unless a test sets one (code
+    /// that shows a question over the program's main window asks the lifetime for it); it never
+    /// shuts the session down.
+    /// </summary>
+    public sealed class TestApp : Avalonia.Application
+    {
+        public override void RegisterServices()
+        {
+            ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            base.RegisterServices();
+        }
+    }
 
     /// <summary>An agent that keeps what it is sent, at once.</summary>
     internal sealed class Recorder<T> : IAgent<T>

@@ -94,7 +94,7 @@ internal sealed class ProjectTreeHost : IDisposable
     public async Task<Guid> Add(Guid parent, string targetComponentId, string name = "")
     {
         var uniqueId = Guid.NewGuid();
-        Assert.False(await AddFails(parent, targetComponentId, name, uniqueId));
+        Assert.False(await AddFails(parent, targetComponentId, name, uniqueId), string.Join("; ", Errors.Items.Select(e => e.Message)));
         return uniqueId;
     }
 

@@ -163,7 +163,7 @@ public sealed class ProjectTreeJobsTests : IDisposable
         await _host.Create();
         var master = await _host.Add(await _host.Add(_host.Root, "rs485"), "modbusmaster");
         var slave = await _host.Add(master, "modbusslave", "Slave1");
-        var trm = await _host.Add(_host.Root, "configuratordevice", "Trm");
+        var trm = await _host.Add(await _host.Add(_host.Root, "configurator"), "configuratordevice", "Trm");
         var editor = Urn.FromNss("std_component_editor.plugin");
 
         Assert.False((await _host.Ask<ImportTagsResult>(h => new ImportTagsCommand(h, slave, trm, editor))).IsFailure);

@@ -21,6 +21,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using CompositionRoot;
+using DotnetApplicationSettings;
 using Dock.Avalonia.Controls;
 using Dock.Model.Controls;
 using Dock.Model.Core;
@@ -45,13 +46,10 @@ public sealed class ShellTests
 {
     private static readonly string Output = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "out"));
 
-    /// <summary>Tracks the windows that open, the shell's dialogs among them.</summary>
-    private static readonly ClassicDesktopStyleApplicationLifetime Windows = new();
-
     [Fact]
     public Task Start_OpensTheMainWindowWithMenusAndDock_AndLoadsThePlugInFolders() => Headless.Run(() =>
     {
-        var lifetime = new ClassicDesktopStyleApplicationLifetime { Args = [] };
+        using var lifetime = new ClassicDesktopStyleApplicationLifetime { Args = [], ShutdownMode = ShutdownMode.OnExplicitShutdown };
         new App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
 
         var window = Assert.IsType<MainWindow>(lifetime.MainWindow);
@@ -73,7 +71,7 @@ public sealed class ShellTests
         var (window, tab, projectTree, bus) = OpenMainWindow();
 
         window.Close();
-        var dialog = await Dialog();
+        var dialog = await OpenWindows.Find<SaveUnsavedTabsWindow>();
         Assert.Equal(["Main"], dialog.GetLogicalDescendants().OfType<ListBox>().Single().Items);
         Click(dialog, "Save");
 
@@ -87,8 +85,8 @@ public sealed class ShellTests
         var (window, tab, projectTree, bus) = OpenMainWindow();
 
         window.Close();
-        Click(await Dialog(), "Cancel");
-        await Headless.Until(() => !Windows.Windows.OfType<SaveUnsavedTabsWindow>().Any(), () => "the question to close");
+        Click(await OpenWindows.Find<SaveUnsavedTabsWindow>(), "Cancel");
+        await Headless.Until(() => !OpenWindows.Of<SaveUnsavedTabsWindow>().Any(), () => "the question to close");
         await Task.Delay(200);
         Assert.Equal((true, 0, 0, true), (window.IsVisible, tab.Saves, bus.Saves, projectTree.IsModified));
 
@@ -96,7 +94,7 @@ public sealed class ShellTests
         window.Close();
         await Headless.Until(() => !window.IsVisible, () => "the main window to close");
         Assert.Equal((0, 0), (tab.Saves, bus.Saves));
-        Assert.DoesNotContain(Windows.Windows, open => open is SaveUnsavedTabsWindow);
+        Assert.Empty(OpenWindows.Of<SaveUnsavedTabsWindow>());
     });
 
     [Fact]
@@ -128,22 +126,25 @@ public sealed class ShellTests
     [Fact]
     public async Task RunProcess_FailsANonZeroExit_AndKillsAProgramThatOutlivesItsTimeout()
     {
-        var compiler = Path.Combine(AppContext.BaseDirectory, "Compiler", "bin");
-
-        var refused = await new RunProcess().RunWithStdOut(Path.Combine(compiler, "fort.exe"), "no-such-command", 5000);
-        var hanging = await new RunProcess().RunWithStdOut(Path.Combine(compiler, "castle.exe"), string.Empty, 500);
+        var refused = await new RunProcess().RunWithStdOut(Path.Combine(AppContext.BaseDirectory, "Compiler", "bin", "fort.exe"), "no-such-command", 5000);
+        var hanging = await new RunProcess().RunWithStdOut("sleep", "5", 500);
 
         Assert.Contains("exit code 2", refused.Error.Message);
         Assert.IsType<TimeoutException>(hanging.Error);
     }
 
-    /// <summary>The program's kernel (MainInjectModule) with the folders of <output> loaded by the module's own loader.</summary>
+    /// <summary>The program's kernel (MainInjectModule) with the folders of &lt;output&gt; loaded by the module's own loader.</summary>
     private static StandardKernel Compose()
     {
         var module = new MainInjectModule();
         var kernel = new StandardKernel(module);
         var loader = (AssemblyLoader)typeof(MainInjectModule).GetField("_loader", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(module)!;
         var log = kernel.Get<ISyncAgent<LogMessage>>();
+        // As App means to: the settings start loading off the UI thread, which plug-ins may block
+        // while they read a setting (App's Task.Run may be run inline by its waiting UI thread).
+        var settings = new Thread(() => kernel.Get<ISettingsProvider>());
+        settings.Start();
+        settings.Join();
         loader.BindCoreServices(kernel, Path.Combine(Output, "CoreServices"), log);
         loader.BindPlugins<PluginCompositionRoot>(kernel, Path.Combine(Output, "Plugins"), log);
         loader.BindPlugins<ExtensionPluginCompositionRoot>(kernel, Path.Combine(Output, "ExtensionPlugins"), log);
@@ -153,6 +154,7 @@ public sealed class ShellTests
     /// <summary>The main window as App shows it, with a modified tab in the dock and a modified project.</summary>
     private static (MainWindow, UnsavedTab, ProjectTreePresenter, ProjectTreeBus) OpenMainWindow()
     {
+        OpenWindows.Track();
         var kernel = Compose();
         var bus = new ProjectTreeBus();
         kernel.Rebind<IMessageBus>().ToConstant(bus);
@@ -165,12 +167,6 @@ public sealed class ShellTests
         var projectTree = kernel.Get<ProjectTreePresenter>();
         projectTree.IsModified = true;
         return (window, tab, projectTree, bus);
-    }
-
-    private static async Task<SaveUnsavedTabsWindow> Dialog()
-    {
-        await Headless.Until(() => Windows.Windows.OfType<SaveUnsavedTabsWindow>().Any(), () => "the question about the unsaved tabs");
-        return Windows.Windows.OfType<SaveUnsavedTabsWindow>().Single();
     }
 
     private static void Click(Window dialog, string text) =>
@@ -206,5 +202,32 @@ public sealed class ShellTests
             Saves++;
             return save.Header.ResultChannel.Send(new SaveProjectResult());
         }
+    }
+}
+
+/// <summary>The windows open in the session (from their opening to their closing), the dialogs among them.</summary>
+internal static class OpenWindows
+{
+    private static readonly List<Window> Windows = [];
+
+    static OpenWindows()
+    {
+        Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => { lock (Windows) Windows.Add(window); });
+        Window.WindowClosedEvent.AddClassHandler<Window>((window, _) => { lock (Windows) Windows.Remove(window); });
+    }
+
+    /// <summary>Starts tracking (before the window to be found opens).</summary>
+    public static void Track() { }
+
+    public static List<T> Of<T>() where T : Window
+    {
+        lock (Windows)
+            return [.. Windows.OfType<T>()];
+    }
+
+    public static async Task<T> Find<T>() where T : Window
+    {
+        await Headless.Until(() => Of<T>().Count > 0, () => "a " + typeof(T).Name);
+        return Of<T>().Single();
     }
 }

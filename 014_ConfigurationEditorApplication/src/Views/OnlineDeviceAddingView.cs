@@ -88,7 +88,8 @@ internal sealed class OnlineDeviceAddingView : UserControl
         Place(layout, 7, Row(_catalogueImage, _catalogueInfo));
         Place(layout, 8, Row(addFromCatalogue, _programFile, addFromFile));
         Place(layout, 9, _status);
-        Content = layout;
+        // Scrolled when the tab is lower than the rows need, so that they do not overlap.
+        Content = new ScrollViewer { Content = layout };
     }
 
     protected override void OnDataContextChanged(EventArgs e)
@@ -140,7 +141,8 @@ internal sealed class OnlineDeviceAddingView : UserControl
         var chosen = ChosenDevices().ToHashSet();
         _found.ItemsSource = _presenter.Found.ToList();
         foreach (var device in _presenter.Found.Where(chosen.Contains))
-            _found.SelectedItems?.Add(device);
+            if (_found.SelectedItems?.Contains(device) == false)
+                _found.SelectedItems.Add(device);
 
         _search.IsEnabled = !_presenter.IsSearching;
         _cancel.IsEnabled = _presenter.IsSearching;

@@ -93,7 +93,9 @@ public sealed class MessageAdapter : MessageEndPoint
         RegisterEventHandler<TreeEvents.ProjectCreatedEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.ComponentOpenedEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.PouComponentAddedEvent>(e => _projectTree.Send(e));
-        RegisterEventHandler<TreeEvents.ComponentRemovedEvent>(e => _projectTree.Send(e));
+        // The tab of a removed component closes, unsaved or not.
+        RegisterEventHandler<TreeEvents.ComponentRemovedEvent>(e => Task.WhenAll(_projectTree.Send(e),
+            _documentDock.Send(new Application.Messages.DocumentDock.CloseDocument(e.RemovedComponentUId.ToString(), true))));
         RegisterEventHandler<TreeEvents.ComponentNameChangedEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.ProgramLinkedToTaskEvent>(e => _projectTree.Send(e));
         RegisterEventHandler<TreeEvents.ProgramUnlinkedFromTaskEvent>(e => _projectTree.Send(e));

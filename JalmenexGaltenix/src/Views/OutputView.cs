@@ -4,6 +4,7 @@
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Media;
+using Avalonia.Threading;
 using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
 
 namespace JalmenexGaltenix.Views;
@@ -22,9 +23,10 @@ public sealed class OutputView : UserControl
         };
         text.PropertyChanged += (_, e) =>
         {
-            // The caret goes to the end: the view scrolls down to the last (wrapped) line.
+            // The caret goes to the end once the new text is laid out: the view scrolls down to the
+            // last (wrapped) line.
             if (e.Property == TextBox.TextProperty)
-                text.CaretIndex = text.Text?.Length ?? 0;
+                Dispatcher.UIThread.Post(() => text.CaretIndex = text.Text?.Length ?? 0, DispatcherPriority.Background);
         };
         Content = text;
     }

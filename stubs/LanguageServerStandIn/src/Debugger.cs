@@ -102,7 +102,7 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
         var session = new Session(_nextSessionId++, p?["deviceSessionId"]?.GetValue<int>() ?? 0,
             p?["uri"]?.GetValue<string>() ?? string.Empty);
         _sessions[session.Id] = session;
-        //XX session.DeviceKeepAlive = KeepDeviceSessionAlive(session);
+        session.DeviceKeepAlive = KeepDeviceSessionAlive(session);
         log.Write($"session {session.Id} connected to {session.ConnectionUri}, device session {session.DeviceSessionId}");
         return new JsonObject
         {
@@ -191,8 +191,9 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
     /// <summary>
     /// immediate false only checks the value (the client verifies before it prepares a value).
     /// Otherwise the write is kept in its batch when a batch id is given, else applied at once.
-    /// fix sets the fixed value too, clear removes it. With validate the value must fit the type;
-    /// an invalid value is a JSON-RPC error and marks its batch as failed.
+    /// fix sets the fixed value too, clear removes it. The value must fit the type, checked (validate)
+    /// or written alike, as the device cannot hold another; an invalid value is a JSON-RPC error and
+    /// marks its batch as failed.
     /// </summary>
     private JsonNode Write(JsonNode? p)
     {
@@ -201,7 +202,6 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
         var value = p?["value"]?.GetValue<string>();
         var fix = p?["fix"]?.GetValue<bool>();
         var clear = p?["clear"]?.GetValue<bool>() ?? false;
-        var validate = p?["validate"]?.GetValue<bool>() ?? false;
         var immediate = p?["immediate"]?.GetValue<bool>() ?? true;
         var batchId = p?["batchId"]?.GetValue<int>();
         Batch? batch = null;
@@ -216,10 +216,8 @@ internal sealed class Debugger(LanguageServer server, Lock gate, Log log)
         {
             if (TryNormalize(variable.Type, value, out var checkedValue))
                 normalized = checkedValue;
-            else if (validate)
-                return Fail(batch, $"'{value}' is not a valid {variable.Type} value");
             else
-                normalized = value;
+                return Fail(batch, $"'{value}' is not a valid {variable.Type} value");
         }
 
         if (!immediate && batch is null)

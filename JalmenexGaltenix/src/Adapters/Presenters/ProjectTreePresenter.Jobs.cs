@@ -46,7 +46,8 @@ public sealed partial class ProjectTreePresenter
 
         if (item.Kind == ProjectTreeItem.TaskKind)
             entries.Add(new ProjectTreeMenuEntry(ProjectTreeTexts.LinkPrograms, () => LinkPrograms(item)));
-        if (item.Kind == ProjectTreeItem.DeviceKind && !item.IsRoot)
+        // Tags go into a slave device (under a communication component), not into the configurator.
+        if (item.Kind == ProjectTreeItem.DeviceKind && !item.IsRoot && Find(item.ParentUId)?.Kind == ProjectTreeItem.CommunicationComponentKind)
             entries.Add(new ProjectTreeMenuEntry(ProjectTreeTexts.ImportTags, () => ImportTags(item)));
         if (item.IsNameUnsynced)
         {
