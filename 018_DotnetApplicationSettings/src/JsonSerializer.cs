@@ -13,7 +13,7 @@ internal sealed class JsonSerializer : IJsonSerializer
 
     public async Task<ConcurrentDictionary<string, string>> Load(string filename)
     {
-        var text = await File.ReadAllTextAsync(filename);
+        var text = await File.ReadAllTextAsync(filename).ConfigureAwait(false);
         // An empty file, such as the one the builder creates, or a JSON null yields an empty
         // dictionary instead of a parse error.
         var result = string.IsNullOrEmpty(text)
@@ -27,6 +27,6 @@ internal sealed class JsonSerializer : IJsonSerializer
     {
         var jsonText = System.Text.Json.JsonSerializer.Serialize(dictionary, _options);
         // The whole file is rewritten with the full dictionary on every save.
-        await File.WriteAllTextAsync(filename, jsonText);
+        await File.WriteAllTextAsync(filename, jsonText).ConfigureAwait(false);
     }
 }

@@ -28,16 +28,16 @@ public class JsonSettingsProvider : ISettingsProvider
 
     public async Task Save(string settingKey, string value)
     {
-        _dictionary ??= await _loadFile;
+        _dictionary ??= await _loadFile.ConfigureAwait(false);
         _dictionary[settingKey] = value;
-        await _jsonSerializer.Save(_fileName, _dictionary);
+        await _jsonSerializer.Save(_fileName, _dictionary).ConfigureAwait(false);
     }
 
     public Task<string> Load(string settingKey) => LoadStringByKey(settingKey);
 
     public async Task<T?> LoadAs<T>(string settingKey, IFormatProvider? provider) where T : struct, IParsable<T>
     {
-        var value = await LoadStringByKey(settingKey);
+        var value = await LoadStringByKey(settingKey).ConfigureAwait(false);
         // A missing key gives a null string, which TryParse rejects, so missing and unparsable
         // values both come back as null.
         return T.TryParse(value, provider, out var result) ? result : null;
@@ -45,7 +45,7 @@ public class JsonSettingsProvider : ISettingsProvider
 
     private async Task<string?> LoadStringByKey(string settingKey)
     {
-        _dictionary ??= await _loadFile;
+        _dictionary ??= await _loadFile.ConfigureAwait(false);
         return _dictionary.GetValueOrDefault(settingKey);
     }
 }

@@ -133,7 +133,7 @@ public sealed class TaskManagerTests : IDisposable
     }
 
     [Fact]
-    public async Task ProgramLeavingTheProject_MakesItsLinkInvalid_AndTheBuildReportIt_UntilItComesBack()
+    public async Task ProgramLeavingTheProject_MakesItsLinkInvalid_AndTheBuildReportsIt_UntilItComesBack()
     {
         Tree(["Main"]);
         var editor = await Open();
