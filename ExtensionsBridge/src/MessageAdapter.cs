@@ -1,9 +1,9 @@
 /*
- * The extensions bridge's side of the bus. When a project is created or opened (ProjectTree's
- * ProjectCreatedEvent, or the first ComponentOpenedEvent since the last reset) it sends the
- * library manager its InitCommand once; ResetExtensionsCommand sends it ResetCommand, and the
- * configuration editor its ResetCommand, and replies when both have answered. An extension not on
- * the bus is skipped (the reset is answered at once when neither is).
+ * The extensions bridge's side of the bus. When a project is created or opened
+ * (InitExtensionsCommand, from the shell) it sends the library manager its InitCommand once;
+ * ResetExtensionsCommand sends it ResetCommand, and the configuration editor its ResetCommand,
+ * and replies when both have answered. An extension not on the bus is skipped (the reset is
+ * answered at once when neither is).
  */
 using AgentModel.Contract;
 using ConfiguratorMessages = ConfigurationEditor.Messages;
@@ -12,7 +12,6 @@ using ExtensionsBridge.Messages.Commands;
 using LibraryManager.Messages.CommandResults;
 using LibraryManager.Messages.Commands;
 using MessageBus;
-using ProjectTree.Messages.Events;
 
 namespace ExtensionsBridge;
 
@@ -41,8 +40,7 @@ internal sealed class MessageAdapter : MessageEndPoint
         _hasConfigurationEditor = extensionEndPoints.Contains(ExtensionEndPoints.EndPointName(typeof(ConfiguratorMessages.Commands.ResetCommand)));
 
         RegisterCommandHandler<ResetExtensionsCommand>(Handle);
-        RegisterEventHandler<ProjectCreatedEvent>(_ => InitOnce());
-        RegisterEventHandler<ComponentOpenedEvent>(_ => InitOnce());
+        RegisterCommandHandler<InitExtensionsCommand>(_ => InitOnce());
     }
 
     public override Task UnhandledError(Exception exception) => _errorHandler.Send(exception);

@@ -9,15 +9,18 @@
  * the plug-in's kernel (InjectModule with the same host bindings) or its tab: an attached library
  * the registry lacks is still listed, detaching a standard library fails and is published; after
  * ResetCommand no project is open, so loading fails (published) and the tab shows the error with
- * the store listed; the detach confirmation is asked over the main window and "don't ask again"
- * skips it the next time.
+ * the store listed; each attach is notified over the main window (the first one too), the detach confirmation
+ * is asked there and "don't ask again" skips it the next time.
  */
 using System.Collections.Concurrent;
 using AgentModel.Contract;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Notifications;
 using Avalonia.Interactivity;
+using Avalonia.Themes.Fluent;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Galtenix.Tests.Plugins;
 using Galtenix.Tests.Shell;
 using LibraryManager.Application.Services;
@@ -100,7 +103,7 @@ public sealed class LibraryManagerTests : IDisposable
     public Task Detaching_AsksOverTheMainWindow_AndDontAskAgainSkipsTheQuestionNextTime() => Headless.Run(async () =>
     {
         OpenWindows.Track();
-        var owner = new Window();
+        var owner = new Window { Styles = { new FluentTheme() } };
         owner.Show();
         var lifetime = (IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!;
         lifetime.MainWindow = owner;
@@ -110,6 +113,7 @@ public sealed class LibraryManagerTests : IDisposable
             var tab = await OpenTab();
             foreach (var name in new[] { "PidControl", "StringUtils" })
                 await tab.AllPackages.Single(package => package.Name == name).InstallCommand.ExecuteAsync(null);
+            await Headless.Until(() => owner.GetVisualDescendants().OfType<NotificationCard>().Count() == 2, () => "a notification of each attach");
 
             var removing = tab.ConnectedPackages.Single(package => package.Name == "PidControl").RemoveCommand.ExecuteAsync(null);
             var dialog = await OpenWindows.Find<RemoveLibraryDialog>();

@@ -128,7 +128,7 @@ public sealed class OnlineModeTests
 
         tab.Editor.SelectedVariable = Row(tab, "counter");
         tab.Editor.UnforceValueCommand.Execute(null);
-        await Until(() => !Row(tab, "counter").IsForced, "counter released");
+        await Until(() => Row(tab, "counter") is { IsForced: false, State: "" }, "counter released");
         Assert.True(Row(tab, "flag").IsForced);
         await host.Bus.Send(new UnforceAllVariablesCommand());
         await Until(() => !Row(tab, "flag").IsForced, "all released");

@@ -27,6 +27,7 @@ using Dock.Model.Controls;
 using Dock.Model.Core;
 using EditorModule.MessageSystem;
 using Galtenix.Tests.Plugins;
+using Galtenix.Tests.ProjectTree;
 using JalmenexGaltenix.Infrastructure;
 using JalmenexGaltenix.Infrastructure.Adapters.Presenters;
 using JalmenexGaltenix.Infrastructure.Details;
@@ -34,6 +35,8 @@ using JalmenexGaltenix.Views;
 using LanguageServerProxy.Messages;
 using MessageBus;
 using MicroKernel;
+using OnlineMode.Messages;
+using OnlineMode.Messages.Events;
 using Ninject;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Commands;
@@ -95,6 +98,43 @@ public sealed class ShellTests
         await Headless.Until(() => !window.IsVisible, () => "the main window to close");
         Assert.Equal((0, 0), (tab.Saves, bus.Saves));
         Assert.Empty(OpenWindows.Of<SaveUnsavedTabsWindow>());
+    });
+
+    [Fact]
+    public Task Open_OfAProjectWithoutPous_ShowsItsWholeTree_AndInitialisesTheExtensions() => Headless.Run(async () =>
+    {
+        using var saved = new ProjectTreeHost();
+        await saved.Create();
+        var kernel = Compose();
+        var (main, tree) = (kernel.Get<MainPresenter>(), kernel.Get<ProjectTreePresenter>());
+
+        await main.OpenProject(saved.File);
+        await Headless.Until(() => tree.Items.Count > 0, () => main.StatusText);
+        Assert.Equal(["Cpu", "TaskManager"], tree.Items.SelectMany(item => item.SelfAndDescendants()).Select(item => item.Name));
+        await Headless.Until(() => kernel.Get<OutputPresenter>().Text.Contains("initialized for the project"), () => "the library manager's init");
+    });
+
+    [Fact]
+    public Task DebugMenu_FollowsOnlineModesEvents_AndTheDisableOfADisconnectShowsOnlineModeOff() => Headless.Run(async () =>
+    {
+        using var saved = new ProjectTreeHost();
+        await saved.Create();
+        await saved.Add(saved.TaskManager, "task", "Fast");
+        await saved.Save();
+        var kernel = Compose();
+        var (main, tree, bus) = (kernel.Get<MainPresenter>(), kernel.Get<ProjectTreePresenter>(), kernel.Get<IMessageBus>());
+        await main.OpenProject(saved.File);
+        await Headless.Until(() => tree.Items.SelectMany(item => item.SelfAndDescendants()).Any(item => item.Name == "Fast"), () => main.StatusText);
+        var fast = tree.Items.SelectMany(item => item.SelfAndDescendants()).Single(item => item.Name == "Fast");
+        bool[] Debug() => [main.RemoveAllBreakpointsCommand.CanExecute(null), main.UnforceAllCommand.CanExecute(null), main.WritePreparedValuesCommand.CanExecute(null), fast.IsExecuting];
+
+        foreach (var e in new MessageBus.Event[] { new OnlineModeEnabledEvent(), new BreakpointsPolledEvent(BreakpointsState.Initialized), new ForcedOnlineVariablesDiscoveredEvent(), new VariablePreparedValueDiscoveredEvent() })
+            await bus.Send(e);
+        await Headless.Until(() => Debug().All(on => on), () => string.Join(", ", Debug()));
+        foreach (var e in new MessageBus.Event[] { new BreakpointsPolledEvent(BreakpointsState.NoBreakpoints), new AllVariablesUnforcedEvent(), new AllPreparedValuesWrittenEvent() })
+            await bus.Send(e);
+        await main.Send(new Application.Messages.MainPresenter.DisableOnlineMode());
+        await Headless.Until(() => !Debug().Any(on => on) && main.StatusText == "Online mode off.", () => string.Join(", ", Debug()) + " " + main.StatusText);
     });
 
     [Fact]

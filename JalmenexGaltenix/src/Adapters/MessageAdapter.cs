@@ -4,7 +4,8 @@
  * settings), opening a component's editor tab (OpenComponentEditorTabCommand, through the document
  * dock) and the progress window of a long operation (show/close by operation id). Events it shows:
  * the device's polling and connection state (status bar and project tree), online mode and the
- * debugger (debug actions, task marks), language-server failures (a message), and the project and
+ * debugger (debug actions, task marks, whether there are breakpoints, forced variables and
+ * prepared values), language-server failures (a message), and the project and
  * component events the project tree follows (with the configuration editor's device add request).
  * Dialogs are shown without holding up the sender.
  */
@@ -78,6 +79,12 @@ public sealed class MessageAdapter : MessageEndPoint
             await _projectTree.Send(new MarkTasksAsExecuting());
         });
         RegisterEventHandler<DebuggerSuspendedEvent>(e => _projectTree.Send(new MarkTasksAsPaused(e.TaskComponentUId)));
+        // Whether the debug menu's remove-all, unforce-all and write-prepared have something to act on.
+        RegisterEventHandler<BreakpointsPolledEvent>(e => _mainPresenter.Send(e));
+        RegisterEventHandler<ForcedOnlineVariablesDiscoveredEvent>(e => _mainPresenter.Send(e));
+        RegisterEventHandler<AllVariablesUnforcedEvent>(e => _mainPresenter.Send(e));
+        RegisterEventHandler<VariablePreparedValueDiscoveredEvent>(e => _mainPresenter.Send(e));
+        RegisterEventHandler<AllPreparedValuesWrittenEvent>(e => _mainPresenter.Send(e));
         RegisterEventHandler<LanguageServerFailedEvent>(async e =>
         {
             await _logger.Send(new LogMessage("{0}: {1}", e.Header, e.Message));

@@ -20,6 +20,11 @@ namespace JalmenexGaltenix.Infrastructure.ProgramEditor;
 
 public sealed partial class ProgramEditorContext : ObservableObject
 {
+    /// <summary>
+    /// The state of a variable whose forcing is being released, until it is polled unforced.
+    /// </summary>
+    private const string Releasing = "releasing…";
+
     private readonly ProgramEditorPresenter _presenter;
     private readonly Dictionary<Guid, OnlineVariableRow> _rows = new();
     private bool _showingLoadedText;
@@ -239,6 +244,8 @@ public sealed partial class ProgramEditorContext : ObservableObject
         row.Value = variable.Value ?? string.Empty;
         row.IsForced = variable.IsForced;
         row.HasChildren = variable.HasChildren;
+        if (!variable.IsForced && row.State == Releasing)
+            row.State = string.Empty;
     }
 
     internal void RemoveVariables(ImmutableArray<Guid> variableIds)
@@ -311,7 +318,7 @@ public sealed partial class ProgramEditorContext : ObservableObject
     private void UnforceValue()
     {
         var row = SelectedVariable!;
-        row.State = "releasing…";
+        row.State = Releasing;
         _presenter.Raise(new VariableForcingResetEvent { SenderPluginUrn = _presenter.DocumentUrn, VariableUId = row.Id });
     }
 

@@ -5,7 +5,8 @@
  * continue, show location, remove all breakpoints, write prepared values, unforce all) and Help
  * (about, check for updates); it passes itself to the jobs as their main presenter. As an agent it
  * takes, one at a time, the outcome of opening/creating a project, the device state for the status
- * bar, the reset of the project, online-mode changes, title and save-button updates, and the
+ * bar, the reset of the project, online-mode changes, OnlineMode's events that tell whether there
+ * are breakpoints, forced variables and prepared values, title and save-button updates, and the
  * questions jobs ask the user (ShowMessageView, answered by ShowMessageViewResult). Window state
  * changes run on the UI thread. The jobs and the shell parts it starts are taken from the kernel
  * when first used: several of them take this presenter themselves.
@@ -25,12 +26,15 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DeviceCommunication.Messages.Commands;
+using ExtensionsBridge.Messages.Commands;
 using JalmenexGaltenix.Infrastructure.Details;
 using JalmenexGaltenix.Messages;
 using JalmenexGaltenix.Views;
 using MessageBus;
 using Ninject;
+using OnlineMode.Messages;
 using OnlineMode.Messages.CommandResults;
+using OnlineMode.Messages.Events;
 using ProjectTree.Messages.Query;
 using ProjectTree.Messages.Responses;
 using ShowMessageViewOfTree = Application.Messages.ProjectTree.ShowMessageView;
@@ -75,6 +79,22 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
         nameof(StepOverCommand), nameof(StepOutCommand), nameof(ContinueCommand), nameof(ShowDebuggerLocationCommand),
         nameof(WritePreparedValuesCommand), nameof(UnforceAllCommand))]
     private bool _isOnlineModeEnabled;
+
+    /// <summary>
+    /// Whether Debug > Remove all breakpoints, Unforce all and Write prepared values have something
+    /// to act on, as OnlineMode's events tell.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(RemoveAllBreakpointsCommand))]
+    private bool _hasBreakpoints;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(UnforceAllCommand))]
+    private bool _hasForcedVariables;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(WritePreparedValuesCommand))]
+    private bool _hasPreparedValues;
 
     [ObservableProperty]
     private string _deviceStatus = "Device: not connected";
@@ -135,7 +155,7 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
             case ResetProject reset:
                 return Ui(ClearProject).ContinueWith(_ => reset.OnReset()).Unwrap();
             case MainDisableOnlineMode:
-                return Ui(() => IsOnlineModeEnabled = false);
+                return OnlineModeDisabled();
             case EnableDebugActions:
                 return Ui(() => IsOnlineModeEnabled = true);
             case UpdateTitle title:
@@ -144,6 +164,12 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
                 return Ui(() => IsSaveEnabled = button.Enabled);
             case ShowMessageViewOfTree show:
                 return Dialogs.ShowMessage(show.Message);
+            case BreakpointsPolledEvent polled:
+                return Ui(() => HasBreakpoints = polled.State != BreakpointsState.NoBreakpoints);
+            case ForcedOnlineVariablesDiscoveredEvent or AllVariablesUnforcedEvent:
+                return Ui(() => HasForcedVariables = message is ForcedOnlineVariablesDiscoveredEvent);
+            case VariablePreparedValueDiscoveredEvent or AllPreparedValuesWrittenEvent:
+                return Ui(() => HasPreparedValues = message is VariablePreparedValueDiscoveredEvent);
             default:
                 return IsShowMessageView(message)
                     ? AnswerShowMessageView((dynamic)message)
@@ -173,24 +199,29 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     }
 
     /// <summary>
-    /// After a project was opened or created, the project tree tells its file name for the title.
+    /// After a project was opened or created, the project tree loads it, the extensions are
+    /// initialised for it and ProjectTree tells its file name for the title.
     /// </summary>
-    private Task ProjectOpened() =>
-        Ui(() =>
+    private async Task ProjectOpened()
+    {
+        await Ui(() =>
         {
             IsProjectOpen = true;
             IsSaveEnabled = true;
             StatusText = "Project opened.";
-        }).ContinueWith(_ => _messageBus.Send(new LoadProjectTreeQuery(_returnAddress.CreateHeader(
-                _returnAddress.CreateSingleMessageChannel<ProjectTreeResponse>(response =>
-                    Ui(() => ShowTitle(Path.GetFileNameWithoutExtension(response.ProjectFileName), false)))))))
-            .Unwrap();
+        });
+        await ShellAgent(InjectingAgentType.ProjectTree).Send(ReloadProjectTree.Instance);
+        await _messageBus.Send(new InitExtensionsCommand());
+        await _messageBus.Send(new LoadProjectTreeQuery(_returnAddress.CreateHeader(
+            _returnAddress.CreateSingleMessageChannel<ProjectTreeResponse>(response =>
+                Ui(() => ShowTitle(Path.GetFileNameWithoutExtension(response.ProjectFileName), false))))));
+    }
 
     private void ClearProject()
     {
         IsProjectOpen = false;
         IsSaveEnabled = false;
-        IsOnlineModeEnabled = false;
+        IsOnlineModeEnabled = HasBreakpoints = HasForcedVariables = HasPreparedValues = false;
         ShowTitle(string.Empty, false);
     }
 
@@ -314,16 +345,22 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     private Task DisableOnlineMode() =>
         _messageBus.Send(new OnlineMode.Messages.Commands.DisableOnlineModeCommand(_returnAddress.CreateHeader(
             _returnAddress.CreateSingleMessageChannel<DisableOnlineModeResult>(result => result.Handle(
-                async () =>
-                {
-                    await Ui(() =>
-                    {
-                        IsOnlineModeEnabled = false;
-                        StatusText = "Online mode off.";
-                    });
-                    await ShellAgent(InjectingAgentType.ProjectTree).Send(new TreeDisableOnlineMode());
-                },
+                OnlineModeDisabled,
                 () => ShowError("Online mode", "Online mode could not be switched off.", false))))));
+
+    /// <summary>
+    /// Online mode is off (Device > Online mode off, or a disconnect): the status bar and the
+    /// project tree's tasks show it.
+    /// </summary>
+    private async Task OnlineModeDisabled()
+    {
+        await Ui(() =>
+        {
+            IsOnlineModeEnabled = false;
+            StatusText = "Online mode off.";
+        });
+        await ShellAgent(InjectingAgentType.ProjectTree).Send(new TreeDisableOnlineMode());
+    }
 
     // ----- Debug -----
 
@@ -350,16 +387,22 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     [RelayCommand(CanExecute = nameof(IsOnline))]
     private Task ShowDebuggerLocation() => _kernel.Get<IShowDebuggerLocationService>().Show();
 
-    [RelayCommand]
+    private bool CanRemoveAllBreakpoints() => HasBreakpoints;
+
+    [RelayCommand(CanExecute = nameof(CanRemoveAllBreakpoints))]
     private Task RemoveAllBreakpoints() => _kernel.Get<IRemoveAllBreakpointsServiceFactory>().Create().Start();
 
-    [RelayCommand(CanExecute = nameof(IsOnline))]
+    private bool CanWritePreparedValues() => IsOnlineModeEnabled && HasPreparedValues;
+
+    [RelayCommand(CanExecute = nameof(CanWritePreparedValues))]
     private Task WritePreparedValues() =>
         _messageBus.Send(new OnlineMode.Messages.Commands.WriteAllPreparedValuesCommand(_returnAddress.CreateHeader(
             _returnAddress.CreateSingleMessageChannel<WriteAllPreparedValuesResult>(result =>
                 Ui(() => StatusText = result.WasCancelled ? "Writing the prepared values was cancelled." : "Prepared values written.")))));
 
-    [RelayCommand(CanExecute = nameof(IsOnline))]
+    private bool CanUnforceAll() => IsOnlineModeEnabled && HasForcedVariables;
+
+    [RelayCommand(CanExecute = nameof(CanUnforceAll))]
     private Task UnforceAll() => _messageBus.Send(new OnlineMode.Messages.Commands.UnforceAllVariablesCommand());
 
     // ----- Help -----

@@ -41,6 +41,9 @@ internal sealed class NotificationService : INotificationService
                 Position = NotificationPosition.BottomRight,
                 MaxItems = MaxItems
             };
+            // The manager shows notifications once its template is applied: apply it now, so that
+            // the first one is not dropped.
+            _manager.ApplyTemplate();
             _managerWindow = window;
         }
 
