@@ -5,22 +5,25 @@
  * BaseDebugService): login/logout, getinfo, getappstate, run, stop, getautorun/setautorun,
  * getappinfo, setappoption/getappoption, wink, upload/uploadchunk, download/downloadchunk and the
  * debug methods. Uploaded files are kept in <folder>/files, the application state it reports
- * (running, autorun, project id and revision, options) in <folder>/state.json. An uploaded JSON
+ * (running, autorun, project id and revision, options, tasks) in <folder>/state.json. An uploaded JSON
  * file holding "ProjectID" (and "ProjectRevision", "ProjectName") sets the project the
- * application information reports.
+ * application information reports; the TASK declarations of the .st files in an uploaded .zip
+ * (the built application.zip) are the tasks the debug process information lists.
  *
- * Usage: PlcStandIn [port] [--dir folder] [--user name --password pw] [--single-session]
+ * Usage: PlcStandIn [port] [--dir folder] [--user name --password pw]
  *                   [--model m] [--version v] [--modification m] [--target-id id] [--target-version v]
  *                   [--session-timeout seconds]
  * Port defaults to 8090, the folder to <temp>/PlcStandIn. Without --user/--password any
  * non-empty credentials are accepted. A session no call has used for the session timeout (60 s by
- * default) ends. Error codes: 7 wrong state, 10 wrong credentials,
- * 11 another session is open (only with --single-session), 12 unknown session, -32601 unknown method.
+ * default) ends. Error codes: 7 wrong state, 10 wrong credentials, 12 unknown session,
+ * -32601 unknown method.
  */
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace PlcStandIn;
 
@@ -29,7 +32,7 @@ internal static class Program
     private const int ChunkSize = 4096;
     private const int MaxFileSize = 64 * 1024 * 1024;
     private static int SessionTimeoutSeconds = 60;
-    private const int WrongState = 7, WrongCredentials = 10, SessionBusy = 11, WrongSession = 12, UnknownMethod = -32601;
+    private const int WrongState = 7, WrongCredentials = 10, WrongSession = 12, UnknownMethod = -32601;
 
     private static readonly Dictionary<string, string> Options = new();
     private static readonly Dictionary<int, DateTime> Sessions = new();
@@ -52,6 +55,7 @@ internal static class Program
         public string? ProjectRevision { get; set; }
         public string? ProjectName { get; set; }
         public Dictionary<string, string> AppOptions { get; set; } = new();
+        public List<string> Tasks { get; set; } = new();
     }
 
     private sealed class RpcError(int code, string message) : Exception(message)
@@ -64,8 +68,7 @@ internal static class Program
         var port = 8090;
         for (var i = 0; i < args.Length; i++)
         {
-            if (args[i] == "--single-session") Options["single-session"] = "1";
-            else if (args[i].StartsWith("--") && i + 1 < args.Length) Options[args[i][2..]] = args[++i];
+            if (args[i].StartsWith("--") && i + 1 < args.Length) Options[args[i][2..]] = args[++i];
             else if (int.TryParse(args[i], out var p)) port = p;
         }
 
@@ -190,9 +193,6 @@ internal static class Program
             throw new RpcError(WrongCredentials, "Wrong user or password");
 
         RemoveExpiredSessions();
-        if (Options.ContainsKey("single-session") && Sessions.Count > 0)
-            throw new RpcError(SessionBusy, "Another session is open");
-
         int id;
         do id = Random.Shared.Next(1, int.MaxValue); while (Sessions.ContainsKey(id));
         Sessions[id] = DateTime.UtcNow;
@@ -267,10 +267,11 @@ internal static class Program
             case "getprocessinfo":
                 var frames = new JsonArray();
                 if (_suspended) frames.Add(new JsonObject { ["FrameID"] = 0, ["Source"] = _location.Source, ["Line"] = _location.Line });
-                var task = new JsonObject { ["Id"] = 1, ["TaskName"] = "MainTask", ["ReasonOfStop"] = _suspended ? _stopReason : 0, ["Frames"] = frames };
+                var tasks = _state.Tasks.Select((name, i) => (JsonNode)new JsonObject
+                    { ["Id"] = i + 1, ["TaskName"] = name, ["ReasonOfStop"] = _suspended && i == 0 ? _stopReason : 0, ["Frames"] = i == 0 ? frames : new JsonArray() });
                 return Success(new()
                 {
-                    ["ProcessInformation"] = new JsonObject { ["Status"] = _suspended ? 2 : _state.Running ? 1 : 0, ["Tasks"] = new JsonArray(task) }
+                    ["ProcessInformation"] = new JsonObject { ["Status"] = _suspended ? 2 : _state.Running ? 1 : 0, ["Tasks"] = new JsonArray(tasks.ToArray()) }
                 });
             case "setbreakpointbypos":
                 BreakPoints[++_lastBreakPointId] = (args[1].GetString(), args[2].GetInt32(), null);
@@ -335,15 +336,24 @@ internal static class Program
     private static bool HasApplication() => Directory.EnumerateFiles(_filesFolder).Any();
 
     /// <summary>
-    /// An uploaded JSON object with "ProjectID" tells which project the application belongs to.
+    /// An uploaded JSON object with "ProjectID" tells which project the application belongs to; an
+    /// uploaded zip, which tasks it runs ("TASK name" lines of its .st files).
     /// </summary>
     private static void OnFileComplete(string path)
     {
         Console.WriteLine($"stored {Path.GetFileName(path)} ({new FileInfo(path).Length} bytes)");
-        if (!path.EndsWith(".json", StringComparison.OrdinalIgnoreCase)) return;
         try
         {
-            if (JsonNode.Parse(File.ReadAllText(path)) is JsonObject project && project["ProjectID"] is JsonValue projectId)
+            if (path.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
+            {
+                using var zip = ZipFile.OpenRead(path);
+                _state.Tasks = zip.Entries.Where(e => e.FullName.EndsWith(".st", StringComparison.OrdinalIgnoreCase))
+                    .SelectMany(e => Regex.Matches(new StreamReader(e.Open()).ReadToEnd(), @"^\s*TASK\s+(\w+)", RegexOptions.Multiline))
+                    .Select(m => m.Groups[1].Value).Distinct().ToList();
+                Console.WriteLine($"tasks: {string.Join(", ", _state.Tasks)}");
+                Save();
+            }
+            else if (path.EndsWith(".json", StringComparison.OrdinalIgnoreCase) && JsonNode.Parse(File.ReadAllText(path)) is JsonObject project && project["ProjectID"] is JsonValue projectId)
             {
                 _state.ProjectID = projectId.ToString();
                 _state.ProjectRevision = project["ProjectRevision"]?.ToString();
@@ -351,9 +361,9 @@ internal static class Program
                 Save();
             }
         }
-        catch (JsonException)
+        catch (Exception e) when (e is JsonException or InvalidDataException)
         {
-            // Not a project description; the file is kept as it is.
+            // Not a project description or application; the file is kept as it is.
         }
     }
 

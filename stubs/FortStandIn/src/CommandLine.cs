@@ -1,4 +1,5 @@
 /*
+ * Part of the stand-in for "fort", the build system and package manager (see Program.cs).
  * A parsed fort command line: the command (the first word), its arguments (the other words) and
  * its options ("--name value"). Project is the --project folder or the working directory;
  * RegistryPath is Compiler/registry, beside the bin folder fort runs from.

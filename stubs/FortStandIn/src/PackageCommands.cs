@@ -1,4 +1,5 @@
 /*
+ * Part of the stand-in for "fort", the build system and package manager (see Program.cs).
  * The package commands. list prints the project's libraries as JSON: the registry's standard
  * libraries (always there) and the attached ones, each with its version. attach takes a library
  * from the registry at its registry version; detach removes an attached library. Attaching a

@@ -1,4 +1,5 @@
 /*
+ * Part of the stand-in for "fort", the build system and package manager (see Program.cs).
  * The libraries attached to a project, kept in the project folder's fort.json
  * ({"libraries":[{"name":..,"version":..}]}). The folder must hold a .galtenix project file.
  * Save writes a temporary file and moves it over the old one.

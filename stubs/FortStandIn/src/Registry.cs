@@ -1,4 +1,5 @@
 /*
+ * Part of the stand-in for "fort", the build system and package manager (see Program.cs).
  * The local registry as fort sees it: one folder per library with a package.json giving at least
  * its name and version, and "standard": true for the standard libraries that every project has.
  */

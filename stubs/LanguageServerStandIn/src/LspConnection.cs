@@ -1,9 +1,9 @@
 /*
+ * Part of the stand-in for the "castle" language server (see Program.cs).
  * Reads and writes LSP frames: "Content-Length: N\r\n\r\n" followed by N bytes of UTF-8 JSON. Only
  * the Content-Length header is written; other header lines that arrive are skipped. Writes are
  * serialized by a lock, because suspension notifications are sent from timer threads while the
- * main loop answers requests. Log writes one line per event to stderr and, when a path is given,
- * appends it to that file.
+ * main loop answers requests. Log writes one line per event to stderr.
  */
 using System.Text;
 using System.Text.Json;
@@ -107,7 +107,7 @@ internal sealed class LspConnection(Stream input, Stream output, Log log)
     private static string Shorten(string text) => text.Length <= 400 ? text : text[..400] + "...";
 }
 
-internal sealed class Log(string? filePath)
+internal sealed class Log
 {
     private readonly Lock _lock = new();
 
@@ -117,18 +117,6 @@ internal sealed class Log(string? filePath)
         lock (_lock)
         {
             Console.Error.WriteLine(line);
-            if (string.IsNullOrWhiteSpace(filePath))
-                return;
-            try
-            {
-                File.AppendAllText(filePath, line + Environment.NewLine);
-            }
-            catch (IOException)
-            {
-            }
-            catch (UnauthorizedAccessException)
-            {
-            }
         }
     }
 }

@@ -3,9 +3,8 @@
  * <app>/Compiler/bin/castle. It is not the real compiler: it speaks LSP JSON-RPC over stdio with
  * Content-Length frames and answers the methods the proxy sends (initialize, textDocument/*,
  * debug/*) from what it is given: the documents, the VAR blocks in them, and the breakpoints, batches
- * and sessions the proxy creates. "--version" prints a version and exits. It logs to stderr, and
- * also to the file named by the CASTLE_LOG environment variable when that is set. It exits when
- * stdin ends or on "exit".
+ * and sessions the proxy creates. "--version" prints a version and exits. It logs to stderr. It
+ * exits when stdin ends or on "exit".
  */
 namespace LanguageServerStandIn;
 
@@ -21,7 +20,7 @@ internal static class Program
             return 0;
         }
 
-        var log = new Log(Environment.GetEnvironmentVariable("CASTLE_LOG"));
+        var log = new Log();
         log.Write($"castle stand-in {Version} started, pid {Environment.ProcessId}");
 
         var connection = new LspConnection(Console.OpenStandardInput(), Console.OpenStandardOutput(), log);
