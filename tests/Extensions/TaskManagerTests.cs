@@ -6,9 +6,10 @@
  * manager tab shows the task with it, and saving writes <project folder>/<task id>.task. Then the
  * rules, through the services of the plug-in's kernel (InjectModule with the same host bindings)
  * and tabs that keep what they are shown: linking (a program the project lacks, a link twice,
- * moving a link), the parameters' ranges and renaming, rolling back to the saved file (and a task
- * never saved), a program leaving the project (its link invalid, the task faulty, the build
- * reporting it) and coming back, and a reset after which the task is read from its file.
+ * moving a link), the parameters' ranges and renaming (not to a name the project has), rolling
+ * back to the saved file (and a task never saved), a program leaving the project (its link
+ * invalid, the task faulty, the build reporting it) and coming back, and a reset after which the
+ * task is read from its file.
  */
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -92,7 +93,7 @@ public sealed class TaskManagerTests : IDisposable
     }
 
     [Fact]
-    public async Task Parameters_OutOfTheirRangeAreRefused_AndRenamingRaisesTheNameEvent()
+    public async Task Parameters_OutOfTheirRangeAreRefused_AndRenamingRefusesANameOfTheProject_OrRaisesTheNameEvent()
     {
         var editor = await Open();
         var change = _kernel.Get<IChangeTaskParameterService>();
@@ -103,6 +104,7 @@ public sealed class TaskManagerTests : IDisposable
         Assert.Equal("The task type must be one of: Cyclic, Freewheeling.", (await change.Handle(new ChangeTaskParameter(_task, TaskParameter.Kind, "1"))).Error.Message);
         Assert.True((await change.Handle(new ChangeTaskParameter(_task, TaskParameter.Period, "250"))).IsOk);
         Assert.Equal("The name of a task cannot be empty.", (await rename.Handle(new RenameTask(_task, " "))).Error.Message);
+        Assert.Equal("The name \"second\" is already in use.", (await rename.Handle(new RenameTask(_task, "second"))).Error.Message);
         Assert.True((await rename.Handle(new RenameTask(_task, "Fast"))).IsOk);
 
         var renamed = Assert.IsType<ComponentNameChangedEvent>(Assert.Single(_events));

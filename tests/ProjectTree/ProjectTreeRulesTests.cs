@@ -101,7 +101,7 @@ public sealed class ProjectTreeRulesTests : IDisposable
     }
 
     [Fact]
-    public async Task PluginEvents_LinkTheProgramsNotLinkedYetInTheirOrder_Unlink_AndRename()
+    public async Task PluginEvents_LinkTheProgramsNotLinkedYetInTheirOrder_Unlink_Rename_AndMoveALink()
     {
         await _host.Create();
         var main = await _host.Add(_host.Root, "program", "Main");
@@ -118,6 +118,11 @@ public sealed class ProjectTreeRulesTests : IDisposable
         await _host.Bus.Send(new PluginEvents.ComponentNameChangedEvent(default, "Main", new() { ComponentUId = main, Name = "Worker" }, _host.ProjectUId));
         await _host.Next<ComponentInstanceNameChangedEvent>(e => e.NewInstanceName == "Worker");
         Assert.Equal<string>(["Worker"], (await _host.Node(fast)).ProgramLinks);
+
+        Assert.False(await _host.LinkFails(fast, "Idle"));
+        await _host.Bus.Send(new PluginEvents.ProgramLinkOrderChangedEvent(fast, "Worker", 1, 0, _host.ProjectUId));
+        await _host.Next<ProgramLinkedToTaskEvent>(e => e.LinkName == "Worker");
+        Assert.Equal<string>(["Worker", "Idle"], (await _host.Node(fast)).ProgramLinks);
     }
 
     [Fact]

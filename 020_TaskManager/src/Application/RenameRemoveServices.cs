@@ -1,6 +1,7 @@
 /*
  * Renaming and removing. A task renamed in its tab raises ComponentNameChangedEvent (ProjectTree
- * renames its component); a name the project gave is taken over quietly. A program renamed in the
+ * renames its component), unless the project has another component of that name, as the project
+ * tree's rename refuses it; a name the project gave is taken over quietly. A program renamed in the
  * project takes its task links along (as ProjectTree does with its own links), then the tasks are
  * verified. A removed task leaves its task manager, its saved state is forgotten and its tabs say
  * it left the project. A removed program's links stay and become invalid by verification, until
@@ -16,12 +17,18 @@ using TaskManagerAggregate = TaskManager.Application.Domain.TaskManager;
 
 namespace TaskManager.Application;
 
-internal sealed class RenameTaskService(IRepositoryAgent<TaskAggregate> tasks, TaskChanges changes) : IRenameTaskService
+internal sealed class RenameTaskService(IRepositoryAgent<TaskAggregate> tasks, TaskChanges changes, ProjectTreeClient projectTree) : IRenameTaskService
 {
     public async Task<Result<Unit>> Handle(RenameTask command)
     {
         if (!command.IsFromProject)
+        {
+            var name = command.NewName.Trim();
+            if ((await projectTree.Load()).Match(tree => tree.Nodes.Any(node =>
+                    node.UniqueId != command.TaskUId && string.Equals(node.Name, name, StringComparison.OrdinalIgnoreCase)), () => false))
+                return new InvalidOperationException(string.Format(Texts.NameAlreadyInUse, name));
             return await changes.Change(command.TaskUId, task => task.Rename(command.NewName));
+        }
 
         var renamed = await tasks.Update(command.TaskUId, task =>
         {

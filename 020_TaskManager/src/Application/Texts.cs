@@ -7,6 +7,7 @@ namespace TaskManager.Application;
 public static class Texts
 {
     public const string NameIsEmpty = "The name of a task cannot be empty.";
+    public const string NameAlreadyInUse = "The name \"{0}\" is already in use.";
     public const string TaskNotFound = "The task {0} is not known to the task manager.";
     public const string TaskManagerNotFound = "The task manager {0} is not known.";
     public const string TaskAlreadyAdded = "The task {0} is already in the task manager.";

@@ -214,7 +214,8 @@ public sealed class Project : AggregateRoot<Guid>
     }
 
     /// <summary>
-    /// Moves a program link of a task to a new position (clamped to the list).
+    /// Moves a program link of a task to a new position (clamped to the list). The links from the
+    /// first moved position on are recorded as unlinked, then as linked in their new order.
     /// </summary>
     public Result<Unit> MoveProgramLink(Guid taskUId, string programName, int newOrder)
     {
@@ -228,7 +229,13 @@ public sealed class Project : AggregateRoot<Guid>
             return Fail(Resources.ProgramLinkNotFound, programName, task.Name);
 
         var links = task.ProgramLinks.Remove(link);
-        Replace(task, task with { ProgramLinks = links.Insert(Math.Clamp(newOrder, 0, links.Length), link) });
+        var moved = links.Insert(Math.Clamp(newOrder, 0, links.Length), link);
+        Replace(task, task with { ProgramLinks = moved });
+        var first = Math.Min(task.ProgramLinks.IndexOf(link), moved.IndexOf(link));
+        foreach (var shifted in task.ProgramLinks.Skip(first))
+            RecordEvent(new ProgramUnlinked(taskUId, shifted));
+        foreach (var shifted in moved.Skip(first))
+            RecordEvent(new ProgramLinked(taskUId, shifted, task.Name));
         return Prelude.Ok();
     }
 
