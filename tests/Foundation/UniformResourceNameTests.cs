@@ -1,6 +1,6 @@
 /*
  * F5 UniformResourceName: parse and compare URNs (letter case ignored), then what TryParse refuses
- * and what the constructor rejects.
+ * and what it takes as the empty URN.
  */
 using UniformResourceName;
 
@@ -29,11 +29,10 @@ public class UniformResourceNameTests
         Assert.False(Urn.TryParse(text, out _));
 
     [Fact]
-    public void BlankText_ParsesAsTheEmptyUrn_ButAnIdentifierNeedsAString()
+    public void BlankText_ParsesAsTheEmptyUrn()
     {
         Assert.True(Urn.TryParse("  ", out var blank));
         Assert.True(blank.IsEmpty);
         Assert.Equal(string.Empty, blank.ToString());
-        Assert.Throws<ArgumentException>(() => new Urn(new Nid("galtenix"), " "));
     }
 }

@@ -1,9 +1,8 @@
 /*
- * A17 (library half) Updates: Check finds a product whose server (an HttpListener on 127.0.0.1)
- * offers a newer signed manifest, and Update stages its files under update-cache; then the rules
- * the job rests on: a bad signature is refused, an up-to-date product and a backup folder are
- * skipped, a download whose hash does not match fails the update and is not put in place. The key
- * pair is made at run time.
+ * A17 (library half) Updates, the rules the job rests on (the job itself runs through UpdatesAgent:
+ * UpdatesAgentTests), against update servers of an HttpListener on 127.0.0.1: a bad signature is
+ * refused, an up-to-date product and a backup folder are skipped, a download whose hash does not
+ * match fails the update and is not put in place. The key pair is made at run time.
  */
 using System.Net;
 using System.Net.Sockets;
@@ -47,21 +46,6 @@ public sealed class UpdatesTests : IDisposable
             }
         });
         File.WriteAllText(Path.Combine(_scan, "key.pem"), _key.ExportSubjectPublicKeyInfoPem());
-    }
-
-    [Fact]
-    public async Task NewerSignedManifest_IsFound_AndItsFilesAreStagedInTheUpdateCache()
-    {
-        Offer("good", "1.1", "tool v1.1", _key);
-        Install(_product, "good", "1.0");
-
-        var outdated = await Check();
-
-        var product = Assert.Single(outdated);
-        Assert.Equal(("Probe", _product, "1.1"), (product.ProductName, product.LocalPath, product.RemoteManifest.ProductVersion));
-        Assert.True((await new Updates.Updates().Update(outdated)).IsOk);
-        Assert.Equal("tool v1.1", File.ReadAllText(Path.Combine(_cache, _product, "bin", "tool.txt")));
-        Assert.Contains("\"1.1\"", File.ReadAllText(Path.Combine(_cache, _product, "manifest.json")));
     }
 
     [Fact]

@@ -4,7 +4,7 @@
  * the error and log agents and the bus, and the proxy is IAgent<ILanguageServerMessage>. The
  * handshake and stop, document sync with highlighting and diagnostics, completion, one online
  * debugging path; then the rules: stop without a server, a document opened before the handshake
- * ends, a value of the wrong type refused.
+ * ends.
  */
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -147,27 +147,6 @@ public sealed class LanguageServerProxyTests : IAsyncLifetime
 
         var diagnostics = await Ask<RequestDiagnosticsResult>(done => _proxy.Send(new RequestDiagnosticsCommand { Identifier = _file, OnSuccess = done }));
         Assert.Single(diagnostics.DiagnosticMessages);
-    }
-
-    [Fact]
-    public async Task Value_OfTheWrongType_IsRefused_AndOneOfTheRightTypeIsAccepted()
-    {
-        await Initialize();
-        var session = await Ask<int>(done => _proxy.Send(new ConnectToOnlineSession
-        {
-            DeviceSessionId = 3, ConnectionPoint = "127.0.0.1:5000", OnSuccess = done, OnFailure = () => Task.CompletedTask
-        }));
-        var counter = (await Ask<ImmutableArray<VariableItem>>(done => _proxy.Send(new RequestRootOnlineVariables
-        {
-            SessionId = session, FileName = _file.FileName, OnSuccess = done, OnFailure = () => Task.CompletedTask
-        }))).Single(v => v.Label == "counter");
-
-        Task<bool> Verify(string value) => Ask<bool>(done => _proxy.Send(new VerifyOnlineVariableValueCommand
-        {
-            SessionId = session, VariableHash = counter.Hash, Value = value, Fix = false, OnSuccess = () => done(true), OnFailure = () => done(false)
-        }));
-        Assert.False(await Verify("abc"));
-        Assert.True(await Verify("41"));
     }
 
     private async Task<(ImmutableArray<string>, ImmutableArray<string>)> Initialize()

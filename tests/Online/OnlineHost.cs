@@ -2,11 +2,12 @@
  * Online debugging as the program joins it, for tests/Online: a Ninject kernel with the MessageBroker
  * and the contexts bound as the named endpoints the program binds ("OnlineModeContext",
  * "DeviceCommunicationContext", "PluginsBridgeContext" with the program editor as its one plug-in,
- * "ProjectTreeContext"), the shell's plug-in event handler, and the language-server proxy loaded from
- * <output>/CoreServices, which starts the castle stand-in. The shell ("JalmenexGaltenix") is a spy
- * that hears every event and opens an editor tab the way the dock does (the program editor's
- * document factory). The project (program Main in task Fast) is made through ProjectTree and saved;
- * the PLC stand-in on a free 127.0.0.1 port runs that saved revision, and the device is connected.
+ * "ProjectTreeContext", "ExtensionsBridge" with no extensions), the shell's plug-in event handler,
+ * and the language-server proxy loaded from <output>/CoreServices, which starts the castle stand-in.
+ * The shell ("JalmenexGaltenix") is a spy that hears every event and opens an editor tab the way
+ * the dock does (the program editor's document factory). The project (program Main in task Fast)
+ * is made through ProjectTree and saved; the PLC stand-in on a free 127.0.0.1 port runs that saved
+ * revision, and the device is connected.
  */
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -30,8 +31,10 @@ using MessageBus.MessageHeaders;
 using MicroKernel;
 using Ninject;
 using PluginsBridge.Application.Messages;
-using ResetPluginsCommand = PluginsBridge.Messages.Commands.ResetPluginsCommand;
-using ResetPluginsResult = PluginsBridge.Messages.CommandResults.ResetPluginsResult;
+using Application;
+using Application.Messages;
+using Application.Messages.MainPresenter;
+using Application.Messages.ProjectTree;
 using ProjectTree.Messages.CommandResults;
 using ProjectTree.Messages.Commands;
 using ProjectTree.Messages.Query;
@@ -87,6 +90,7 @@ internal sealed class OnlineHost : IAsyncDisposable
         Kernel.Bind<IMessageEndPoint>().To<DeviceCommunication.CompositionRoot>().InSingletonScope().Named("DeviceCommunicationContext");
         Kernel.Bind<IMessageEndPoint>().To<PluginsBridge.CompositionRoot>().InSingletonScope().Named("PluginsBridgeContext");
         Kernel.Bind<IMessageEndPoint>().To<global::ProjectTree.CompositionRoot>().InSingletonScope().Named("ProjectTreeContext");
+        Kernel.Bind<IMessageEndPoint>().To<ExtensionsBridge.CompositionRoot>().InSingletonScope().Named("ExtensionsBridge");
         Kernel.Bind<IMessageEndPoint>().ToConstant(new Shell(this)).Named("JalmenexGaltenix");
         new AssemblyLoader().BindCoreServices(Kernel, Path.Combine(AppContext.BaseDirectory, "..", "..", "out", "CoreServices"), Log);
         Bus = Kernel.Get<IMessageBus>();
@@ -163,15 +167,24 @@ internal sealed class OnlineHost : IAsyncDisposable
     }
 
     /// <summary>
-    /// What 008's reset-all saga does before a project is opened: plug-ins (the program editor stops
-    /// the language server), ProjectTree and OnlineMode are reset, and the tabs go.
+    /// 008's reset-all saga, run before a project is opened: plug-ins (the program editor stops the
+    /// language server), extensions, ProjectTree and OnlineMode are reset; the shell's seats (dock,
+    /// presenters) let the tabs go and answer at once.
     /// </summary>
     public async Task ResetAll()
     {
-        Assert.False((await Ask<ResetPluginsResult>(h => new ResetPluginsCommand(h.ResultChannel))).IsFailure);
-        Assert.False((await Ask<ResetResult>(h => new ResetCommand(h))).IsFailure);
-        Assert.False((await Ask<OnlineMode.Messages.CommandResults.ResetResult>(h => new OnlineMode.Messages.Commands.ResetCommand(h))).IsFailure);
-        Tabs.Clear();
+        var reset = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var shell = AgentModel.Agent.Start("shell", message =>
+        {
+            if (message is CloseAllDocuments)
+                Tabs.Clear();
+            return message switch { ResetTree m => m.OnReset(), ResetProject m => m.OnReset(), _ => Task.CompletedTask };
+        }, _ => Task.FromResult<object>(null!));
+        await new ResetAllOrchestratorFactory(Errors, Log, Bus, shell, shell, new ReturnAddress("Tests"))
+            .Create(new ResetAllContext(shell, AgentModel.Trigger.Create(() => Task.FromResult(reset.TrySetResult(true)),
+                () => Task.FromResult(reset.TrySetResult(false)), AgentModel.Timeout.AsInfinite())))
+            .Start();
+        Assert.True(await reset.Task.WaitAsync(Timeout));
     }
 
     /// <summary>Sends the command made with a fresh reply header and waits for the reply.</summary>

@@ -6,7 +6,8 @@
  * The project's program Main runs in task Fast (not the stand-in's old fixed "MainTask"); its
  * statement lines are 5, 6 and 7. Then the rules: a device with another revision rolls enabling
  * back, switching off when off succeeds, an unparsable value is refused, a removed breakpoint no
- * longer stops the program, and the mirror follows a reopened project and a renamed task.
+ * longer stops the program, and the mirror follows a reopened project (after 008's reset-all saga)
+ * and a renamed task. The program editor's own job: its text edited is diagnosed and saved.
  */
 using Galtenix.Tests.Plugins;
 using JalmenexGaltenix.Infrastructure.ProgramEditor;
@@ -102,15 +103,18 @@ public sealed class OnlineModeTests
     });
 
     [Fact]
-    public Task B5_PreparedValues_AreCheckedThenWrittenTogether_ButNotADroppedOne() => Online(async host =>
+    public Task B5_PreparedValues_AreCheckedThenWritten_ButNotADroppedOne() => Online(async host =>
     {
         var tab = await Watching(host);
 
-        Change(tab, "counter", "7", tab.Editor.PrepareValueCommand);
         Change(tab, "flag", "TRUE", tab.Editor.PrepareValueCommand);
-        await Until(() => Row(tab, "counter").State == "prepared" && Row(tab, "flag").State == "prepared", "both prepared");
-        Assert.Equal("5", Row(tab, "counter").Value);
+        await Until(() => Row(tab, "flag").State == "prepared", "flag prepared");
         tab.Editor.DropPreparedValueCommand.Execute(null);
+        // The one prepared value dropped: OnlineMode says that none is left once the session took the drop.
+        await host.Next<AllPreparedValuesWrittenEvent>();
+        Change(tab, "counter", "7", tab.Editor.PrepareValueCommand);
+        await Until(() => Row(tab, "counter").State == "prepared", "counter prepared");
+        Assert.Equal("5", Row(tab, "counter").Value);
 
         Assert.False((await host.Ask<WriteAllPreparedValuesResult>(h => new WriteAllPreparedValuesCommand(h))).WasCancelled);
         await Value(tab, "counter", "7");
@@ -224,6 +228,22 @@ public sealed class OnlineModeTests
 
         Assert.Equal(host.Fast, (await host.Next<DebuggerSuspendedEvent>()).TaskComponentUId);
         await Until(() => tab.Editor.DebuggerRange?.Start.Line == 5, "the location shown");
+    });
+
+    [Fact]
+    public Task ProgramEditor_EditedText_IsDiagnosed_AndSavedToItsFile() => Online(async host =>
+    {
+        await host.Start();
+        var tab = await host.Open(host.Main);
+        var edited = OnlineHost.Program.Replace("END_IF", "");
+
+        tab.Editor.Text = edited;
+        Assert.True(tab.IsModified);
+        await Until(() => tab.Editor.Problems.Length == 1, "the unclosed IF diagnosed");
+        await tab.Editor.SaveCommand.ExecuteAsync(null);
+
+        Assert.Equal(edited, await File.ReadAllTextAsync(host.MainFile));
+        Assert.False(tab.IsModified);
     });
 
     private static async Task<string> Opened(OnlineHost host)

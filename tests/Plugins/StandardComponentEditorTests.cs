@@ -6,15 +6,24 @@
  * target component's parameters, its values and variables are edited, saved to the component's
  * file and built, and after a reset the tab is filled from the file. Then the rules: the checks of
  * values and default values, of variable declarations, a build that finds a problem, the rollback
- * to the saved state, and a component the project does not have.
+ * to the saved state, and a component the project does not have. C3 in the tab's view: typing in a
+ * channel field (001's CompletionBox) shows the completions that match the word typed.
  */
 using System.Collections.Concurrent;
 using AgentModel.Contract;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
+using Avalonia.LogicalTree;
+using Avalonia.Themes.Fluent;
+using Avalonia.VisualTree;
 using EditorModule.MessageSystem;
+using Galtenix.Themes.Controls.CompletionBox;
 using MessageBus;
 using ProjectTree.Messages.Query;
 using ProjectTree.Messages.Responses;
 using StandardComponentEditor.Infrastructure.Adapters;
+using StandardComponentEditor.Infrastructure.Details.Views;
 using EditorCommands = EditorModule.Messages.Commands;
 using EditorEvents = EditorModule.Messages.Events;
 using PluginRoot = StandardComponentEditor.CompositionRoot;
@@ -55,6 +64,25 @@ public sealed class StandardComponentEditorTests : IDisposable
         Assert.Equal(("5", "rxCount"), (reopened.Editor.Parameters[0].Value, reopened.Editor.Parameters[1].Value));
         Assert.Equal("rxCount", Assert.Single(reopened.Editor.Variables).Name);
         Assert.Equal(2, _bus.Queries);
+    });
+
+    [Fact]
+    public Task C3_ChannelField_ShowsTheMatchingVariablesWhileTyping() => Run(async () =>
+    {
+        var tab = await Open();
+        await AddVariable(tab, "rxCount", "INT");
+        await AddVariable(tab, "speed", "INT");
+        var window = new Window { Styles = { new FluentTheme() }, Content = new EditorView { DataContext = tab } };
+        window.Show();
+        var field = window.GetVisualDescendants().OfType<CompletionBox>().Single(box => box.DataContext == tab.Editor.Parameters[1]);
+        field.GetVisualDescendants().OfType<TextBox>().Single().Focus();
+
+        window.KeyTextInput("r");
+
+        var popup = field.GetVisualDescendants().OfType<Popup>().Single();
+        await Headless.Until(() => popup.IsOpen, () => "the completions shown");
+        Assert.Equal(["rxCount"], popup.GetLogicalDescendants().OfType<ListBox>().Single().Items.Cast<CompletionItemData>().Select(item => item.Name));
+        window.Close();
     });
 
     [Fact]

@@ -2,12 +2,13 @@
  * The ProjectTree context as the program joins it, for the tests of tests/ProjectTree: a Ninject
  * kernel with the MessageBroker, the host's constants (error and log agents, cancellation agent,
  * return address) and ProjectTree.CompositionRoot bound as the endpoint "ProjectTreeContext"; a spy
- * endpoint hears the events and stands for the contexts ProjectTree sends commands to
- * (DeviceCommunication, PluginsBridge, OnlineMode, the configuration editor), answering them with
- * success (the configuration editor's tag map is TagMap). The project lives
+ * endpoint hears the events and stands for the contexts ProjectTree and 008 send commands to
+ * (DeviceCommunication, PluginsBridge, ExtensionsBridge, OnlineMode, the configuration editor),
+ * answering them with success (the configuration editor's tag map is TagMap). The project lives
  * in a temporary folder; the demo target and the fort stand-in sit beside the test assembly.
  */
 using System.Collections.Concurrent;
+using System.Text.Json;
 using AgentModel.Contract;
 using AgentModel.Implementations;
 using MessageBus;
@@ -23,6 +24,8 @@ using GetTagMapQuery = ConfigurationEditor.Messages.Query.GetTagMapQuery;
 using TagMapResponse = ConfigurationEditor.Messages.Responses.TagMapResponse;
 using DeviceCommands = DeviceCommunication.Messages.Commands;
 using DeviceResults = DeviceCommunication.Messages.CommandResults;
+using ExtensionsCommands = ExtensionsBridge.Messages.Commands;
+using ExtensionsResults = ExtensionsBridge.Messages.CommandResults;
 using OnlineCommands = OnlineMode.Messages.Commands;
 using OnlineResults = OnlineMode.Messages.CommandResults;
 using PluginCommands = PluginsBridge.Messages.Commands;
@@ -54,7 +57,7 @@ internal sealed class ProjectTreeHost : IDisposable
         Kernel.Bind<IReturnAddress>().ToConstant(new ReturnAddress("Tests"));
         Kernel.Bind<IMessageEndPoint>().To<global::ProjectTree.CompositionRoot>().InSingletonScope().Named("ProjectTreeContext");
         Kernel.Bind<IMessageEndPoint>().ToConstant(new Spy(Heard, events: true)).Named("Spy");
-        foreach (var context in new[] { "DeviceCommunicationContext", "PluginsBridgeContext", "OnlineModeContext", "ConfigurationEditor" })
+        foreach (var context in new[] { "DeviceCommunicationContext", "PluginsBridgeContext", "ExtensionsBridge", "OnlineModeContext", "ConfigurationEditor" })
             Kernel.Bind<IMessageEndPoint>().ToConstant(new Spy(Heard, events: false)).Named(context);
         Bus = Kernel.Get<IMessageBus>();
     }
@@ -101,7 +104,25 @@ internal sealed class ProjectTreeHost : IDisposable
     public async Task<bool> LinkFails(Guid task, params string[] programs) =>
         (await Ask<AddProgramLinksToTaskResult>(h => new AddProgramLinksToTaskCommand(h, task, [.. programs.Select((_, i) => i)], [.. programs]))).IsFailure;
 
+    /// <summary>Program Main linked to task Fast in a new project.</summary>
+    public async Task<(Guid Main, Guid Fast)> ProgramLinkedToTask()
+    {
+        await Create();
+        var main = await Add(Root, "program", "Main");
+        var fast = await Add(TaskManager, "task", "Fast");
+        Assert.False(await LinkFails(fast, "Main"));
+        return (main, fast);
+    }
+
     public Task Save() => Ask<SaveProjectResult>(h => new SaveProjectCommand(h));
+
+    /// <summary>The project file's revision and its components' names.</summary>
+    public (int Revision, string Names) Saved()
+    {
+        using var file = JsonDocument.Parse(System.IO.File.ReadAllText(File));
+        return (file.RootElement.GetProperty("Revision").GetInt32(),
+            string.Join(" ", file.RootElement.GetProperty("Components").EnumerateArray().Select(c => c.GetProperty("Name").GetString())));
+    }
 
     public Task<ResetResult> Reset() => Ask<ResetResult>(h => new ResetCommand(h));
 
@@ -167,6 +188,9 @@ internal sealed class ProjectTreeHost : IDisposable
                 DeviceCommands.WriteProjectToDeviceCommand c => c.Header.ResultChannel.Send(DeviceResults.WriteProjectToDeviceResult.AsSuccessfully()),
                 DeviceCommands.StopDevicePollingCommand c => c.Header.ResultChannel.Send(new DeviceResults.StopDevicePollingResult()),
                 OnlineCommands.EnableOnlineModeCommand c => c.Header.ResultChannel.Send(OnlineResults.EnableOnlineModeResult.AsSuccessfully(false)),
+                OnlineCommands.ResetCommand c => c.Header.ResultChannel.Send(new OnlineResults.ResetResult(false)),
+                PluginCommands.ResetPluginsCommand c => c.Header.ResultChannel.Send(new PluginResults.ResetPluginsResult(false)),
+                ExtensionsCommands.ResetExtensionsCommand c => c.Header.ResultChannel.Send(new ExtensionsResults.ResetExtensionsResult(false)),
                 AddNewDeviceCommand c => c.Header.ResultChannel.Send(new AddNewDeviceResult { CorrelationId = c.CorrelationId }),
                 GetTagMapQuery c => c.Header.ResultChannel.Send(new TagMapResponse { ComponentUId = c.ComponentUId, TagMap = TagMap }),
                 _ => Task.CompletedTask

@@ -1,7 +1,8 @@
 /*
- * A2-A14 through the ProjectTree context as the program joins it (ProjectTreeHost): one short test
+ * A9-A14 through the ProjectTree context as the program joins it (ProjectTreeHost): one short test
  * a job, each sending the commands the sagas of 008 and the shell send, and checking the project
- * file, the tree, the files beside it, the bus events and the commands to the other contexts.
+ * file, the tree, the files beside it, the bus events and the commands to the other contexts
+ * (A2-A8 run through 008's own sagas: ApplicationJobsTests).
  */
 using System.Text.Json;
 using ProjectTree.Messages.CommandResults;
@@ -22,96 +23,9 @@ public sealed class ProjectTreeJobsTests : IDisposable
     public void Dispose() => _host.Dispose();
 
     [Fact]
-    public async Task A2_Create_WritesTheProjectFileWithTheTargetsDefaults_AndAnnouncesIt()
-    {
-        await _host.Create();
-
-        Assert.Equal(1, Saved().Revision);
-        Assert.Equal(["Cpu", "TaskManager"], Saved().Names);
-        Assert.Equal(_host.File, (await _host.Next<ProjectCreatedEvent>()).FileName);
-        Assert.Equal(["Cpu", "TaskManager"], (await _host.Tree()).Nodes.Select(n => n.Name));
-    }
-
-    [Fact]
-    public async Task A3_Open_AnnouncesTheComponentsAndLinks_ButRefusesAnotherExtensionAndANewerIde()
-    {
-        var (main, fast) = await ProgramLinkedToTask();
-        await _host.Save();
-        await _host.Reset();
-
-        var text = Path.ChangeExtension(_host.File, ".txt");
-        Assert.Equal("failed", await _host.Open(text, ProjectTreeHost.IdeVersion));
-        Assert.Contains(_host.Errors.Items, e => e.Message == string.Format(Resources.WrongProjectFileExtension, text));
-        Assert.Equal("version mismatch", await _host.Open(_host.File, new Version(1, 0)));
-        _host.Heard.Clear();
-        Assert.Equal("opened", await _host.Open(_host.File, ProjectTreeHost.IdeVersion));
-
-        Assert.Equal([fast, main], _host.Heard.OfType<ComponentOpenedEvent>().Select(e => e.Component.UniqueId));
-        var link = Assert.Single(_host.Heard.OfType<ProgramLinkedToTaskEvent>());
-        Assert.Equal((fast, "Main", "Fast"), (link.TaskComponentUId, link.LinkName, link.TaskName));
-    }
-
-    [Fact]
-    public async Task A4_Save_WritesTheChangeWithTheNextRevision_AndASecondSaveKeepsIt()
-    {
-        await _host.Create();
-        await _host.Add(_host.Root, "program", "Main");
-
-        await _host.Save();
-        Assert.Equal((2, "Cpu TaskManager Main"), (Saved().Revision, string.Join(" ", Saved().Names)));
-        await _host.Save();
-        Assert.Equal(2, Saved().Revision);
-    }
-
-    [Fact]
-    public async Task A6_Reset_ClosesTheProject()
-    {
-        await _host.Create();
-
-        Assert.False((await _host.Reset()).IsFailure);
-        Assert.True((await _host.Tree()).IsEmpty);
-    }
-
-    [Fact]
-    public async Task A7_Add_ChecksTheParentFirst_WritesTheSource_AndRefusesANameInUse()
-    {
-        await _host.Create();
-
-        Assert.IsType<CanAddComponentResponse>(await _host.CanAdd(_host.Root, "program"));
-        var refusal = Assert.IsType<CanNotAddComponentResponse>(await _host.CanAdd(_host.TaskManager, "program"));
-        Assert.Equal(string.Format(Resources.ComponentCannotBeAddedHere, "Program", "TaskManager"), refusal.Reason);
-
-        var main = await _host.Add(_host.Root, "program", "Main");
-        Assert.StartsWith("PROGRAM Main", File.ReadAllText(_host.PathOf("Main.st")));
-        Assert.Equal(main, (await _host.Next<PouComponentAddedEvent>()).Component.UniqueId);
-
-        Assert.True(await _host.AddFails(_host.Root, "function", "main"));
-        Assert.Contains(_host.Errors.Items, e => e.Message == string.Format(Resources.NameAlreadyInUse, "main"));
-        Assert.Equal(3, (await _host.Tree()).Nodes.Length);
-    }
-
-    [Fact]
-    public async Task A8_Remove_TakesTheLinksOfARemovedProgram_AndTheChildrenOfARemovedInterface()
-    {
-        var (main, fast) = await ProgramLinkedToTask();
-        var rs485 = await _host.Add(_host.Root, "rs485");
-        var master = await _host.Add(rs485, "modbusmaster");
-        var slave = await _host.Add(master, "modbusslave", "Slave1");
-        _host.Heard.Clear();
-
-        Assert.False((await _host.Ask<RemoveComponentResult>(h => new RemovePouComponentCommand(h, main, default, _host.Root))).IsFailed);
-        Assert.False((await _host.Ask<RemoveComponentResult>(h => new RemoveCommunicationComponentCommand(h, rs485, default, _host.Root))).IsFailed);
-
-        Assert.Equal(["Cpu", "TaskManager", "Fast"], (await _host.Tree()).Nodes.Select(n => n.Name));
-        Assert.Empty((await _host.Node(fast)).ProgramLinks);
-        Assert.Equal("Main", Assert.Single(_host.Heard.OfType<ProgramUnlinkedFromTaskEvent>()).LinkName);
-        Assert.Equal([main, slave, master, rs485], _host.Heard.OfType<ComponentRemovedEvent>().Select(e => e.RemovedComponentUId));
-    }
-
-    [Fact]
     public async Task A9_Rename_TakesTheTaskLinksAlong_AndANameInUseFailsWithNothingChanged()
     {
-        var (main, fast) = await ProgramLinkedToTask();
+        var (main, fast) = await _host.ProgramLinkedToTask();
 
         Assert.False((await Rename(main, "Worker")).IsFailure);
         Assert.Equal<string>(["Worker"], (await _host.Node(fast)).ProgramLinks);
@@ -145,7 +59,7 @@ public sealed class ProjectTreeJobsTests : IDisposable
     [Fact]
     public async Task A11_LinkAndUnlink_WithTheCanLinkCheckCountingTheLinksATaskRuns()
     {
-        var (_, fast) = await ProgramLinkedToTask();
+        var (_, fast) = await _host.ProgramLinkedToTask();
         Assert.Equal("Fast", (await _host.Next<ProgramLinkedToTaskEvent>()).TaskName);
 
         Assert.IsType<CanAddComponentResponse>(await _host.CanLink(fast, 15));
@@ -179,7 +93,7 @@ public sealed class ProjectTreeJobsTests : IDisposable
     [Fact]
     public async Task A13_Build_GeneratesTheSourcesAndRunsFort_AndAnEmptyProgramFailsWithItsError()
     {
-        await ProgramLinkedToTask();
+        await _host.ProgramLinkedToTask();
         var output = _host.PathOf("output");
         var bin = Path.Combine(output, "bin");
 
@@ -197,7 +111,7 @@ public sealed class ProjectTreeJobsTests : IDisposable
     [Fact]
     public async Task A14_Write_BuildsAndSendsTheBuiltFilesToTheDevice()
     {
-        await ProgramLinkedToTask();
+        await _host.ProgramLinkedToTask();
 
         await _host.Bus.Send(new WriteProjectToDeviceCommand());
 
@@ -206,23 +120,6 @@ public sealed class ProjectTreeJobsTests : IDisposable
         using var manifest = JsonDocument.Parse(sent.Files[1]);
         Assert.Equal(_host.ProjectUId.ToString(), manifest.RootElement.GetProperty("ProjectID").GetString());
         await _host.LogLine(l => l == string.Format(Resources.WriteSucceeded, "Demo"));
-    }
-
-    private async Task<(Guid Main, Guid Fast)> ProgramLinkedToTask()
-    {
-        await _host.Create();
-        var main = await _host.Add(_host.Root, "program", "Main");
-        var fast = await _host.Add(_host.TaskManager, "task", "Fast");
-        Assert.False(await _host.LinkFails(fast, "Main"));
-        return (main, fast);
-    }
-
-    private (int Revision, string[] Names) Saved()
-    {
-        using var file = JsonDocument.Parse(File.ReadAllText(_host.File));
-        Assert.Equal(_host.ProjectUId, file.RootElement.GetProperty("ProjectUId").GetGuid());
-        return (file.RootElement.GetProperty("Revision").GetInt32(),
-            [.. file.RootElement.GetProperty("Components").EnumerateArray().Select(c => c.GetProperty("Name").GetString()!)]);
     }
 
     private Task<RenameComponentResult> Rename(Guid component, string name) =>

@@ -1,8 +1,9 @@
 /*
- * The rules the ProjectTree jobs rest on, through the same host: connector capacities and free
- * names on add, the refusals of linking, a project whose target package is missing, rollback of a
- * task's links, the plug-in events that change the project, online mode and device polling with
- * the open project's identity, and what the jobs do when there is no project or no build.
+ * The rules the ProjectTree jobs rest on, through the same host: connector capacities, names in use
+ * and free names on add, the refusals of linking, a project of a newer IDE or whose target package
+ * is missing, rollback of a task's links, what a removal takes along, the plug-in events that change
+ * the project, online mode and device polling with the open project's identity, and what the jobs
+ * do when there is no project or no build.
  */
 using MessageBus;
 using ProjectTree.Messages.CommandResults;
@@ -24,7 +25,7 @@ public sealed class ProjectTreeRulesTests : IDisposable
     public void Dispose() => _host.Dispose();
 
     [Fact]
-    public async Task Add_RefusesAFullSlotAndAConnectorAtItsMaxCount_AndNamesUnnamedComponentsFreely()
+    public async Task Add_RefusesAFullSlot_AConnectorAtItsMaxCount_AndANameInUse_AndNamesUnnamedComponentsFreely()
     {
         await _host.Create();
         var rs485 = await _host.Add(_host.Root, "rs485");
@@ -39,6 +40,8 @@ public sealed class ProjectTreeRulesTests : IDisposable
         await _host.Add(_host.Root, "program");
         Assert.Equal(["RS485", "ModbusMaster", "RS4851", "Program", "Program1"], (await _host.Tree()).Nodes.Skip(2).Select(n => n.Name));
         Assert.True(File.Exists(_host.PathOf("Program1.st")));
+        Assert.True(await _host.AddFails(_host.Root, "function", "program1"));
+        Assert.Contains(_host.Errors.Items, e => e.Message == string.Format(Resources.NameAlreadyInUse, "program1"));
     }
 
     [Fact]
@@ -61,12 +64,13 @@ public sealed class ProjectTreeRulesTests : IDisposable
     }
 
     [Fact]
-    public async Task Open_WithoutItsTargetPackage_OpensTheProject_ButTheAddCheckRefuses()
+    public async Task Open_RefusesANewerIdesProject_AndOneWithoutItsTargetPackageOpens_ButTheAddCheckRefuses()
     {
         await _host.Create();
         await _host.Reset();
         File.WriteAllText(_host.File, File.ReadAllText(_host.File).Replace("\"demo.zip\"", "\"missing.zip\""));
 
+        Assert.Equal("version mismatch", await _host.Open(_host.File, new Version(1, 0)));
         Assert.Equal("opened", await _host.Open(_host.File, ProjectTreeHost.IdeVersion));
         Assert.Contains(_host.Errors.Items, e => e.Message == string.Format(Resources.TargetPackageNotFound, "missing.zip"));
         Assert.Equal(Resources.TargetNotLoaded, Refusal(await _host.CanAdd((await _host.Tree()).Nodes[0].UniqueId, "program")));
@@ -91,13 +95,22 @@ public sealed class ProjectTreeRulesTests : IDisposable
     }
 
     [Fact]
-    public async Task RemoveCommunicationComponent_RefusesAnotherKind()
+    public async Task Remove_TakesTheLinksOfARemovedProgram_AndTheChildrenOfARemovedInterface_ButRefusesAnotherKind()
     {
-        await _host.Create();
-        var main = await _host.Add(_host.Root, "program", "Main");
+        var (main, fast) = await _host.ProgramLinkedToTask();
+        var rs485 = await _host.Add(_host.Root, "rs485");
+        var master = await _host.Add(rs485, "modbusmaster");
+        var slave = await _host.Add(master, "modbusslave", "Slave1");
+        Assert.True((await RemoveCommunicationComponent(main)).IsFailed);
+        _host.Heard.Clear();
 
-        Assert.True((await _host.Ask<RemoveComponentResult>(h => new RemoveCommunicationComponentCommand(h, main, default, _host.Root))).IsFailed);
-        Assert.Equal("Main", (await _host.Node(main)).Name);
+        Assert.False((await _host.Ask<RemoveComponentResult>(h => new RemovePouComponentCommand(h, main, default, _host.Root))).IsFailed);
+        Assert.False((await RemoveCommunicationComponent(rs485)).IsFailed);
+
+        Assert.Equal(["Cpu", "TaskManager", "Fast"], (await _host.Tree()).Nodes.Select(n => n.Name));
+        Assert.Empty((await _host.Node(fast)).ProgramLinks);
+        Assert.Equal("Main", Assert.Single(_host.Heard.OfType<ProgramUnlinkedFromTaskEvent>()).LinkName);
+        Assert.Equal([main, slave, master, rs485], _host.Heard.OfType<ComponentRemovedEvent>().Select(e => e.RemovedComponentUId));
     }
 
     [Fact]
@@ -153,6 +166,9 @@ public sealed class ProjectTreeRulesTests : IDisposable
     }
 
     private static string Refusal(Message answer) => Assert.IsType<CanNotAddComponentResponse>(answer).Reason;
+
+    private Task<RemoveComponentResult> RemoveCommunicationComponent(Guid component) =>
+        _host.Ask<RemoveComponentResult>(h => new RemoveCommunicationComponentCommand(h, component, default, _host.Root));
 
     private Task Rollback(Guid component) =>
         _host.Ask<RollbackComponentChangesResult>(h => new RollbackComponentChangesCommand(h.ResultChannel, component, default));

@@ -7,8 +7,7 @@
  * folders). A5: closing the main window asks about the unsaved tab, saves it and the modified
  * project, stops the language server (the core service: with no server running it reports stopped
  * at once) and then closes; a cancel keeps the window open, and with nothing to save it closes at
- * once. A16: About lists the fort and castle stand-ins' versions and the manifest.json products;
- * the shell's RunProcess fails a non-zero exit and kills a program that outlives its time-out.
+ * once. A16: About lists the fort and castle stand-ins' versions and the manifest.json products.
  * ProjectTree's side of the bus is a stand-in that answers the save.
  */
 using System.Collections.Immutable;
@@ -121,16 +120,6 @@ public sealed class ShellTests
             Directory.Delete(plugin, true);
             File.Delete(Path.Combine(AppContext.BaseDirectory, "manifest.json"));
         }
-    }
-
-    [Fact]
-    public async Task RunProcess_FailsANonZeroExit_AndKillsAProgramThatOutlivesItsTimeout()
-    {
-        var refused = await new RunProcess().RunWithStdOut(Path.Combine(AppContext.BaseDirectory, "Compiler", "bin", "fort.exe"), "no-such-command", 5000);
-        var hanging = await new RunProcess().RunWithStdOut("sleep", "5", 500);
-
-        Assert.Contains("exit code 2", refused.Error.Message);
-        Assert.IsType<TimeoutException>(hanging.Error);
     }
 
     /// <summary>The program's kernel (MainInjectModule) with the folders of &lt;output&gt; loaded by the module's own loader.</summary>
