@@ -6,7 +6,8 @@
  * the plug-in sends, hands the events it handles back to it, and answers ProjectTree's tree query
  * with the device components added so far. Jobs: find devices, read and add them, the offline
  * catalogue, the parameter tree's connection, reading, writing and reboot, the component's tag
- * map, reset, reopen, save, revert and removal, and the input checks. Then the rules: which staged
+ * map, reset, reopen, save, revert and removal, a rename in the project tree (with ProjectTree on
+ * the program's bus, ProjectTreeHost), and the input checks. Then the rules: which staged
  * device a new component takes, and a write that cannot reach the device.
  */
 using System.Collections.Concurrent;
@@ -21,13 +22,17 @@ using ConfigurationEditor.Messages.Query;
 using ConfigurationEditor.Messages.Responses;
 using DotnetApplicationSettings;
 using Galtenix.Tests.Plugins;
+using Galtenix.Tests.ProjectTree;
 using MessageBus;
 using MessageBus.MessageHeaders;
+using Ninject;
 using ProjectTree.Messages.Events;
 using ProjectTree.Messages.Query;
 using ProjectTree.Messages.Responses;
 using UniformResourceName;
 using EditorRoot = ConfigurationEditor.Application.CompositionRoot;
+using RenameComponentCommand = ProjectTree.Messages.Commands.RenameComponentCommand;
+using RenameComponentResult = ProjectTree.Messages.CommandResults.RenameComponentResult;
 
 namespace Galtenix.Tests.ConfigurationEditor;
 
@@ -148,11 +153,38 @@ public sealed class ConfigurationEditorTests : IDisposable
         Assert.Null(await reopened.Prepare(Parameter(reopened, "0x3000"), "9"));
         await reopened.Revert();
         Assert.Equal(7UL, Parameter(reopened, "0x3000").PreparedValue);
+        Assert.False(reopened.IsModified);
 
         await Deliver(new ComponentRemovedEvent(id));
         _bus.Components.Clear();
         Assert.Null(reopened.Device);
         Assert.True((await Ask<TagMapResponse>(h => new GetTagMapQuery(h) { ComponentUId = id })).IsFailure);
+    });
+
+    [Fact]
+    public Task Rename_InTheProjectTree_RenamesTheDevicesTabAndItsFile() => Headless.Run(async () =>
+    {
+        using var host = new ProjectTreeHost();
+        _root = new EditorRoot(_errors, new Headless.Recorder<LogMessage>(), host.Bus, new NoSettings());
+        host.Kernel.RemoveBinding(host.Kernel.GetBindings(typeof(IMessageEndPoint)).Single(b => b.Metadata.Name == "ConfigurationEditor"));
+        host.Kernel.Bind<IMessageEndPoint>().ToConstant(_root).Named("ConfigurationEditor");
+        await host.Create();
+        await host.Add(host.Root, "configurator");
+        var adding = await Adding();
+        await adding.SearchTcpAddress("127.0.0.1");
+        await adding.AddToProject(adding.Found);
+        await Headless.Until(() => File.Exists(Path.Combine(host.Folder, "Configurator", "DI-8.json")), () => adding.Status);
+        var node = (await host.Tree()).Nodes.Single(n => n.Name == "DI-8");
+        var tree = await Tree(node.UniqueId);
+        await Headless.Until(() => tree.Device?.Parameters.CollectParameters().Count == 27, () => tree.Status);
+
+        Assert.False((await host.Ask<RenameComponentResult>(h => new RenameComponentCommand(node.UniqueId, default, "Pump", h.ResultChannel))).IsFailure);
+
+        var file = Path.Combine(host.Folder, "Configurator", "Pump.json");
+        await Headless.Until(() => File.Exists(file) && tree.Title == "Pump", () => $"{tree.Title}, {string.Join(", ", host.Errors.Items)}");
+        Assert.Equal<string>([file], (await host.Node(node.UniqueId)).FileNames);
+        Assert.Equal(file, tree.Device!.GetFilePath().Single());
+        Assert.False(File.Exists(node.FileNames[0]));
     });
 
     [Fact]

@@ -155,16 +155,17 @@ internal abstract class DomainControllerBase : IDomainController
   /// <exception cref="InvalidOperationException"></exception>
   public virtual ImmutableArray<string> Rename(Guid componentId, string newName, out bool isModified)
   {
-    // This base version leaves isModified false and does not change the repository or the
-    // aggregate; it only looks up the aggregate and reports its current paths.
-    isModified = false;
+    // The repository is not changed: the aggregate in memory takes the name, and the next save
+    // writes it under its new paths.
     var aggregate = Find(componentId);
     // An unknown id throws before ComponentRenamed is raised, so the event fires only for
     // components that exist.
     if (aggregate == null)
       throw new InvalidOperationException(string.Format(ExceptionMessages.ComponentNotFound, componentId));
-    //only rename the filename and the path, do not use any renaming in the aggregate or domain
-    //the aggregate or entity is renamed by  uiModel
+    //only rename the filename and the path (the instance name), do not use any renaming in the domain
+    var oldPaths = aggregate.GetFilePath();
+    aggregate.SetInstanceName(newName);
+    isModified = !oldPaths.SequenceEqual(aggregate.GetFilePath());
     ComponentRenamed?.Invoke(componentId);
     return aggregate.GetFilePath();
   }

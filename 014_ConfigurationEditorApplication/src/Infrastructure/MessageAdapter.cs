@@ -5,8 +5,10 @@
  * OpenDeviceFromFileCommand loads a device component from its files and connects it;
  * GetTagMapQuery answers the device's tag map (the device is loaded first when needed);
  * ResetCommand forgets every device. Events: a removed project component that is a device is
- * removed here too (its device service stops); the device events this editor publishes are written
- * to the log, so the output shows the devices' online state. Handler errors go to the error agent.
+ * removed here too (its device service stops); a renamed one takes its new name here too (its file
+ * names and tab title), and ProjectTree is asked to rename its file after it; the device events
+ * this editor publishes are written to the log, so the output shows the devices' online state.
+ * Handler errors go to the error agent.
  */
 using AgentModel.Contract;
 using ConfigurationEditor.Application.Controllers;
@@ -18,7 +20,10 @@ using ConfigurationEditor.Messages.Events;
 using ConfigurationEditor.Messages.Query;
 using ConfigurationEditor.Messages.Responses;
 using MessageBus;
+using ProjectTree.Messages;
 using ProjectTree.Messages.Events;
+using ChangeFileNameByComponentNameCommand = ProjectTree.Messages.Commands.ChangeFileNameByComponentNameCommand;
+using ChangeFileNameByComponentNameResult = ProjectTree.Messages.CommandResults.ChangeFileNameByComponentNameResult;
 
 namespace ConfigurationEditor.Application.Infrastructure;
 
@@ -28,14 +33,17 @@ internal sealed class MessageAdapter : MessageEndPoint
     private readonly DeviceComponentLoader _loader;
     private readonly IAgent<Exception> _errorHandler;
     private readonly IAgent<LogMessage> _logAgent;
+    private readonly IMessageBus _messageBus;
+    private readonly IReturnAddress _returnAddress = new ReturnAddress(nameof(ConfigurationEditor));
 
     public MessageAdapter(DeviceController controller, DeviceComponentLoader loader, IAgent<Exception> errorHandler,
-        IAgent<LogMessage> logAgent)
+        IAgent<LogMessage> logAgent, IMessageBus messageBus)
     {
         _controller = controller;
         _loader = loader;
         _errorHandler = errorHandler;
         _logAgent = logAgent;
+        _messageBus = messageBus;
 
         RegisterCommandHandler<AddNewDeviceCommand>(Handle);
         RegisterCommandHandler<OpenDeviceFromFileCommand>(Handle);
@@ -43,6 +51,7 @@ internal sealed class MessageAdapter : MessageEndPoint
         RegisterCommandHandler<ResetCommand>(Handle);
 
         RegisterEventHandler<ComponentRemovedEvent>(Handle);
+        RegisterEventHandler<ComponentNameChangedEvent>(Handle);
         RegisterEventHandler<DeviceIsOnlineEvent>(e => Log("Configurator device {0} is online.", e.CorrelationId));
         RegisterEventHandler<DeviceIsOfflineEvent>(e => Log("Configurator device {0} is offline.", e.CorrelationId));
         RegisterEventHandler<DeviceConnectionStartedEvent>(e => Log("Connecting to configurator device {0}.", e.CorrelationId));
@@ -116,6 +125,20 @@ internal sealed class MessageAdapter : MessageEndPoint
         if (_controller.Find(e.RemovedComponentUId) is DeviceAggregate)
             _controller.Remove(e.RemovedComponentUId);
         return Task.CompletedTask;
+    }
+
+    private async Task Handle(ComponentNameChangedEvent e)
+    {
+        if (e.ChangedComponent is not ConfiguratorDeviceComponent device)
+            return;
+
+        if (_controller.Find(device.UniqueId) is DeviceAggregate)
+            _controller.Rename(device.UniqueId, device.Name, out _);
+        // The component file is named after the device (<name>.json), as when it was made.
+        if (device.FileNames.Any(fileName => Path.GetFileNameWithoutExtension(fileName) != device.Name))
+            await _messageBus.Send(new ChangeFileNameByComponentNameCommand(
+                _returnAddress.CreateSingleMessageChannel<ChangeFileNameByComponentNameResult>(_ => Task.CompletedTask),
+                device.UniqueId, device.PluginUrn));
     }
 
     private Task Log(string template, params object[] args) => _logAgent.Send(new LogMessage(template, args));

@@ -5,9 +5,9 @@
  * the device's events (online state, loaded configuration, polled values, operations, IP changes)
  * and offers the device jobs: read all or selected parameters, prepare values (checked by the
  * validation service), write the prepared values, reboot, poll, cancel, connect and disconnect;
- * save writes the component file, revert reloads it. Events of the device service come from other
- * threads: the view marshals Changed to the UI thread, and the tab's title and modified mark are
- * set on the UI thread.
+ * save writes the component file, revert reloads it; a rename of the component renames the tab.
+ * Events of the device service come from other threads: the view marshals Changed to the UI
+ * thread, and the tab's title and modified mark are set on the UI thread.
  */
 using Avalonia.Threading;
 using ConfigurationEditor.Application.Controllers;
@@ -40,6 +40,7 @@ internal sealed class ParameterTreePresenter : TabDocument
         Id = componentUId.ToString();
         Title = "Device parameters";
         _controller.DeviceStatusChanged += OnDeviceStatusChanged;
+        _controller.ComponentRenamed += OnComponentRenamed;
     }
 
     public static Urn DocumentUrnOf => new(Constants.NamespaceIdentifier, Constants.ParameterTreeResourceName);
@@ -239,8 +240,8 @@ internal sealed class ParameterTreePresenter : TabDocument
         try
         {
             _controller.Rollback(ComponentUId);
-            OnUiThread(() => IsModified = false);
             await PreparedValuesChanged();
+            OnUiThread(() => IsModified = false);
             SetStatus("Reloaded from the file.");
             TreeChanged?.Invoke();
         }
@@ -253,7 +254,20 @@ internal sealed class ParameterTreePresenter : TabDocument
     public override bool OnClose()
     {
         _controller.DeviceStatusChanged -= OnDeviceStatusChanged;
+        _controller.ComponentRenamed -= OnComponentRenamed;
         return base.OnClose();
+    }
+
+    /// <summary>
+    /// The component was renamed in the project: the tab takes its new name.
+    /// </summary>
+    private void OnComponentRenamed(Guid componentUId)
+    {
+        if (componentUId != ComponentUId || Device is not { } device)
+            return;
+
+        OnUiThread(() => Title = device.InstanceName);
+        Changed?.Invoke();
     }
 
     private async Task PreparedValuesChanged()

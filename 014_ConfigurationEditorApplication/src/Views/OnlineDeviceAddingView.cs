@@ -34,7 +34,7 @@ internal sealed class OnlineDeviceAddingView : UserControl
     private readonly TextBlock _catalogueInfo = new() { TextWrapping = TextWrapping.Wrap, MaxWidth = 700 };
     private readonly Image _catalogueImage = new() { Width = 64, Height = 64, Margin = new Thickness(0, 0, 8, 0) };
     private readonly TextBox _programFile = new() { PlaceholderText = "Program file (.prg)", MinWidth = 320 };
-    private readonly TextBlock _status = new() { TextWrapping = TextWrapping.Wrap };
+    private readonly TextBlock _status = new() { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(8, 0, 8, 8) };
 
     private OnlineDeviceAddingPresenter? _presenter;
 
@@ -76,7 +76,7 @@ internal sealed class OnlineDeviceAddingView : UserControl
         var layout = new Grid
         {
             Margin = new Thickness(8),
-            RowDefinitions = new RowDefinitions("Auto,Auto,2*,Auto,Auto,Auto,*,Auto,Auto,Auto")
+            RowDefinitions = new RowDefinitions("Auto,Auto,2*,Auto,Auto,Auto,*,Auto,Auto")
         };
         Place(layout, 0, Header("Find devices"));
         Place(layout, 1, Row(_mode, _start, _end, _address, _search, _cancel));
@@ -87,9 +87,10 @@ internal sealed class OnlineDeviceAddingView : UserControl
         Place(layout, 6, _catalogue);
         Place(layout, 7, Row(_catalogueImage, _catalogueInfo));
         Place(layout, 8, Row(addFromCatalogue, _programFile, addFromFile));
-        Place(layout, 9, _status);
-        // Scrolled when the tab is lower than the rows need, so that they do not overlap.
-        Content = new ScrollViewer { Content = layout };
+        // Scrolled when the tab is lower than the rows need, so that they do not overlap; the
+        // status stays in sight below them.
+        DockPanel.SetDock(_status, Avalonia.Controls.Dock.Bottom);
+        Content = new DockPanel { Children = { _status, new ScrollViewer { Content = layout } } };
     }
 
     protected override void OnDataContextChanged(EventArgs e)
@@ -120,9 +121,9 @@ internal sealed class OnlineDeviceAddingView : UserControl
             Usb => await _presenter.SearchUsb(),
             _ => await _presenter.SearchTcpRange(_start.Text, _end.Text)
         };
+        Refresh();
         if (error is not null)
             _status.Text = error;
-        Refresh();
     }
 
     private void OnChanged()

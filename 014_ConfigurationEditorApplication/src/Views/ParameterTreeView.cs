@@ -9,7 +9,6 @@
  */
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
 using ConfigurationEditor.Application.ViewModels;
@@ -268,9 +267,9 @@ internal sealed class ParameterTreeView : UserControl
             : $"{parameter.Name} = {device}{suffix}";
     }
 
-    private static StackPanel Row(params Control[] controls)
+    private static WrapPanel Row(params Control[] controls)
     {
-        var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Margin = new Thickness(0, 4) };
+        var row = new WrapPanel { ItemSpacing = 6, LineSpacing = 6, Margin = new Thickness(0, 4) };
         foreach (var control in controls)
             row.Children.Add(control);
         return row;

@@ -1,8 +1,9 @@
 /*
  * Turns the domain events of a project change into the ProjectTree events of the bus, project
  * components into their bus form (ProjectComponent: programs, functions, function blocks and
- * tasks; other kinds have none) and the open project into the answer to LoadProjectTreeQuery.
- * File names become full paths.
+ * tasks; other kinds have none, but a changed configurator device is told to the configuration
+ * editor) and the open project into the answer to LoadProjectTreeQuery. File names become full
+ * paths.
  */
 using System.Collections.Immutable;
 using AgentModel;
@@ -35,6 +36,13 @@ internal static class BusEvents
                 break;
             case ComponentChanged e when ToBusComponent(e.Component, project) is { } component:
                 yield return new ComponentNameChangedEvent(component);
+                break;
+            case ComponentChanged { Component.Kind: ComponentKind.ConfiguratorDevice } e:
+                yield return new ComponentNameChangedEvent(new ConfiguratorDeviceComponent
+                {
+                    UniqueId = e.Component.UniqueId, PluginUrn = e.Component.PluginUrn, Name = e.Component.Name,
+                    FileNames = [.. e.Component.FileNames.Select(project.FullPath)]
+                });
                 break;
             case InstanceNameChanged e:
                 yield return new ComponentInstanceNameChangedEvent(e.ComponentUId, e.NewInstanceName);
