@@ -251,16 +251,16 @@ internal sealed class LanguageServerProcess: ILanguageServerProcess, IDisposable
     private Task<Option<int>> ReadContentLength()
         => TaskEx.Using(
             _arrayPool.Rent(128),
-            rentedArray => TaskEx.Peek(
+            rentedArray => OptionExtensions.Bind(
                 ReadHeaderLineTo(rentedArray)
                     .Bind(
                         line => line.StartsWith(Header, StringComparison.Ordinal) && line.EndsWith(LspNewLine)
                             ? ParseContentLength(line[Header.Length..^2])
                             : NoneIfCancelled<int>()
                     ),
-                _ => ReadHeaderLineTo(rentedArray)
+                contentLength => ReadHeaderLineTo(rentedArray)
                     .Bind(
-                        separatorLine => separatorLine.Equals(LspNewLine) ? Some(Unit.Default) : NoneIfCancelled<Unit>()
+                        separatorLine => separatorLine.Equals(LspNewLine) ? Some(contentLength) : NoneIfCancelled<int>()
                     )
             )
         );
