@@ -1,6 +1,6 @@
 /*
  * The extensions bridge's side of the bus. When a project is created or opened
- * (InitExtensionsCommand, from the shell) it sends the library manager its InitCommand once;
+ * (InitExtensionsCommand, from the shell) it sends the library manager its InitCommand;
  * ResetExtensionsCommand sends it ResetCommand, and the configuration editor its ResetCommand,
  * and replies when both have answered. An extension not on the bus is skipped (the reset is
  * answered at once when neither is).
@@ -24,11 +24,6 @@ internal sealed class MessageAdapter : MessageEndPoint
     private readonly bool _hasLibraryManager;
     private readonly bool _hasConfigurationEditor;
 
-    /// <summary>
-    /// 1 once the library manager was told about the current project, 0 after a reset.
-    /// </summary>
-    private int _initialized;
-
     public MessageAdapter(IMessageBus messageBus, IReturnAddress returnAddress, IAgent<Exception> errorHandler,
         IAgent<LogMessage> logAgent, IReadOnlySet<string> extensionEndPoints)
     {
@@ -40,15 +35,13 @@ internal sealed class MessageAdapter : MessageEndPoint
         _hasConfigurationEditor = extensionEndPoints.Contains(ExtensionEndPoints.EndPointName(typeof(ConfiguratorMessages.Commands.ResetCommand)));
 
         RegisterCommandHandler<ResetExtensionsCommand>(Handle);
-        RegisterCommandHandler<InitExtensionsCommand>(_ => InitOnce());
+        RegisterCommandHandler<InitExtensionsCommand>(_ => Init());
     }
 
     public override Task UnhandledError(Exception exception) => _errorHandler.Send(exception);
 
     private async Task Handle(ResetExtensionsCommand command)
     {
-        Interlocked.Exchange(ref _initialized, 0);
-
         // The reply goes out when the last of the extensions to reset has answered.
         var pending = (_hasLibraryManager ? 1 : 0) + (_hasConfigurationEditor ? 1 : 0);
         Task Answered() => Interlocked.Decrement(ref pending) == 0
@@ -77,8 +70,8 @@ internal sealed class MessageAdapter : MessageEndPoint
         }
     }
 
-    private Task InitOnce() =>
-        _hasLibraryManager && Interlocked.Exchange(ref _initialized, 1) == 0
+    private Task Init() =>
+        _hasLibraryManager
             ? _messageBus.Send(new InitCommand(_returnAddress.CreateHeader(
                 _returnAddress.CreateSingleMessageChannel<InitResult>(_ =>
                     _logAgent.Send(new LogMessage("Extension {0} initialized for the project.", ExtensionEndPoints.EndPointName(typeof(InitCommand))))))))
