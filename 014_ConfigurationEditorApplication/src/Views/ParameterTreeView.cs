@@ -153,6 +153,7 @@ internal sealed class ParameterTreeView : UserControl
     private void BuildTree()
     {
         _parameterItems.Clear();
+        _tree.SelectedItem = null;
         var roots = new List<TreeViewItem>();
         foreach (var catalogue in _presenter?.Device?.Parameters.Catalogues ?? [])
             roots.Add(CatalogueItem(catalogue));
