@@ -382,7 +382,9 @@ public sealed partial class MainPresenter : ObservableObject, IAgent, ISyncAgent
     [RelayCommand(CanExecute = nameof(IsOnline))]
     private Task Continue() =>
         _messageBus.Send(new OnlineMode.Messages.Commands.ContinueExecutingCommand(_returnAddress.CreateHeader(
-            _returnAddress.CreateSingleMessageChannel<ContinueExecutingResult>(result => ReportFailure(result.IsFailure, "Continue failed.")))));
+            _returnAddress.CreateSingleMessageChannel<ContinueExecutingResult>(result => result.IsFailure
+                ? ReportFailure(true, "Continue failed.")
+                : ShellAgent(InjectingAgentType.ProjectTree).Send(new Application.Messages.ProjectTree.OnlineDebug.MarkTasksAsExecuting())))));
 
     [RelayCommand(CanExecute = nameof(IsOnline))]
     private Task ShowDebuggerLocation() => _kernel.Get<IShowDebuggerLocationService>().Show();
