@@ -100,7 +100,7 @@ public sealed class ShellTests
     });
 
     [Fact]
-    public Task Open_OfAProjectWithoutPous_ShowsItsWholeTree_AndInitialisesTheExtensions() => Headless.Run(async () =>
+    public Task Open_OfAProjectWithoutPous_ShowsItsWholeTree_AndInitialisesTheExtensions_AndAnAddedInterfaceIsSaved() => Headless.Run(async () =>
     {
         using var saved = new ProjectTreeHost();
         await saved.Create();
@@ -111,6 +111,16 @@ public sealed class ShellTests
         await Headless.Until(() => tree.Items.Count > 0, () => main.StatusText);
         Assert.Equal(["Cpu", "TaskManager"], tree.Items.SelectMany(item => item.SelfAndDescendants()).Select(item => item.Name));
         await Headless.Until(() => kernel.Get<OutputPresenter>().Text.Contains("initialized for the project"), () => "the library manager's init");
+
+        // A7/A4: an RS-485 interface (no bus event of its own) named in the tree is written by the next save.
+        var cpu = tree.Items.Single();
+        tree.Add(cpu, tree.AddableComponentsOf(cpu).Single(component => component.TargetComponentId == "rs485"));
+        await Headless.Until(() => tree.SelectedItem is { IsEditing: true }, () => "the name box");
+        tree.SelectedItem!.EditName = "Rs9";
+        tree.CommitEdit(tree.SelectedItem);
+        await Headless.Until(() => cpu.Children.Any(item => item is { Name: "Rs9", IsPending: false }) && main.SaveProjectCommand.CanExecute(null), () => main.StatusText);
+        await main.SaveProjectCommand.ExecuteAsync(null);
+        await Headless.Until(() => saved.Saved().Names.Contains("Rs9"), () => saved.Saved().Names);
     });
 
     [Fact]

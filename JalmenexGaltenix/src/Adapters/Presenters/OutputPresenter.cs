@@ -1,7 +1,8 @@
 /*
  * The Output tool: the program's log as text. Lines come in as WriteLine messages (from the
- * logger) and are appended on the UI thread in the order they were sent; Clear empties the text.
- * The oldest lines are dropped once the text grows past a limit.
+ * logger) and are appended on the UI thread in the order they were sent, those that came in
+ * since the last update together; Clear empties the text. The oldest lines are dropped once the
+ * text grows past a limit.
  */
 using AgentModel;
 using AgentModel.Contract;
@@ -15,6 +16,7 @@ public sealed partial class OutputPresenter : ObservableObject, IAgent
     private const int MaxLength = 200_000;
 
     private readonly IAgent _self;
+    private readonly List<string> _pending = [];
 
     [ObservableProperty]
     private string _text = string.Empty;
@@ -34,16 +36,41 @@ public sealed partial class OutputPresenter : ObservableObject, IAgent
 
     public StopWaiting Stop() => _self.Stop();
 
-    private Task Handle(object message) => message switch
+    private Task Handle(object message)
     {
-        WriteLine line => Dispatcher.UIThread.InvokeAsync(() => Append(line.Text)).GetTask(),
-        Clear => Dispatcher.UIThread.InvokeAsync(() => Text = string.Empty).GetTask(),
-        _ => throw new UnhandledMessageException(Name, message)
-    };
+        switch (message)
+        {
+            case WriteLine line:
+                lock (_pending)
+                {
+                    _pending.Add(line.Text);
+                    if (_pending.Count > 1)
+                        return Task.CompletedTask;
+                }
 
-    private void Append(string line)
+                Dispatcher.UIThread.Post(Append, DispatcherPriority.Background);
+                return Task.CompletedTask;
+            case Clear:
+                lock (_pending)
+                    _pending.Clear();
+                return Dispatcher.UIThread.InvokeAsync(() => Text = string.Empty).GetTask();
+            default:
+                throw new UnhandledMessageException(Name, message);
+        }
+    }
+
+    private void Append()
     {
-        var text = Text.Length == 0 ? line : Text + Environment.NewLine + line;
+        string lines;
+        lock (_pending)
+        {
+            if (_pending.Count == 0)
+                return;
+            lines = string.Join(Environment.NewLine, _pending);
+            _pending.Clear();
+        }
+
+        var text = Text.Length == 0 ? lines : Text + Environment.NewLine + lines;
         Text = text.Length > MaxLength ? text[^MaxLength..] : text;
     }
 

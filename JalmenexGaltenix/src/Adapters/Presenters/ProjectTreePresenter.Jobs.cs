@@ -214,9 +214,9 @@ public sealed partial class ProjectTreePresenter
             {
                 item.AddingSaga = null;
                 Detach(() => saga.Send(new ContinueAdding(item.UniqueId, name, item.AddingDeviceUId)));
-                // ProjectTree announces added programs, functions and function blocks only; the
-                // tree looks again for the other kinds.
-                _ = Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith(_ => RequestReloadLater());
+                // ProjectTree announces added programs, functions and function blocks only; for
+                // the other kinds the tree marks the project modified and looks again.
+                _ = Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith(_ => OnUi(() => IsModified = true).ContinueWith(_ => RequestReloadLater()));
             }
 
             return;
