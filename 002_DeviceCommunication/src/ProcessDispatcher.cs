@@ -98,7 +98,7 @@ internal partial class ProcessDispatcher : BaseReplyAgent
     /// </summary>
     private DevicePollingState _devicePollingState;
     /// <summary>
-    /// Raised on every start, so messages tagged with an older id are dropped. Example: after two
+    /// Raised on every start and resume, so messages tagged with an older id are dropped. Example: after two
     /// starts the id is 2, and a late PollingResult carrying 1 is ignored.
     /// </summary>
     private uint _currentPollProcessId;
@@ -147,8 +147,8 @@ internal partial class ProcessDispatcher : BaseReplyAgent
     }
 
     /// <summary>
-    /// The process id is kept, so results from the loop that Resume starts still match. Info is
-    /// cleared so the first result after resuming is published again.
+    /// The process id is kept; Resume raises it, so only the loop that Resume starts goes on. Info
+    /// is cleared so the first result after resuming is published again.
     /// </summary>
     private Task Handle(PauseDevicePollingCommand c)
     {
@@ -211,6 +211,7 @@ internal partial class ProcessDispatcher : BaseReplyAgent
         Option<Unit> o = Some();
         o = o.Where(_ => _devicePollingState == DevicePollingState.Paused);
         o = o.Tap(_ => { _devicePollingState = DevicePollingState.Started; });
+        o = o.Tap(_ => { _currentPollProcessId++; });
         o = o.Tap(_ => { _deviceInfo = default; });
         return o.Tap(async _ => await StartDevicePolling()).Ignore();
     }
@@ -231,14 +232,16 @@ internal partial class ProcessDispatcher : BaseReplyAgent
                         OnPollingFailed, _currentPollProcessId, cancellation.Token))));
 
     /// <summary>
-    /// Results whose process id is not the current one are dropped before anything is built.
+    /// Results whose process id is not the current one, or that come while polling is not started,
+    /// are dropped before anything is built.
     /// </summary>
     private Task Handle(PollingResult result)
     {
         Option<Unit> o = Some();
         // When the result carries no autorun value, the previous one is kept. The application
         // counts as running only when DeviceInfo is present and reports it.
-        Option<DeviceInfo> maybeDeviceInfo = o.Where(_ => result.ProcessId == _currentPollProcessId)
+        Option<DeviceInfo> maybeDeviceInfo = o.Where(_ => result.ProcessId == _currentPollProcessId
+                                                       && _devicePollingState == DevicePollingState.Started)
                           .Map(_ => new DeviceInfo(result.DeviceInfo?.DeviceName,
                                             result.DeviceInfo?.DeviceVersion,
                                             result.DeviceInfo?.DeviceModel,
