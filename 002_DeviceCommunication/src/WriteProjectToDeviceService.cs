@@ -1,7 +1,8 @@
 /*
  * Writes a project's files to a device and reports one outcome on the request header's result
  * channel. The device sequence is login, stop any running application, upload, run without debug,
- * then logout, chained with Bind so the first failing step's error becomes the result.
+ * then logout, chained with Bind so the first failing step's error becomes the result; a failing
+ * step after login still logs out.
  * WriteWithSettingCheck first checks the connection setting. If the setting is incomplete, it asks
  * for the settings through a ShowDeviceConnectionSettingViewCommand and returns without reporting.
  * The reply handler later either hands a WriteToDevice message back to the sending agent or
@@ -135,6 +136,7 @@ namespace DeviceCommunication
                                     .Select((data, i) => new UploadData { Filename = command.FilesNames[i], Data = data })
                                     .ToArray()), new Progress<int>(), command.CancellationToken))
                             .Bind(_ => _rpcJsonCommunication.RunApplicationWithoutDebug(session, command.CancellationToken))
+                            .OnFailure(_ => _rpcJsonCommunication.Logout(session, CancellationToken.None))
                             .Bind(_ => _rpcJsonCommunication.Logout(session, command.CancellationToken)));
         }
 
