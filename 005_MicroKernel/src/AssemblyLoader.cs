@@ -404,7 +404,7 @@ namespace MicroKernel
         {
             // Repeats the metadata test through reflection, taking only classes that carry
             // CoreServiceAttribute themselves, not through a base class.
-            var types = assembly.GetTypes()
+            var types = GetLoadableTypes(assembly)
                 .Where(t => t is not null && t.IsClass && !t.IsAbstract && !t.IsInterface)
                 .Where(t => t.GetCustomAttributes(typeof(CoreServiceAttribute), false).Length > 0)
                 .ToList();
@@ -420,6 +420,18 @@ namespace MicroKernel
                         kernel.Bind(@interface)
                             .ToMethod(ctx => ctx.Kernel.Get(type))
                             .InSingletonScope();
+            }
+        }
+
+        private static Type[] GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.OfType<Type>().ToArray();
             }
         }
 
