@@ -166,7 +166,7 @@ namespace SourceGenerator.Domain.SourcesGen
                     else throw new SourceGeneratorException(Strings.WrongArrayIndex);
                 }
             }
-            catch (Exception) { }
+            catch (ParseException) { }
 
             // The name keeps its case; GetIEC61131_Sizeof returns an array's element name as it
             // is, but for a scalar it returns its own lower-cased input rather than this name.
