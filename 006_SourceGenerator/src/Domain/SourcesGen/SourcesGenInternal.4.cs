@@ -387,8 +387,8 @@ namespace SourceGenerator.Domain.SourcesGen
                                     }
                                     foreach (Match item in Matches(templateName, @"^([\$])(?<theDepend>.+)([\$])$", RegexOptions.IgnoreCase))
                                     {
-                                        if(!kvp.Value.Contains("source_link") || kvp.Value != "source_link-80$" || kvp.Value != "source_link80$" || kvp.Value != "source_link100$" || kvp.Value != "source_link100-80$"
-                                            || kvp.Value != "source_link-80" || kvp.Value != "source_link80" || kvp.Value != "source_link100" || kvp.Value != "source_link100-80")
+                                        if(!kvp.Value.Contains("source_link") || kvp.Value != "source_link-80$" && kvp.Value != "source_link80$" && kvp.Value != "source_link100$" && kvp.Value != "source_link100-80$"
+                                            && kvp.Value != "source_link-80" && kvp.Value != "source_link80" && kvp.Value != "source_link100" && kvp.Value != "source_link100-80")
                                         {
                                             continue;
                                         }
@@ -450,7 +450,7 @@ namespace SourceGenerator.Domain.SourcesGen
                                         bulk = new
                                         {
                                             // if path_to_file hasn't folders send ""
-                                            res = bulk.res.Replace(MatchVar.Value, (actual_keys["path_to_file"][..^Path.GetFileName(actual_keys["path_to_file"]).Length])),
+                                            res = bulk.res.Replace(MatchVar.Value, (dest_path[..^Path.GetFileName(dest_path).Length])),
                                             // it's mutable state and we can control it. It's always length = 1
                                             actual_keys = bulk.actual_keys,
                                         };
@@ -547,7 +547,7 @@ namespace SourceGenerator.Domain.SourcesGen
                             // runs on the filled text and throws for the whole generation, naming
                             // the line key.
                             CheckHasReplacedTags(kvp.Key, source);
-                            return new SourceFile(kvp.Key, source, actual_keys["path_to_file"]);
+                            return new SourceFile(kvp.Key, source, dest_path);
                         }));
                 }
             }).Wait(token);
