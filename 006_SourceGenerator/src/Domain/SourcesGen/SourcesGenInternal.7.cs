@@ -120,6 +120,7 @@ partial class SourcesGenInternal()
                             theEndFile = ReplaceFilePath(one_key, TheDestPath, token);
                         // When two components yield the same final path, the file already in the
                         // bag is kept and later ones are ignored.
+                        lock (parallelListOfSources)
                         if (!parallelListOfSources.Any(x => x.Name == theEndFile))
                         {
                             // GetBytes writes no preamble, so the true flag adds no BOM to the
