@@ -35,6 +35,7 @@ public static partial class StopOrErrorOrWarningParser
 		{
 			return sourceText;
 		}
+		int removedLines = 0;
 		while (true)
 		{
 			token.ThrowIfCancellationRequested();
@@ -48,13 +49,14 @@ public static partial class StopOrErrorOrWarningParser
 			if (!cap.Value.StartsWith("{#stop"))
 			{
 				// For {#warning 5,Check wiring#}, index0 is 9 and the comma is at 11. The code
-				// slice is therefore " 5", which int.Parse accepts, and Text is "Check wiring"
-				// without the closing #}.
+				// slice is therefore " 5", which int.TryParse accepts (a blank slice gives code 0),
+				// and Text is "Check wiring" without the closing #}.
 				int index0 = cap.Value.StartsWith("{#error") ? "{#error".Length : "{#warning".Length;
 				int index1 = cap.Value.IndexOf(',');
+				int.TryParse(cap.Value[index0..index1], out int code);
 				var serv = new Message()
 				{	
-					Code = int.Parse(cap.Value[index0..index1]),
+					Code = code,
 					Servenity = index0 == "{#error".Length ? Serverity.Error : Serverity.Warning,
 					Text = cap.Value[(index1 + 1)..(cap.Value.Length - 2)],
 					InstanceName = instanceName,
@@ -67,10 +69,11 @@ public static partial class StopOrErrorOrWarningParser
 			}
 			else
 			{
-				// The line is counted in the text as it stands after earlier tags were removed,
+				// The line is counted in the current text plus the newlines of tags already removed,
 				// and tag text may itself span newlines.
-				throw new SourceGenerator.PublicComponents.Exceptions.FoundStopTagException(string.Format(Properties.Strings.StopCommandAtInstance, instanceName, SourceFileName + ":" + LineFromPos(sourceText, m.Index)));
+				throw new SourceGenerator.PublicComponents.Exceptions.FoundStopTagException(string.Format(Properties.Strings.StopCommandAtInstance, instanceName, SourceFileName + ":" + (LineFromPos(sourceText, m.Index) + removedLines)));
 			}
+			removedLines += LineFromPos(cap.Value, cap.Length) - 1;
 			sourceText = sourceText.Remove(cap.Index, cap.Length);
 		}
 		return sourceText;
