@@ -108,15 +108,15 @@ internal static class ValueToByteCodesConvert
 						UInt32 inptU32 = 0;
 						Int32 inptS32 = 0;
 						float inptFloat = 0;
-						// Only the exact upper-case REAL takes the float path; other spellings
-						// fall to the integer branch.
-						if (inputType == "REAL")
+						// REAL in any letter case takes the float path; other types fall to the
+						// integer branch.
+						if (inputType.Equals("REAL", StringComparison.OrdinalIgnoreCase))
 						{
-							CultureInfo ci = CultureInfo.CurrentUICulture;
-							// The dot is swapped for the current UI culture's currency decimal
+							CultureInfo ci = CultureInfo.CurrentCulture;
+							// The dot is swapped for the current culture's number decimal
 							// separator before parsing with the current culture, so "1.5" can be
 							// read where the separator is a comma.
-							if (!float.TryParse(sourceString.Replace(".", ci.NumberFormat.CurrencyDecimalSeparator), out inptFloat))
+							if (!float.TryParse(sourceString.Replace(".", ci.NumberFormat.NumberDecimalSeparator), out inptFloat))
 							{
 								inptFloat = 0;
 							}
@@ -153,10 +153,10 @@ internal static class ValueToByteCodesConvert
 						UInt64 inptU64 = 0;
 						Int64 inptS64 = 0;
 						double inptDouble = 0;
-						if (inputType == "LREAL")
+						if (inputType.Equals("LREAL", StringComparison.OrdinalIgnoreCase))
 						{
-							CultureInfo ci = CultureInfo.CurrentUICulture;
-							if (!double.TryParse(sourceString.Replace(".", ci.NumberFormat.CurrencyDecimalSeparator), out inptDouble))
+							CultureInfo ci = CultureInfo.CurrentCulture;
+							if (!double.TryParse(sourceString.Replace(".", ci.NumberFormat.NumberDecimalSeparator), out inptDouble))
 							{
 								inptDouble = 0;
 							}
