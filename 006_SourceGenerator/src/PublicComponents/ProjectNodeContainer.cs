@@ -14,7 +14,7 @@ namespace SourceGenerator.PublicComponents;
 [JsonDerivedType(typeof(ProjectNodeStandart))]
 [JsonDerivedType(typeof(ProjectNodeProgram))]
 [JsonDerivedType(typeof(ProjectNodeTask))]
-
+[JsonDerivedType(typeof(ProjectNodeGVL))]
 [JsonDerivedType(typeof(ProjectNodeContainerInstanced))]
 [JsonDerivedType(typeof(ProjectNodePassiveComponent))]
 public abstract class ProjectNodeContainer
