@@ -254,7 +254,7 @@ namespace SourceGenerator
             // Wait blocks until all writes finish. Exceptions from the body arrive wrapped in
             // AggregateException, and cancelling token aborts the wait with
             // OperationCanceledException.
-            Parallel.ForEachAsync(Sources2Write, async (SourceFile OneSourceFile, CancellationToken _token) =>
+            Parallel.ForEachAsync(Sources2Write, token, async (SourceFile OneSourceFile, CancellationToken _token) =>
             {
                 // Source names use '/' as the separator. Converting it lets "a/b.c" land in a
                 // subfolder a, which is created on the next lines.
