@@ -126,8 +126,8 @@ internal class ProjectRepository : RepositoryAgent<OnlineMode.Application.Domain
     /// programs share the id.
     /// </summary>
     Option<Domain.Project.Program> Handle(LoadProgramByComponentUId c) =>
-        _project.Map(project =>
-            project.Programs.SingleOrDefault(program => program.Component.ComponentUId == c.ComponentUId));
+        _project.Bind(project =>
+            project.Programs.SingleOrDefault(program => program.Component.ComponentUId == c.ComponentUId).AsOption());
 
     /// <summary>
     /// Each kind is searched with SingleOrDefault, so duplicate ids within one kind throw, and
