@@ -48,7 +48,7 @@ internal sealed class PollOnlineVariableService : IPollOnlineVariableService
 			{
                 SessionId = sessionId, VariableHashes = [..tuple.pollingVariables.Select(v => v.Hash)],
                 OnSuccess = variable => HandleVariableValueReceived(variable, tuple.pollingVariables, variableChannels, tuple.trigger),
-                OnFailure = () => tuple.trigger.Signal()
+                OnFailure = () => Task.WhenAll(tuple.pollingVariables.Select(_ => tuple.trigger.Signal()))
 			});
 
 			return commandSend.Then(() => tuple.tcs.Task);
