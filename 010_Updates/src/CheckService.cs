@@ -62,7 +62,7 @@ internal class CheckService(IHttpClientProvider httpClientProvider, IFileManager
             {
                 var localJson = await fileManager.ReadAllText(fileName);
 
-                var optProduct = await JsonSerializer.Deserialize<Manifest>(localJson).AsOption()
+                var optProduct = await ParseManifest(localJson)
                     .Map(localManifest => (localManifest , new Uri(localManifest.ServerBase.TrimEnd('/') + "/") ))
                     .Bind(tuple => httpClientProvider.CreateClient()
                         .Using(http => VerifySignature(http, tuple.Item2, publicKey, tuple.Item1, logOpt)))
@@ -93,5 +93,25 @@ internal class CheckService(IHttpClientProvider httpClientProvider, IFileManager
         return ScanFiles();
     }
 
-    private static string GetDirectoryName(string directory) => Path.GetDirectoryName(directory) ?? ".";
+    private static string GetDirectoryName(string directory) =>
+        Path.GetDirectoryName(directory) is { Length: > 0 } name ? name : ".";
+
+    private static Option<Manifest> ParseManifest(string json)
+    {
+        Manifest? manifest;
+        try
+        {
+            manifest = JsonSerializer.Deserialize<Manifest>(json);
+        }
+        catch (JsonException)
+        {
+            return None;
+        }
+
+        if (manifest == null || manifest.ServerBase == null
+            || !Uri.TryCreate(manifest.ServerBase.TrimEnd('/') + "/", UriKind.Absolute, out _))
+            return None;
+
+        return manifest.AsOption();
+    }
 }
