@@ -188,11 +188,11 @@ internal partial class LibraryManagerViewModel : ObservableObject
 		{
 			// An exception from either service call sets the error flag and leaves both lists as
 			// they were.
-			HasError = true;
+			if (!token.IsCancellationRequested) HasError = true;
 		}
 		finally
 		{
-			IsLoading = false;
+			if (!token.IsCancellationRequested) IsLoading = false;
 			// HasError has no change handler, so these two flags are raised here to reflect any
 			// error set above.
 			OnPropertyChanged(nameof(ShowNoConnectedPackages));
@@ -406,6 +406,7 @@ internal partial class PackageDetailViewModel : ObservableObject
 	private void NavigateBack()
 	{
 		// Вызываем команду главного VM
+		_packageViewModel.PropertyChanged -= OnPackagePropertyChanged;
 		_mainViewModel.NavigateBackCommand.Execute(null);
 	}
 
