@@ -26,6 +26,7 @@ internal sealed class PollingVariableDispatcher : BaseAgent<IPollingVariableDisp
     private int _generation;
     private readonly IPollOnlineVariableService _pollOnlineVariableService;
     private readonly IDelayService _delayService;
+    private readonly IAgent<Exception> _errorHandler;
     private readonly Dictionary<Guid, Channel<OnlineVariable>> _variableChannels = new();
 
     public PollingVariableDispatcher(
@@ -36,6 +37,7 @@ internal sealed class PollingVariableDispatcher : BaseAgent<IPollingVariableDisp
     {
         _pollOnlineVariableService = pollOnlineVariableService;
         _delayService = delayService;
+        _errorHandler = errorHandler;
         RegisterHandler<StartPoll>(Handle);
         RegisterHandler<StopPoll>(Handle);
         RegisterHandler<RegisterChannels>(Handle);
@@ -104,8 +106,10 @@ internal sealed class PollingVariableDispatcher : BaseAgent<IPollingVariableDisp
                 _ => _variableChannels.Count > 0,
                 generation => _pollOnlineVariableService
                     .PollVariables(sessionId, _variableChannels)
-                    .ContinueWith(_ =>
+                    .ContinueWith(t =>
                     {
+                        if (t.IsFaulted)
+                            _errorHandler.Send(t.Exception!);
                         _delayService.Delay(100)
                             .Then(() => Self.Send(new ContinuePoll(sessionId, generation)));
                     }),
