@@ -145,7 +145,7 @@ internal static class CastleReflexiaToVariblesAndFields
     internal static OneSymbolAnswer ByteArrayToOneSymbolAnswer(byte[] bytes, ref int offset, ref string Name, ref string theType)
     {
         int structSize = Marshal.SizeOf(typeof(OneSymbolAnswer));
-        if ((bytes?.Length ?? 0) < structSize)
+        if ((bytes?.Length ?? 0) - offset < structSize)
         {
             throw new InvalidTranslationException(String.Format(Strings.PLCCommSymbolUnexpectedLen, offset));
         }
@@ -178,7 +178,7 @@ internal static class CastleReflexiaToVariblesAndFields
             }
             else
             {
-                if (((offset + lenOfName) > bytes.Length))
+                if (((offset + 1 + lenOfName) > bytes.Length))
                 {
                     throw new InvalidTranslationException(String.Format(Strings.PLCCommSymbolUnexpectedLen, offset + lenOfName + 1));
                 }
@@ -200,6 +200,10 @@ internal static class CastleReflexiaToVariblesAndFields
 
             // The type string uses the same layout as the name: one length byte, then that many
             // ASCII bytes, and "::" when the length is zero.
+            if ((offset + 1) > bytes.Length)
+            {
+                throw new InvalidTranslationException(String.Format(Strings.PLCCommSymbolUnexpectedLen, offset));
+            }
             int lenOfType = bytes[offset];
             if (lenOfType == 0)
             {
