@@ -91,7 +91,7 @@ internal class BaseFilesService : IBaseFilesService
                 await (Task.Run(async () =>
                 {
                     int AtFilePosition = 0;
-                    for (int IteratorReadChunk = 0; IteratorReadChunk < CountChunks; ++IteratorReadChunk)
+                    for (int IteratorReadChunk = 0; AtFilePosition < FileSize; ++IteratorReadChunk)
                     {
                         // The last chunk shrinks to what remains, e.g. after 8192 of 10000 bytes
                         // it becomes 1808.
@@ -105,6 +105,10 @@ internal class BaseFilesService : IBaseFilesService
                         using var response = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray("uploadchunk", [Session?.SessionId ?? 0, System.Text.Encoding.UTF8.GetString(fileLoadBuffer, 0, Base64Size), Path.GetFileName(filename), AtFilePosition, FileSize]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
                         AtFilePosition += СhunkSize;
                         CallResult? Сhunk = await response.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                        string Result = Сhunk?.result?.result ?? "nothing";
+                        if (Result == "Too big file size") throw new Public.Exceptions.TooBigSizeException();
+                        if (Result == "File access error") throw new Public.Exceptions.FileLockedException(Path.GetFileName(filename));
+                        else if (Result != "Success") throw new Public.Exceptions.WrongSessionException();
                         // The server may give a new chunk size in its reply; without one the
                         // current size is kept.
                         СhunkSize = Сhunk?.result?.chunk_size ?? СhunkSize;
@@ -122,6 +126,7 @@ internal class BaseFilesService : IBaseFilesService
                 ulong FileSize = (ulong)stream.Length;
                 var fileLoadBuffer = new byte[stream.Length * 8];
                 var ReadTask = stream.ReadAsync(fileLoadBuffer, 0, (int)FileSize, cancellation);
+                await ReadTask;
                 var C64Task = Task.Run(() =>
                 {
                     while (stream.Position < stream.Length)
@@ -220,7 +225,7 @@ internal class BaseFilesService : IBaseFilesService
                     string Result = Сhunk?.result?.result ?? "nothing";
                     if (Result == "Success")
                     {
-                        var BackData = Convert.FromBase64String(Сhunk?.result?.binary_0 ?? Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData);
+                        var BackData = Convert.FromBase64String(Сhunk?.result?.binary_0 ?? throw new Public.Exceptions.CommunicationException(Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData));
                         // The first chunk allocates the result array exactly, and later chunks
                         // grow it by their length before copying at the current offset.
                         if (DownloadFileSize == 0) DownLoadResult = new byte[BackData.Length];
@@ -229,13 +234,17 @@ internal class BaseFilesService : IBaseFilesService
                         DownloadFileSize += BackData.Length;
                         // Progress is the share of FileSize received, e.g. 3000 of 12000 bytes
                         // reports 25.
-                        progress.Report((100 * DownloadFileSize) / FileSize);
+                        progress.Report((int)((100L * DownloadFileSize) / FileSize));
 
                         СhunkSize = Сhunk?.result?.chunk_size ?? СhunkSize;
                     }
                     else if (Result == "File not exists")
                     {
                         throw new Public.Exceptions.FileNotExistsException(filename);
+                    }
+                    else
+                    {
+                        throw new Public.Exceptions.WrongSessionException();
                     }
                 }
                 // Only the chunked path returns here; the non-chunked path returns inside its
@@ -354,8 +363,8 @@ internal class BaseFilesService : IBaseFilesService
                             throw new Public.Exceptions.WrongSessionException(Properties.Strings.PlcCommWrongSessionExceptionMessage + ":" + Result);
                         }
                         CountReaded += CountToRead;
-                        CurrentTotalUploadedSize += CountToRead;
-                        progress.Report((100 * CurrentTotalUploadedSize) / TotalFilesSize);
+                        int UploadedSoFar = Interlocked.Add(ref CurrentTotalUploadedSize, CountToRead);
+                        progress.Report((int)((100L * UploadedSoFar) / TotalFilesSize));
                         CountToRead = int.Min((IterUploadData.Data.Length - CountReaded), AskedСhunkSize);
                         // Cancellation is checked between chunks, so a chunk already sent is not
                         // interrupted here.
@@ -390,8 +399,8 @@ internal class BaseFilesService : IBaseFilesService
                 }
                 // In whole-item mode each finished item adds a fixed share, e.g. 3 items add 33
                 // each.
-                CurrentStepOfProgress += StepsOfProgress;
-                progress.Report(CurrentStepOfProgress);
+                int StepNow = Interlocked.Add(ref CurrentStepOfProgress, StepsOfProgress);
+                progress.Report(StepNow);
             }
         }
 
