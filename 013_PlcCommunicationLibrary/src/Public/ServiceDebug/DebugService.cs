@@ -280,6 +280,9 @@ internal sealed class DebugService : IDebugService
                 return Convert.ToString(BitConverter.ToInt16(BinData, 0))!;
             case "dint":
                 return Convert.ToString(BitConverter.ToInt32(BinData, 0))!;
+            case "udint":
+            case "dword":
+                return Convert.ToString(BitConverter.ToUInt32(BinData, 0))!;
             default:
                 return "??";
         }
