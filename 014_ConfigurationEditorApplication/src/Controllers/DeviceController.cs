@@ -329,12 +329,13 @@ internal class DeviceController : DomainControllerBase
     /// </summary>
     public IReadOnlySet<string> GetExistingFactoryNumbers()
     {
-        // Reads memory storage only and casts every entry to DeviceAggregate. The set uses default
-        // case-sensitive equality, unlike FindDevice, which ignores case.
+        // Reads memory storage, casting every entry to DeviceAggregate, and the devices in the
+        // repository. The set uses default case-sensitive equality, unlike FindDevice, which ignores case.
         return _memoryStorage.GetAll()
             .Cast<DeviceAggregate>()
             .ToList()
             .Select(x => x.FactoryNumber)
+            .Concat(_repository.GetAll().OfType<DeviceAggregate>().Select(x => x.FactoryNumber))
             .ToHashSet();
     }
 
