@@ -64,6 +64,12 @@ public class CsDevWrapperMock : ICsDevWrapper
         _defaultReturnCode = defaultReturnCode;
     }
 
+    private bool TryGetTcpDevice(string ipAddress, out MockDeviceState state)
+    {
+        lock (_tcpDevices)
+            return _tcpDevices.TryGetValue(ipAddress, out state);
+    }
+
     /// <summary>
     /// Add a mock TCP device to the mock wrapper
     /// </summary>
@@ -85,7 +91,7 @@ public class CsDevWrapperMock : ICsDevWrapper
             CurrentIpAddress = ipAddress
         };
         state.ParametersJson = DeviceParametersMock.GetConfigJson(state);
-        _tcpDevices[ipAddress] = state;
+        lock (_tcpDevices) _tcpDevices[ipAddress] = state;
     }
 
     /// <summary>
@@ -118,7 +124,7 @@ public class CsDevWrapperMock : ICsDevWrapper
     public void SetDeviceOffline(string ipAddress)
     {
         // Only TCP devices can be toggled here, and an unknown IP is ignored without error.
-        if (_tcpDevices.TryGetValue(ipAddress, out var state))
+        if (TryGetTcpDevice(ipAddress, out var state))
         {
             state.IsOnline = false;
         }
@@ -129,7 +135,7 @@ public class CsDevWrapperMock : ICsDevWrapper
     /// </summary>
     public void SetDeviceOnline(string ipAddress)
     {
-        if (_tcpDevices.TryGetValue(ipAddress, out var state))
+        if (TryGetTcpDevice(ipAddress, out var state))
         {
             state.IsOnline = true;
         }
@@ -140,7 +146,7 @@ public class CsDevWrapperMock : ICsDevWrapper
     /// </summary>
     public void ClearDevices()
     {
-        _tcpDevices.Clear();
+        lock (_tcpDevices) _tcpDevices.Clear();
         _rtuDevices.Clear();
     }
 
@@ -248,7 +254,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         // Simulate network delay
         Task.Delay(FindDeviceDelay).Wait();
         
-        if (_tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline)
+        if (TryGetTcpDevice(ipAddress, out var state) && state.IsOnline)
         {
             devTcp = state.Device;
             return 0;
@@ -313,7 +319,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         
         var ipAddress = Encoding.ASCII.GetString(device.IpAddressBytes).TrimEnd('\0');
         
-        if (_tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline)
+        if (TryGetTcpDevice(ipAddress, out var state) && state.IsOnline)
         {
             return state.ParametersJson;
         }
@@ -342,7 +348,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         Task.Delay(PingDelay).Wait();
         
         var ipAddress = Encoding.ASCII.GetString(devTcp.IpAddressBytes).TrimEnd('\0');
-        return _tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline;
+        return TryGetTcpDevice(ipAddress, out var state) && state.IsOnline;
     }
 
     public bool IsRtuDeviceOnline(CsDevRtu devRtu)
@@ -362,7 +368,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         
         var ipAddress = Encoding.ASCII.GetString(devTcp.IpAddressBytes).TrimEnd('\0');
         
-        if (_tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline)
+        if (TryGetTcpDevice(ipAddress, out var state) && state.IsOnline)
         {
             state.UpdateParameter(parameterJson);
             return 0;
@@ -394,7 +400,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         
         var ipAddress = Encoding.ASCII.GetString(devTcp.IpAddressBytes).TrimEnd('\0');
         
-        if (_tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline)
+        if (TryGetTcpDevice(ipAddress, out var state) && state.IsOnline)
         {
             // ApplyDeviceConfigFromJsonTcp replaces entire config
             state.ParametersJson = deviceConfigJson;
@@ -428,7 +434,7 @@ public class CsDevWrapperMock : ICsDevWrapper
         
         var ipAddress = Encoding.ASCII.GetString(devTcp.IpAddressBytes).TrimEnd('\0');
         
-        if (_tcpDevices.TryGetValue(ipAddress, out var state) && state.IsOnline)
+        if (TryGetTcpDevice(ipAddress, out var state) && state.IsOnline)
         {
             return state.ParametersJson;
         }
@@ -457,13 +463,12 @@ public class CsDevWrapperMock : ICsDevWrapper
     {
         var ipAddress = Encoding.ASCII.GetString(devTcp.IpAddressBytes).TrimEnd('\0');
         
-        if (!_tcpDevices.TryGetValue(ipAddress, out var state) || !state.IsOnline)
+        if (!TryGetTcpDevice(ipAddress, out var state) || !state.IsOnline)
             return 1;
 
+        state.IsOnline = false;
         _ = Task.Run(async () =>
         {
-            state.IsOnline = false;
-
             await Task.Delay(RebootDelay);
             
             // If the stored configuration now names a different IP, the entry is re-keyed and the
@@ -473,7 +478,7 @@ public class CsDevWrapperMock : ICsDevWrapper
             var newIp = state.ExtractNewIpAddress();
             if (!string.IsNullOrEmpty(newIp) && newIp != ipAddress)
             {
-                _tcpDevices.Remove(ipAddress);
+                lock (_tcpDevices) _tcpDevices.Remove(ipAddress);
 
                 var ipBytes = new byte[16];
                 var ipStrBytes = Encoding.ASCII.GetBytes(newIp);
@@ -488,7 +493,7 @@ public class CsDevWrapperMock : ICsDevWrapper
 
                 state.Device = updatedDevice;
                 state.CurrentIpAddress = newIp;
-                _tcpDevices[newIp] = state;
+                lock (_tcpDevices) _tcpDevices[newIp] = state;
             }
 
             // Comes back online whether or not the IP changed.
@@ -506,10 +511,9 @@ public class CsDevWrapperMock : ICsDevWrapper
         if (!_rtuDevices.TryGetValue(devRtu.SerialPort, out var state) || !state.IsOnline)
             return 1;
 
+        state.IsOnline = false;
         _ = Task.Run(async () =>
         {
-            state.IsOnline = false;
-            
             await Task.Delay(RebootDelay);
             
             state.IsOnline = true;
