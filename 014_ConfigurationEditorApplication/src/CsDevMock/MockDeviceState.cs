@@ -157,14 +157,14 @@ public class MockDeviceState
 
   /// <summary>
   /// update the parameter in the _paramList. 
-  /// Returns true when the parameter was updated or the entry could not be used, which ends the caller's loop.
-  /// Returns false when the entry is not an object.
+  /// Returns true when the parameter was updated, which ends the caller's loop.
+  /// Returns false when the entry is not an object or could not be used.
   /// </summary>
   private bool UpdateParameter(JsonElement elem)
   {
-    // Every failure below is thrown and caught at the end, which returns true, so the caller stops
-    // at the first object entry whether or not it was applied. Only non-object entries such as
-    // numbers, strings or arrays return false and let the loop go on.
+    // Every failure below is thrown and caught at the end, which returns false, so the caller goes
+    // on to the next entry. Non-object entries such as numbers, strings or arrays also return
+    // false; only an applied entry returns true and stops the loop.
     try
     {
       if (elem.ValueKind == JsonValueKind.Object)
@@ -182,7 +182,7 @@ public class MockDeviceState
         // Check if the Addr is not null and not empty
         var address = addr.GetString();
         // GetString throws when Addr is not a JSON string, for example a number; that also lands
-        // in the catch and ends the caller's loop.
+        // in the catch and the caller moves on to the next entry.
         if (string.IsNullOrEmpty(address))
         {
           throw new Exception("Addr is not valid");
@@ -190,7 +190,7 @@ public class MockDeviceState
         // now we can search the address in _paramList 
         MockPair param = FindParameterValueByAddress(address);
         // Matching is exact and case-sensitive: Addr "0x6001" selects MockPowerFactor, while
-        // "0x14" or "0X6001" finds nothing and ends the loop with no change.
+        // "0x14" or "0X6001" finds nothing and the loop moves on with no change.
         if (param == null)
         {
           throw new Exception($"Parameter with address {address} is not found");
@@ -219,8 +219,8 @@ public class MockDeviceState
     }
     catch (Exception ex)
     {
-      //ignore the exception and exit the loop
-      return true;
+      //ignore the exception and continue with the next entry
+      return false;
     }
     //continue
     return false;
@@ -248,7 +248,7 @@ public class MockDeviceState
       // Only one category is processed. The || chain stops at the first property found, in the
       // order Unsigneds, Signeds, Floats, FloatFixPoints, Strings, so when both Unsigneds and
       // Floats are present the Floats entries are never read. Within the chosen array, only
-      // entries up to the first object are looked at.
+      // entries up to the first applied one are looked at.
       var root = mergingEntriesJson.RootElement;
       // If the root is an object, check for the known collections
       if (root.ValueKind == JsonValueKind.Object)
