@@ -112,9 +112,9 @@ public partial class CsDevWrapper : ICsDevWrapper
 
     public string ReadDeviceParameterFromJsonTcp(CsDevTcp devTcp, string parametersJson)
     {
-        // The request JSON goes to native code as a NUL-terminated ANSI buffer that this method
+        // The request JSON goes to native code as a NUL-terminated UTF-8 buffer that this method
         // allocates and must free.
-        var parametersPtr = Marshal.StringToHGlobalAnsi(parametersJson);
+        var parametersPtr = Marshal.StringToCoTaskMemUTF8(parametersJson);
         try
         {
             var resultPtr =
@@ -124,8 +124,8 @@ public partial class CsDevWrapper : ICsDevWrapper
 
             try
             {
-                // Unlike the whole-config readers, this result is decoded as ANSI, and a zero
-                // pointer yields an empty string instead of null.
+                // Decoded as UTF-8 like the whole-config readers, but a zero pointer yields an empty
+                // string instead of null.
                 return MarshalPtrToString(resultPtr);
             }
             finally
@@ -137,7 +137,7 @@ public partial class CsDevWrapper : ICsDevWrapper
         {
             // The outer finally runs after the native result has been freed, and it also runs when
             // the status check throws.
-            Marshal.FreeHGlobal(parametersPtr);
+            Marshal.FreeCoTaskMem(parametersPtr);
         }
     }
 
@@ -145,7 +145,7 @@ public partial class CsDevWrapper : ICsDevWrapper
     {
         // Same ownership and order as the TCP variant: input buffer allocated here, native result
         // freed first, input buffer last.
-        var parametersPtr = Marshal.StringToHGlobalAnsi(parametersJson);
+        var parametersPtr = Marshal.StringToCoTaskMemUTF8(parametersJson);
 
         try
         {
@@ -165,7 +165,7 @@ public partial class CsDevWrapper : ICsDevWrapper
         }
         finally
         {
-            Marshal.FreeHGlobal(parametersPtr);
+            Marshal.FreeCoTaskMem(parametersPtr);
         }
     }
 
@@ -221,7 +221,7 @@ public partial class CsDevWrapper : ICsDevWrapper
         }
 
         // A null from the marshaller is also turned into an empty string.
-        return Marshal.PtrToStringAnsi(ptr) ?? string.Empty;
+        return Marshal.PtrToStringUTF8(ptr) ?? string.Empty;
     }
 
     private bool IsJalmenexPort(ComPortInfo port)
