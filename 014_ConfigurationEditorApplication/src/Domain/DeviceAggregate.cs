@@ -207,7 +207,7 @@ namespace ConfigurationEditor.Application.Domain
             info.HasPassword = agg.HasPassword ? (byte)1 : (byte)0;
 
             // ID
-			info.IdBytes = FixedStringConverter.ToUtf8Bytes(agg.IpAddress, 64);
+			info.IdBytes = FixedStringConverter.ToUtf8Bytes(agg.Id, 64);
 
 			return info;
 		}
