@@ -302,6 +302,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
         // used.
         _disposed = true;
 
+        while (_exclusiveOperationQueue.Reader.TryRead(out var pending))
+            await pending.Execute(new CancellationToken(true));
+
         _deviceAccessSemaphore.Dispose();
         _lifecycleSemaphore.Dispose();
     }
@@ -419,7 +422,15 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
                 SetActiveOperation(operation.Type, linkedCts);
 
                 // Ждём доступ к устройству
-                await _deviceAccessSemaphore.WaitAsync(linkedCts.Token);
+                try
+                {
+                    await _deviceAccessSemaphore.WaitAsync(linkedCts.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    await operation.Execute(linkedCts.Token);
+                    throw;
+                }
 
                 try
                 {
@@ -464,7 +475,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
             DeviceOperationType.LoadConfig,
             async (token) =>
             {
-                var result = await LoadConfigInternalAsync(token);
+                var result = token.IsCancellationRequested
+                    ? (OperationResult.Cancelled, (DeviceParameters?)null)
+                    : await LoadConfigInternalAsync(token);
                 tcs.SetResult(result);
             },
             ct));
@@ -479,7 +492,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
             DeviceOperationType.ReadConfig,
             async (token) =>
             {
-                var result = await ReadConfigInternalAsync(token);
+                var result = token.IsCancellationRequested
+                    ? (OperationResult.Cancelled, (DeviceParameters?)null)
+                    : await ReadConfigInternalAsync(token);
                 tcs.SetResult(result);
             },
             ct));
@@ -497,7 +512,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
             DeviceOperationType.ReadConfig,
             async (token) =>
             {
-                var result = await ReadParametersInternalAsync(parameters, token);
+                var result = token.IsCancellationRequested
+                    ? (OperationResult.Cancelled, (DeviceParameters?)null)
+                    : await ReadParametersInternalAsync(parameters, token);
                 tcs.SetResult(result);
             },
             ct));
@@ -513,7 +530,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
             DeviceOperationType.WriteConfig,
             async (token) =>
             {
-                var result = await WriteConfigInternalAsync(parameters, token);
+                var result = token.IsCancellationRequested
+                    ? OperationResult.Cancelled
+                    : await WriteConfigInternalAsync(parameters, token);
                 tcs.SetResult(result);
             },
             ct));
@@ -528,7 +547,9 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
             DeviceOperationType.Reboot,
             async (token) =>
             {
-                var result = await RebootInternalAsync(token);
+                var result = token.IsCancellationRequested
+                    ? OperationResult.Cancelled
+                    : await RebootInternalAsync(token);
                 tcs.SetResult(result);
             },
             ct));
@@ -768,6 +789,7 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
                 var success = await _rebootService.RebootAsync(_device, linkedCts.Token);
                 if (!success)
                 {
+                    ResumePing();
                     StatusChanged?.Invoke(DeviceId, DeviceEvent.RebootFinished, null);
                     return OperationResult.Failure;
                 }
@@ -935,6 +957,8 @@ internal class DeviceService : IDeviceService, IDisposable, IAsyncDisposable
 
         if (shouldEnqueue)
             _exclusiveOperationQueue.Writer.TryWrite(operation);
+        else
+            _ = operation.Execute(new CancellationToken(true));
     }
 
     private void SetActiveOperation(DeviceOperationType type, CancellationTokenSource cts)
