@@ -208,8 +208,9 @@ public class FindDevicesService : IFindDevicesService
             {
                 throw;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                error = ex;
             }
             finally
             {
