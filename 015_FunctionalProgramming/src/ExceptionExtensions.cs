@@ -26,7 +26,8 @@ public static class ExceptionExtensions
     {
         var sb = new StringBuilder();
 
-        sb.AppendLine(ex.ToString());
+        sb.AppendLine($"{ex.GetType().FullName}: {ex.Message}");
+        sb.AppendLine(ex.StackTrace);
 
         // The entry is used only when it holds a string; an entry of any other type is skipped as
         // if absent.
