@@ -326,10 +326,10 @@ public sealed class FList<T> :
     public override int GetHashCode() => HashCode.Combine(_head, _tail, IsEmpty);
 
     /// <summary>
-    /// The left operand must be non-null, since Equals is called on it; a null right operand gives
-    /// false.
+    /// Two null operands are equal and one null operand gives false; otherwise Equals is called on
+    /// the left operand.
     /// </summary>
-    public static bool operator ==(FList<T> @this, FList<T> other) => @this.Equals(other);
+    public static bool operator ==(FList<T> @this, FList<T> other) => @this is null ? other is null : @this.Equals(other);
     public static bool operator !=(FList<T> @this, FList<T> other) => !(@this == other);
 
     /// <summary>
@@ -339,7 +339,7 @@ public sealed class FList<T> :
     public static implicit operator FList<T>(Empty _) => Empty;
 
     /// <inheritdoc />
-    public override string ToString() => IsEmpty ? "Empty" : $"{nameof(Head)}={Head}";
+    public override string ToString() => IsEmpty ? "Empty" : $"{nameof(Head)}={_head}";
     /// <summary>
     /// Lazy in its default thread-safe mode creates exactly one empty node per element type, which
     /// Cons, the constructor and equality rely on.
