@@ -134,7 +134,7 @@ namespace AgentModel.Implementations
                                 _ => Some()
                                     .IfElse(_ => _readQueue.Count > 0,
                                         _ => Task
-                                             .WhenAll(_readQueue.Select((msg, i) => _workers[Next(_state.Index + i)].Send(msg)))
+                                             .WhenAll(_readQueue.Select((msg, i) => _workers[(_state.Index + i) % _workers.Count].Send(msg)))
                                              .Then(() => _state = State.AsSendRead((_state.Index + _readQueue.Count) % _workers.Count, _readQueue.Count))
                                              .Then(() => _readQueue.Clear()),
                                         _ => Task.CompletedTask.Then(() => _state = State.AsIdle(_state.Index))
@@ -179,8 +179,8 @@ namespace AgentModel.Implementations
             };
 
         /// <summary>
-        /// Wraps past the last worker: with 4 workers, Next(3) is 0. Queued reads go to Next(Index
-        /// + i), so starting from Index 1, three reads reach workers 2, 3 and 0, and Index becomes
+        /// Wraps past the last worker: with 4 workers, Next(3) is 0. Queued reads go to (Index + i)
+        /// % count, so starting from Index 1, three reads reach workers 1, 2 and 3, and Index becomes
         /// (1 + 3) % 4 = 0. The queue is cleared only after that step, because the step reads its
         /// Count.
         /// </summary>
