@@ -467,7 +467,9 @@ public abstract class Orchestrator : BaseReplyAgent, IOrchestrator
                             .Finally(TryComplete)
                             .MatchError(_errorHandler.Send))
                 ))
-                .MatchError(ex => CriticalCompensationFailure(ex.Message)))
+                .MatchError(ex => Status == SagaStatus.Compensating
+                    ? CriticalCompensationFailure(ex.Message)
+                    : SagaFailure(ex.Message)))
             .Ignore();
 
     /// <summary>
