@@ -56,7 +56,10 @@ internal class ReplyAgent<TMessage> : IReplyAgent<TMessage>
         // on the block's worker when the handler sets the result.
         var tcs = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-        await _actionBlock.SendAsync((message, tcs));
+        if (!await _actionBlock.SendAsync((message, tcs)))
+        {
+            throw new AgentWasStoppedException(string.Format(Properties.Resources.AgentWasStopped, Name, message));
+        }
 
         // The cast to TResult happens on the caller's side, after handleAsk's object result or
         // exception arrives through tcs.
