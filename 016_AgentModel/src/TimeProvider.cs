@@ -18,6 +18,8 @@ public sealed class TimeProvider : ITimeProvider
 
     private FList<Action> _actions = FList.Empty;
 
+    private int _timerStarted;
+
     /// <summary>
     /// Конструктор.
     /// </summary>
@@ -42,7 +44,7 @@ public sealed class TimeProvider : ITimeProvider
         FListInterlocked.Update(ref _actions, static (list, arg) => list.AddFirst(arg), callback);
 
         // Later calls only add a callback; the existing timer picks it up on its next tick.
-        if (_timer != Prelude.None)
+        if (Interlocked.Exchange(ref _timerStarted, 1) != 0)
         {
             return;
         }
