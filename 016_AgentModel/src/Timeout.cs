@@ -77,15 +77,17 @@ public sealed class Timeout
 
         var t = new Timeout(() => timer?.Dispose());
 
-        // Due time is the timeout and the period is Infinite, so it fires once; a timeout of 0
-        // fires immediately.
+        // Created stopped, then started with the timeout as due time and an Infinite period, so it
+        // fires once; a timeout of 0 fires immediately.
         timer = new Timer(_ => Some(Unit.Default)
             .Where(_ => Interlocked.CompareExchange(ref t._isCompleted, 1, 0) == 0)
             .Tap(_ => timer!.Dispose())
             .Tap(_ => Prelude.TryCatch(callback).MatchError(errorHandler.Send)),
             null,
-            timeout,
+            System.Threading.Timeout.Infinite,
             System.Threading.Timeout.Infinite);
+
+        timer.Change(timeout, System.Threading.Timeout.Infinite);
 
         return t;
     }
