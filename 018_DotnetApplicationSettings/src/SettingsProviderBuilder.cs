@@ -34,7 +34,7 @@ public sealed class SettingsProviderBuilder
         try
         {
             var directoryName = Path.GetDirectoryName(filename) ?? throw new InvalidOperationException();
-            if (!Directory.Exists(directoryName)) Directory.CreateDirectory(directoryName);
+            if (directoryName.Length > 0 && !Directory.Exists(directoryName)) Directory.CreateDirectory(directoryName);
             using var _ = File.Create(filename);
         }
         catch (Exception e)
