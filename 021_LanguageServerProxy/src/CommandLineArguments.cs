@@ -16,6 +16,7 @@ namespace LanguageServerProxy
         {
             // A null array becomes an empty one, so the flag is false and no setting is found.
             var commandLineArguments = (args?.Select(item => item.TrimStart('/', '-')).ToArray() ?? []);
+            string[] rawArguments = args ?? [];
             IsWithLspLog = commandLineArguments.Any(item => string.Equals(item, "lspLog", StringComparison.InvariantCultureIgnoreCase));
             // The inline form wins. Otherwise each argument is paired with the one after it, so
             // "CASTLE_LOG x" gives x. A trailing CASTLE_LOG yields the default pair and so null.
@@ -23,7 +24,7 @@ namespace LanguageServerProxy
                 commandLineArguments.FirstOrDefault(arg => arg.StartsWith("CASTLE_LOG=", StringComparison.OrdinalIgnoreCase))
                 ?[(CastleLogArgumentName.Length + 1)..]
                 ?? commandLineArguments
-                    .Zip(commandLineArguments.Skip(1), (current, next) => (current, next))
+                    .Zip(rawArguments.Skip(1), (current, next) => (current, next))
                     .FirstOrDefault(p => string.Equals(p.current, CastleLogArgumentName, StringComparison.OrdinalIgnoreCase))
                     .next;
             CastleLog = castleLogValue.AsOption().Map(castleLogValue => castleLogValue.Trim('"', '\''));
