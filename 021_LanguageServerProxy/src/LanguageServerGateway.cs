@@ -79,8 +79,8 @@ internal sealed class LanguageServerGateway : ILanguageServerGateway
     public Task<ImmutableArray<CompletionItem>> GetCompletion(ChannelLocation channelLocation, string allInputText, uint position)
     {
         // Example: for text "abc" and position 1, GetCorrectOffsetWithLastCharacter gives (1,
-        // 'b'), so Offset 1 and LastCharacterBeforeCaret 'b' are sent, while position 9 becomes
-        // (3, '\0'). An exception from building or sending the request is routed through
+        // 'a'), so Offset 1 and LastCharacterBeforeCaret 'a' are sent, while position 9 becomes
+        // (3, 'c'). An exception from building or sending the request is routed through
         // MatchError into SetException on the same source, so it reaches the caller through the
         // returned task.
         return
@@ -381,17 +381,17 @@ internal sealed class LanguageServerGateway : ILanguageServerGateway
     }
 
     /// <summary>
-    /// Clamps a caret position into the text and pairs it with the character at that index, using
-    /// '\0' when the position is at or past the end. For "abc", 0 gives (0, 'a'), 3 gives (3, '\0')
-    /// and 10 gives (3, '\0'). An empty text gives (0, '\0') for any position.
+    /// Clamps a caret position into the text and pairs it with the character just before it, using
+    /// '\0' when the clamped position is 0. For "abc", 0 gives (0, '\0'), 3 gives (3, 'c')
+    /// and 10 gives (3, 'c'). An empty text gives (0, '\0') for any position.
     /// </summary>
     private static (uint, char) GetCorrectOffsetWithLastCharacter(uint position, string allInputText)
     {
         // The <= test runs first, so the (int) cast only sees values up to Length, which always
-        // fit in int. The index runs only when position is strictly below Length.
+        // fit in int. The index runs only when the clamped position is above 0.
         return position <= allInputText.Length
-                   ? (position, position == allInputText.Length ? '\0' : allInputText[(int)position])
-                   : ((uint)allInputText.Length, '\0');
+                   ? (position, position == 0 ? '\0' : allInputText[(int)position - 1])
+                   : ((uint)allInputText.Length, allInputText.Length == 0 ? '\0' : allInputText[allInputText.Length - 1]);
     }
 
     /// <summary>
