@@ -35,7 +35,7 @@ internal sealed class Diagnostic
 		* client to interpret diagnostics as error, warning, info or hint.
 		*/
 	[JsonInclude, JsonPropertyName("severity")]
-	internal DiagnosticSeverity? Severity {get;init;} = DiagnosticSeverity.Error;
+	internal DiagnosticSeverity? Severity {get;init;}
 
 	/**
 		* The diagnostic's code, which usually appear in the user interface.
