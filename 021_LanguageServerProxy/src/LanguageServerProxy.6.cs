@@ -88,10 +88,14 @@ internal partial class LanguageServerProxy
                 throw new InvalidOperationException();
             }
 
-            return _languageServerProcess.Match(process => GetUpdatedHighlights(result, process), () =>
+            var highlights = _languageServerProcess.Match(process => GetUpdatedHighlights(result, process), () =>
             {
                 throw new InvalidOperationException();
             });
+
+            completeCommand();
+
+            return highlights;
         }, _ =>
         {
             completeCommand();
@@ -425,16 +429,16 @@ internal partial class LanguageServerProxy
                     // newline included; earlier lines use the range's end character. For text a,
                     // newline, bc that length is 3, so a last line starting at 0 gets offset 3.
                     var endCharacter = i == newLines.Length - 1
-                        ? (uint) change.Text.Substring(change.Text.LastIndexOf("\n")).Length
+                        ? (uint) change.Text.Substring(Math.Max(0, change.Text.LastIndexOf("\n"))).Length
                         : change.Range.End.Character;
 
                     var offset = endCharacter - startCharacter;
 
                     // Each group follows the protocol's relative token layout: line, start
                     // character, length, then zero for the token type and zero for the modifiers.
-                    // The line value is always the change's start line.
+                    // The line value is line v.
                     var linesToAdd = ImmutableArray<uint>.Empty
-                        .Add(change.Range.Start.Line)
+                        .Add((uint) v)
                         .Add(startCharacter)
                         .Add(offset)
                         .Add(0)
@@ -523,8 +527,8 @@ internal partial class LanguageServerProxy
     {
         // Advertises save notifications, completion with Markdown or plain-text documentation,
         // commit characters and no snippets, every SymbolKind for document and workspace symbols,
-        // and utf-8 or utf-16 positions. The workspace folder is the current directory's full
-        // path, and ProcessId is this process's id.
+        // and utf-8 or utf-16 positions. The workspace folder is the file URI of the current
+        // directory's full path, and ProcessId is this process's id.
         var request = new InitializeParams
         {
             ProcessId = Process.GetCurrentProcess().Id,
@@ -632,7 +636,7 @@ internal partial class LanguageServerProxy
             },
             WorkspaceFolders = ImmutableArray.Create(new WorkspaceFolder
             {
-                Uri = new DirectoryInfo(Directory.GetCurrentDirectory()).FullName
+                Uri = new System.Uri(new DirectoryInfo(Directory.GetCurrentDirectory()).FullName).AbsoluteUri
             })
         };
         // onInitialized is called from StartProcessing only when the server reports a semantic
@@ -670,14 +674,27 @@ internal partial class LanguageServerProxy
         // reject new work from this point, even while the reply is pending.
         _languageServerProcess = None<ILanguageServerProcess>();
 
+        var shutdownDone = 0;
+        void ShutdownOnce()
+        {
+            if (System.Threading.Interlocked.Exchange(ref shutdownDone, 1) == 0)
+            {
+                onShutdown();
+            }
+        }
+
         return SendRequest(process, "shutdown", request,
-            HandleResponse(HandleShutdown, _ =>
+            HandleResponse(result =>
             {
-                onShutdown();
+                ShutdownOnce();
+                return HandleShutdown(result);
+            }, _ =>
+            {
+                ShutdownOnce();
                 return Task.CompletedTask;
-            }), requestTimeoutMs: 5, () =>
+            }), requestTimeoutMs: 20000, () =>
             {
-                onShutdown();
+                ShutdownOnce();
                 return Task.CompletedTask;
             });
     }
@@ -936,9 +953,9 @@ internal partial class LanguageServerProxy
                     }));
             }).Where(task => task.IsSome).Length();
 
-        // Blocks the calling thread, checking every 50 ms until the map holds requestsCount - 1
-        // entries. With breakpoints in three files, it waits for two entries.
-        while ((requestsCount - 1) != breakpointLocationMap.Count)
+        // Blocks the calling thread, checking every 50 ms until the map holds requestsCount
+        // entries. With breakpoints in three files, it waits for three entries.
+        while (requestsCount != breakpointLocationMap.Count)
         {
             Thread.Sleep(50);
         }
