@@ -202,7 +202,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                                     .AsOption()
                                     .Map(breakpointSpec => _breakpoints.IndexOf(breakpointSpec))
                                     .Tap(indexes.Add)
-                                    .Tap(index
+                                    .Match(index
                                         => SendRequest
                                         (
                                             process,
@@ -212,7 +212,8 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
                                                 BreakpointId = _breakpointIds[index]
                                             },
                                             HandleResponse(_ => trigger.Signal(), trigger.SignalError)
-                                        )))),
+                                        ),
+                                        () => trigger.Signal()))),
                 () => ((Command)command).OnSuccess.Invoke()
             );
 
@@ -251,13 +252,14 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
         FListInterlocked.Update(ref _notifyMessages, static (list, item) => list.Remove(item), msg);
 
         // A source that has not been cancelled is kept for later sends.
-        if (_cts.IsCancellationRequested is false)
+        var cts = _cts;
+        if (cts.IsCancellationRequested is false)
             return;
 
         // A cancelled token source stays cancelled, so it is disposed and replaced. Otherwise
         // every later send would start with a cancelled token.
-        _cts.Dispose();
-        _cts = new();
+        if (ReferenceEquals(Interlocked.CompareExchange(ref _cts, new CancellationTokenSource(), cts), cts))
+            cts.Dispose();
     }
 }
 
