@@ -137,7 +137,7 @@ partial class LanguageServerProxy
                         return Task.Factory.StartNew(async () =>
                         {
                             await process.SendNotifyMessage(CreateProxyRequest(proxy.ConvertToRequestInfo()), process);
-                        }).ContinueWith(t =>
+                        }).Unwrap().ContinueWith(t =>
                         {
                             if (t.IsFaulted)
                             {
