@@ -31,8 +31,8 @@ partial class LanguageServerProxy
 
     private void HandleSymbolResponse(object result)
     {
-        // Each symbol must carry every field read below, including additionalInformation and
-        // containerName, or it becomes None. A result that is not a list gives None overall.
+        // Each symbol must carry every field read below except the optional containerName,
+        // including additionalInformation, or it becomes None. A result that is not a list gives None overall.
         result.AsOption()
             .Bind(Extensions.AsList)
             .Map(symbols => symbols.Select(symbol => from symbolObject in symbol.AsOption().Bind(Prelude.AsDictionary)
@@ -44,7 +44,7 @@ partial class LanguageServerProxy
                                                      from start in range.TryGetValue("start").AsOption().Map(Prelude.AsDictionary).FilterSome()
                                                      from end in range.TryGetValue("end").AsOption().Map(Prelude.AsDictionary).FilterSome()
                                                      from additionalInfo in symbolObject.TryGetValue("additionalInformation").AsOption()
-                                                     from containerName in symbolObject.TryGetValue("containerName").AsOption()
+                                                     let containerName = symbolObject.TryGetValue("containerName")
                                                      from startLine in start.TryGetValue("line").AsOption().Map(Extensions.AsUint)
                                                      from startCharacter in start.TryGetValue("character").AsOption().Map(Extensions.AsUint)
                                                      from endLine in end.TryGetValue("line").AsOption().Map(Extensions.AsUint)
