@@ -112,8 +112,8 @@ internal static class Translator
             item.FixValue);
 
     /// <summary>
-    /// Range is read without a null check. A null Severity reaches the severity switch, which has
-    /// no null arm, so it throws NotSupportedException.
+    /// Range is read without a null check. A null Severity reaches the severity switch, which maps
+    /// it to Error.
     /// </summary>
     internal static DiagnosticMessage From(DiagnosticLsp d)
     {
@@ -339,8 +339,7 @@ internal static class Translator
         };
 
     /// <summary>
-    /// The parameter is nullable, but there is no null arm, so a diagnostic without a severity
-    /// throws instead of getting a default.
+    /// The parameter is nullable, and a diagnostic without a severity gets Error as its default.
     /// </summary>
     private static DiagnosticMessageSeverityMessage From(DiagnosticSeverityLsp? ds)
         => ds switch
@@ -349,12 +348,13 @@ internal static class Translator
             DiagnosticSeverityLsp.Warning => DiagnosticMessageSeverityMessage.Warning,
             DiagnosticSeverityLsp.Information => DiagnosticMessageSeverityMessage.Information,
             DiagnosticSeverityLsp.Hint => DiagnosticMessageSeverityMessage.Hint,
+            null => DiagnosticMessageSeverityMessage.Error,
             _ => throw new NotSupportedException()
         };
 
     /// <summary>
-    /// Has the same four arms and the same null behaviour as the overload above, with the
-    /// response-side severity enum as the target.
+    /// Has the same arms and the same null default as the overload above, with the response-side
+    /// severity enum as the target.
     /// </summary>
     private static Messages.Responses.Diagnostics.DiagnosticMessageSeverity ToNew(DiagnosticSeverityLsp? ds)
         => ds switch
@@ -363,6 +363,7 @@ internal static class Translator
             DiagnosticSeverityLsp.Warning => Messages.Responses.Diagnostics.DiagnosticMessageSeverity.Warning,
             DiagnosticSeverityLsp.Information => Messages.Responses.Diagnostics.DiagnosticMessageSeverity.Information,
             DiagnosticSeverityLsp.Hint => Messages.Responses.Diagnostics.DiagnosticMessageSeverity.Hint,
+            null => Messages.Responses.Diagnostics.DiagnosticMessageSeverity.Error,
             _ => throw new NotSupportedException()
         };
 
