@@ -1,9 +1,9 @@
 /*
  * F2 AgentModel: an agent's mailbox, a reply agent, a many-readers/one-writer repository, a saga
  * that compensates, the dispatcher with confirmation, triggers and time-outs; then the rules they
- * rest on (handler errors go to the error agent, unknown messages to the hook, reads never overtake
- * a write, the endings of a saga, the dispatcher drops a waiter after its time to live, one-shot
- * triggers and time-outs).
+ * rest on (handler errors go to the error agent, unknown messages to the hook, an Ask after Stop is
+ * refused, reads never overtake a write, the endings of a saga, the dispatcher drops a waiter after
+ * its time to live, one-shot triggers and time-outs).
  */
 using System.Collections.Concurrent;
 using AgentModel;
@@ -47,7 +47,7 @@ public class AgentModelTests
     }
 
     [Fact]
-    public async Task ReplyAgent_AnswersAskAfterTheMessagesSentBefore_AndAnUnknownMessageReachesTheHook()
+    public async Task ReplyAgent_AnswersAskAfterTheMessagesSentBefore_AnUnknownMessageReachesTheHook_AndAskAfterStopIsRefused()
     {
         var counter = new Counter(_errorAgent);
 
@@ -57,6 +57,11 @@ public class AgentModelTests
 
         Assert.Equal(8, await counter.Ask<int>(new Total()));
         Assert.Equal("not a command", Assert.Single(counter.Unhandled));
+
+        var doubler = Agent.Start<int>("doubler", _ => Task.CompletedTask, i => Task.FromResult<object>(i * 2));
+        Assert.Equal(4, await doubler.Ask<int>(2));
+        await doubler.Stop().CompletionTask;
+        await Assert.ThrowsAsync<AgentWasStoppedException>(() => doubler.Ask<int>(3).WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
     [Fact]

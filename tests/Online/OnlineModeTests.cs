@@ -7,9 +7,16 @@
  * statement lines are 5, 6 and 7. Then the rules: a device with another revision rolls enabling
  * back, switching off when off succeeds, an unparsable value is refused, a removed breakpoint no
  * longer stops the program, and the mirror follows a reopened project (after 008's reset-all saga)
- * and a renamed task. The program editor's own job: its text edited is diagnosed and saved.
+ * and a renamed task, and a failed value request still ends the polling round of several
+ * variables. The program editor's own job: its text edited is diagnosed and saved.
  */
+using System.Threading.Channels;
+using EditorModule.Messages.OnlineMode;
 using Galtenix.Tests.Plugins;
+using LanguageServerProxy.Messages;
+using RequestOnlineVariableValues = LanguageServerProxy.Messages.OnlineMode.Requests.RequestOnlineVariableValues;
+using OnlineMode.Application;
+using OnlineMode.Application.Domain.Session;
 using JalmenexGaltenix.Infrastructure.ProgramEditor;
 using JalmenexGaltenix.Messages.Commands;
 using OnlineMode.Messages;
@@ -246,6 +253,18 @@ public sealed class OnlineModeTests
         Assert.False(tab.IsModified);
     });
 
+    [Fact]
+    public async Task Polling_OfSeveralVariables_EndsItsRound_WhenTheValueRequestFails()
+    {
+        var component = Guid.NewGuid();
+        var server = AgentModel.Agent.Start<ILanguageServerMessage>("castle", message => ((RequestOnlineVariableValues)message).OnFailure());
+        var service = new PollOnlineVariableService(server, new PolledVariables([
+            new Variable(Guid.NewGuid(), component, component, "counter", FunctionalProgramming.Prelude.None),
+            new Variable(Guid.NewGuid(), component, component, "flag", FunctionalProgramming.Prelude.None)]));
+
+        await service.PollVariables(1, new() { [component] = Channel.CreateUnbounded<OnlineVariable>() }).WaitAsync(OnlineHost.Timeout);
+    }
+
     private static async Task<string> Opened(OnlineHost host)
     {
         var result = await host.Ask<ProjectTreeResults.OpenProjectFromFileResult>(h =>
@@ -297,6 +316,16 @@ public sealed class OnlineModeTests
 
     private static Task Value(ProgramEditorPresenter tab, string name, string value) =>
         Until(() => tab.Editor.Variables.Any(row => row.Name == name && row.Value == value), $"{name} = {value}");
+
+    /// <summary>The session repository's answer to LoadPollingVariables: the variables polled.</summary>
+    private sealed class PolledVariables(FunctionalProgramming.FList<Variable> variables) : AgentModel.IRepositoryAgent<Session>
+    {
+        public string Name => "sessions";
+        public Task Send(object message) => Task.CompletedTask;
+        public Task<TResult> Ask<TResult>(object message) => Task.FromResult((TResult)(object)variables);
+        public Task<Session> Ask(object message) => throw new NotSupportedException();
+        public AgentModel.Contract.StopWaiting Stop() => throw new NotSupportedException();
+    }
 
     private static Task Until(Func<bool> probe, string what) => OnlineHost.Until(() => probe() ? "" : null, what);
 
