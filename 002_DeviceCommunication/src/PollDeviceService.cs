@@ -43,6 +43,7 @@ internal partial class PollDeviceService : IPollDeviceService
                 _rpcJsonCommunication.Login(tpl.settings, tpl.token)
                     .Bind(session =>
                         _rpcJsonCommunication.IsAutoRunEnabled(session, tpl.token)
+                            .OnFailure(_ => _rpcJsonCommunication.Logout(session, CancellationToken.None))
                             .Bind(isAutoRunEnabled =>
                                 _rpcJsonCommunication.Logout(session, tpl.token)
                                     .Map(_ => (isAutoRunEnabled, plcInfo), tpl.token), tpl.token), tpl.token), tpl.token)
