@@ -95,7 +95,7 @@ public sealed class SourceGeneratorTests : IDisposable
 
         Assert.Equal("id not r2 release new fw", sources["main.c"]);
         var warning = Assert.Single(_logger.Messages);
-        Assert.Equal((7, "check wiring", Serverity.Warning), (warning.Code, warning.Text, warning.Servenity));
+        Assert.Equal((7, "check wiring", Severity.Warning), (warning.Code, warning.Text, warning.Severity));
     }
 
     [Theory]

@@ -18,8 +18,8 @@ public sealed class ConsoleSourceGenLogger : ISourceGenLogger
 		Console.WriteLine(string.Format("SrcGen({0}): MESSAGE(Code:{1},Ser:{2},Cat:{3},Source:{4})=>{5}",
 			DateTime.Now.ToString("hh:mm:ss"),
 			message.Code,
-			message.Servenity.ToString(),
-			message.Сategory.ToString(),
+			message.Severity.ToString(),
+			message.Category.ToString(),
 			message.InstanceName,
 			message.Text
 			));

@@ -4,9 +4,9 @@
 namespace SourceGenerator.Domain.Logger;
 public class Message
 {
-	public Category Сategory { get; init; }
+	public Category Category { get; init; }
 	public string InstanceName { get; init; }
 	public int Code { get; init; }
 	public string Text { get; init; }
-	public Serverity Servenity { get; init; }
+	public Severity Severity { get; init; }
 }

@@ -2,7 +2,7 @@
  * Severity and category values carried by each logged Message.
  */
 namespace SourceGenerator.Domain.Logger;
-public enum Serverity
+public enum Severity
 {
 	Error,
 	Warning

@@ -57,10 +57,10 @@ public static partial class StopOrErrorOrWarningParser
 				var serv = new Message()
 				{	
 					Code = code,
-					Servenity = index0 == "{#error".Length ? Serverity.Error : Serverity.Warning,
+					Severity = index0 == "{#error".Length ? Severity.Error : Severity.Warning,
 					Text = cap.Value[(index1 + 1)..(cap.Value.Length - 2)],
 					InstanceName = instanceName,
-					Сategory = Category.SourceGenerator,
+					Category = Category.SourceGenerator,
 				};
 				if (logger is not null)
 				{

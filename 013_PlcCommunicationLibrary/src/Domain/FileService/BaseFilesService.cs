@@ -54,17 +54,17 @@ internal class BaseFilesService : IBaseFilesService
         }
 
         bool UseChunk = false;
-        int СhunkSize = default;
+        int ChunkSize = default;
         try
         {
             var fileinfo = new FileInfo(filename);
             // The probe sends "no" in place of data and -1 as offset, with the file's name and
             // length, so the server can answer with the chunk size it accepts for this file.
             using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"uploadchunk", [Session?.SessionId ?? 0, "no", Path.GetFileName(filename), -1, (int)fileinfo.Length]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-            CallResult? Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+            CallResult? Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
             // A reply without chunk_size gives -1, which selects the whole-file upload below.
-            СhunkSize = Сhunk?.result?.chunk_size ?? -1;
-            UseChunk = СhunkSize > 0;
+            ChunkSize = Chunk?.result?.chunk_size ?? -1;
+            UseChunk = ChunkSize > 0;
         }
         catch (Exception ex)
         {
@@ -84,10 +84,10 @@ internal class BaseFilesService : IBaseFilesService
                 int FileSize = (int)FileStream.Length;
                 // The chunk count rounds up, e.g. 10000 bytes with 4096-byte chunks give 2 full
                 // chunks plus 1 partial, so 3.
-                int CountChunks = (FileSize / СhunkSize) + ((FileSize % СhunkSize) > 0 ? 1 : 0);
+                int CountChunks = (FileSize / ChunkSize) + ((FileSize % ChunkSize) > 0 ? 1 : 0);
                 // The buffer is far larger than the chunk, because base64 encoding in place needs
                 // about 4/3 of the input length, e.g. 4096 bytes become 5464.
-                var fileLoadBuffer = new byte[СhunkSize * 8];
+                var fileLoadBuffer = new byte[ChunkSize * 8];
                 await (Task.Run(async () =>
                 {
                     int AtFilePosition = 0;
@@ -95,23 +95,23 @@ internal class BaseFilesService : IBaseFilesService
                     {
                         // The last chunk shrinks to what remains, e.g. after 8192 of 10000 bytes
                         // it becomes 1808.
-                        СhunkSize = ((FileSize - AtFilePosition) < СhunkSize) ? (FileSize - AtFilePosition) : СhunkSize;
-                        await FileStream.ReadAsync(fileLoadBuffer.AsMemory(0, СhunkSize), cancellation);
+                        ChunkSize = ((FileSize - AtFilePosition) < ChunkSize) ? (FileSize - AtFilePosition) : ChunkSize;
+                        await FileStream.ReadAsync(fileLoadBuffer.AsMemory(0, ChunkSize), cancellation);
                         // The chunk's bytes at the buffer start are replaced by their base64 UTF-8
                         // form; Base64Size is how many of those bytes are sent as the data string.
-                        Base64.EncodeToUtf8InPlace(fileLoadBuffer.AsSpan(), СhunkSize, out int Base64Size);
+                        Base64.EncodeToUtf8InPlace(fileLoadBuffer.AsSpan(), ChunkSize, out int Base64Size);
                         // Each chunk is sent with its starting offset and the full file size, so
                         // the server can place it within the file.
                         using var response = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray("uploadchunk", [Session?.SessionId ?? 0, System.Text.Encoding.UTF8.GetString(fileLoadBuffer, 0, Base64Size), Path.GetFileName(filename), AtFilePosition, FileSize]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-                        AtFilePosition += СhunkSize;
-                        CallResult? Сhunk = await response.Content.ReadFromJsonAsync<CallResult>(cancellation);
-                        string Result = Сhunk?.result?.result ?? "nothing";
+                        AtFilePosition += ChunkSize;
+                        CallResult? Chunk = await response.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                        string Result = Chunk?.result?.result ?? "nothing";
                         if (Result == "Too big file size") throw new Public.Exceptions.TooBigSizeException();
                         if (Result == "File access error") throw new Public.Exceptions.FileLockedException(Path.GetFileName(filename));
                         else if (Result != "Success") throw new Public.Exceptions.WrongSessionException();
                         // The server may give a new chunk size in its reply; without one the
                         // current size is kept.
-                        СhunkSize = Сhunk?.result?.chunk_size ?? СhunkSize;
+                        ChunkSize = Chunk?.result?.chunk_size ?? ChunkSize;
                         // Progress follows the stream's read position, e.g. 8192 of 10000 bytes
                         // reports 81.
                         progress.Report(Convert.ToInt32(100 * FileStream.Position / FileStream.Length));
@@ -145,10 +145,10 @@ internal class BaseFilesService : IBaseFilesService
                 // gives the length of the resulting text, e.g. 10 bytes give 16.
                 Base64.EncodeToUtf8InPlace(fileLoadBuffer.AsSpan(), (int)FileSize, out int Base64Size);
                 using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"upload", [Session?.SessionId ?? 0, System.Text.Encoding.UTF8.GetString(fileLoadBuffer, 0, Base64Size), Path.GetFileName(filename)]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-                var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
                 // A reply without a result string becomes "nothing", which falls through to
                 // WrongSessionException like any other unknown answer.
-                string Result = Сhunk?.result?.result ?? "nothing";
+                string Result = Chunk?.result?.result ?? "nothing";
                 if (Result == "Too big file size") throw new Public.Exceptions.TooBigSizeException();
                 if (Result == "File access error") throw new Public.Exceptions.FileLockedException(Path.GetFileName(filename));
                 else if (Result == "Success") return;
@@ -179,7 +179,7 @@ internal class BaseFilesService : IBaseFilesService
         }
 
         bool UseChunk = false;
-        int СhunkSize = 1024;
+        int ChunkSize = 1024;
         int FileSize = 0;
         // Progress starts at 0 before the probe, so the caller sees activity even if the probe is
         // slow.
@@ -190,13 +190,13 @@ internal class BaseFilesService : IBaseFilesService
             // The probe asks for offset -1, which returns the chunk size and the file size rather
             // than data.
             using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"downloadchunk", [Session?.SessionId ?? 0, filename, -1]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-            var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
-            if ((Сhunk?.result?.result ?? "") == "File not exists") throw new Public.Exceptions.FileNotExistsException(filename);
-            СhunkSize = Сhunk?.result?.chunk_size ?? -1;
+            var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+            if ((Chunk?.result?.result ?? "") == "File not exists") throw new Public.Exceptions.FileNotExistsException(filename);
+            ChunkSize = Chunk?.result?.chunk_size ?? -1;
             // If the reply lacks file_size, FileSize is -1 and the chunked loop below does not run
             // at all.
-            FileSize = Сhunk?.result?.file_size ?? -1;
-            UseChunk = СhunkSize > 0;
+            FileSize = Chunk?.result?.file_size ?? -1;
+            UseChunk = ChunkSize > 0;
         }
         catch (Exception ex) 
         {
@@ -220,12 +220,12 @@ internal class BaseFilesService : IBaseFilesService
                 while (DownloadFileSize < FileSize)
                 {
                     using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"downloadchunk", [Session?.SessionId ?? 0, filename, DownloadFileSize]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-                    var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                    var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
 
-                    string Result = Сhunk?.result?.result ?? "nothing";
+                    string Result = Chunk?.result?.result ?? "nothing";
                     if (Result == "Success")
                     {
-                        var BackData = Convert.FromBase64String(Сhunk?.result?.binary_0 ?? throw new Public.Exceptions.CommunicationException(Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData));
+                        var BackData = Convert.FromBase64String(Chunk?.result?.binary_0 ?? throw new Public.Exceptions.CommunicationException(Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData));
                         // The first chunk allocates the result array exactly, and later chunks
                         // grow it by their length before copying at the current offset.
                         if (DownloadFileSize == 0) DownLoadResult = new byte[BackData.Length];
@@ -236,7 +236,7 @@ internal class BaseFilesService : IBaseFilesService
                         // reports 25.
                         progress.Report((int)((100L * DownloadFileSize) / FileSize));
 
-                        СhunkSize = Сhunk?.result?.chunk_size ?? СhunkSize;
+                        ChunkSize = Chunk?.result?.chunk_size ?? ChunkSize;
                     }
                     else if (Result == "File not exists")
                     {
@@ -254,13 +254,13 @@ internal class BaseFilesService : IBaseFilesService
             else
             {
                 using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"download", [Session?.SessionId ?? 0, filename]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-                var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
-                string Result = Сhunk?.result?.result ?? "nothing";
+                var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                string Result = Chunk?.result?.result ?? "nothing";
                 if (Result == "Success")
                 {
                     // A Success reply without binary_0 is treated as bad data instead of decoding
                     // an empty value.
-                    return await Task.FromResult(Convert.FromBase64String(Сhunk?.result?.binary_0 ?? throw new Public.Exceptions.CommunicationException(Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData)));
+                    return await Task.FromResult(Convert.FromBase64String(Chunk?.result?.binary_0 ?? throw new Public.Exceptions.CommunicationException(Properties.Strings.PlcCommExecuteCommandExceptionMessageBadData)));
                 }
                 else if (Result == "File not exists")
                 {
@@ -292,15 +292,15 @@ internal class BaseFilesService : IBaseFilesService
         }
         ArgumentNullException.ThrowIfNull(uploadContent, nameof(uploadContent));
         var UseChunk = false;
-        var AskedСhunkSize = default(int);
+        var AskedChunkSize = default(int);
         try
         {
             // The probe carries no file name or size, so one chunk size is asked for and used for
             // every item.
             using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"uploadchunk", [Session?.SessionId ?? 0, "no", "no", -1, 0]), cancellation) ?? throw new Public.Exceptions.WrongSessionException());
-            var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
-            AskedСhunkSize = Сhunk?.result?.chunk_size ?? -1;
-            UseChunk = AskedСhunkSize > 0;
+            var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+            AskedChunkSize = Chunk?.result?.chunk_size ?? -1;
+            UseChunk = AskedChunkSize > 0;
         }
         catch (Exception ex)
         {
@@ -332,7 +332,7 @@ internal class BaseFilesService : IBaseFilesService
 
                 // Chunks are at most the probed size, e.g. 5000 bytes with 2048 give 2048, 2048,
                 // 904, after which CountToRead is 0 and the loop ends.
-                int CountToRead = int.Min(IterUploadData.Data.Length, AskedСhunkSize);
+                int CountToRead = int.Min(IterUploadData.Data.Length, AskedChunkSize);
                 int CountReaded = 0;
                 var fileReadBuffer = new byte[CountToRead * 8];
                 while (CountToRead > 0)
@@ -365,7 +365,7 @@ internal class BaseFilesService : IBaseFilesService
                         CountReaded += CountToRead;
                         int UploadedSoFar = Interlocked.Add(ref CurrentTotalUploadedSize, CountToRead);
                         progress.Report((int)((100L * UploadedSoFar) / TotalFilesSize));
-                        CountToRead = int.Min((IterUploadData.Data.Length - CountReaded), AskedСhunkSize);
+                        CountToRead = int.Min((IterUploadData.Data.Length - CountReaded), AskedChunkSize);
                         // Cancellation is checked between chunks, so a chunk already sent is not
                         // interrupted here.
                         cancelation.ThrowIfCancellationRequested();
@@ -383,8 +383,8 @@ internal class BaseFilesService : IBaseFilesService
                 IterUploadData.Data.CopyTo(fileReadBuffer);
                 Base64.EncodeToUtf8InPlace(fileReadBuffer.AsSpan(), IterUploadData.Data.Length, out int Base64Size);
                 using var response0 = await (Session?.TheHttpClient?.PostAsync(Session?.ServerConnectionPoint, (Session as BasePLCCommunicationSession)?.MakeContentWithArray(@"upload", [Session?.SessionId ?? 0, System.Text.Encoding.UTF8.GetString(fileReadBuffer, 0, Base64Size), Path.GetFileName(IterUploadData.Filename)]), cancellation) ?? throw new Public.Exceptions.WrongSessionException(Properties.Strings.PlcCommWrongSessionExceptionMessage + ":PostAsync"));
-                var Сhunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
-                string Result = Сhunk?.result?.result ?? "nothing";
+                var Chunk = await response0.Content.ReadFromJsonAsync<CallResult>(cancellation);
+                string Result = Chunk?.result?.result ?? "nothing";
                 if (Result == "File access error")
                 {
                     throw new Public.Exceptions.FileLockedException(Path.GetFileName(IterUploadData.Filename));

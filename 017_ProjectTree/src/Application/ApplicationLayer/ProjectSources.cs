@@ -137,6 +137,6 @@ internal static class ProjectSources
             _ = logAgent.Send(new LogMessage("SourceGenerator: {0} {1}", message, exception.Message));
 
         public void Log(Message message) =>
-            _ = logAgent.Send(new LogMessage("SourceGenerator: {0} {1} {2}: {3}", message.Servenity, message.Code, message.InstanceName, message.Text));
+            _ = logAgent.Send(new LogMessage("SourceGenerator: {0} {1} {2}: {3}", message.Severity, message.Code, message.InstanceName, message.Text));
     }
 }
