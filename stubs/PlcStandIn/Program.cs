@@ -1,7 +1,7 @@
 /*
  * Stand-in for the PLC device. It is not the device: a small JSON-RPC 2.0 server over HTTP on
  * 127.0.0.1 that answers the methods PlcCommunicationLibrary sends (see the header of
- * 013_PlcCommunicationLibrary/src/Domain/BasePLCCommunicationSession.cs, BaseFilesService and
+ * PlcCommunicationLibrary/src/Domain/BasePLCCommunicationSession.cs, BaseFilesService and
  * BaseDebugService): login/logout, getinfo, getappstate, run, stop, getautorun/setautorun,
  * getappinfo, setappoption/getappoption, wink, upload/uploadchunk, download/downloadchunk and the
  * debug methods. Uploaded files are kept in <folder>/files, the application state it reports

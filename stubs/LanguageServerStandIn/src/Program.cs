@@ -1,5 +1,5 @@
 /*
- * Stand-in for the "castle" language server that 021_LanguageServerProxy starts from
+ * Stand-in for the "castle" language server that LanguageServerProxy starts from
  * <app>/Compiler/bin/castle. It is not the real compiler: it speaks LSP JSON-RPC over stdio with
  * Content-Length frames and answers the methods the proxy sends (initialize, textDocument/*,
  * debug/*) from what it is given: the documents, the VAR blocks in them, and the breakpoints, batches
