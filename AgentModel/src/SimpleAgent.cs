@@ -1,9 +1,9 @@
 /*
- * Typed one-way agent built on an ActionBlock. Send awaits acceptance and Post enqueues without
- * waiting; both throw AgentWasStoppedException when the block declines. Each message first goes
- * through the workload logging check and then to handle. Failures complete a CompletionHeader and
- * go either to the error callback or into the stop task. Stop completes the block and translates
- * its final state into the task inside StopWaiting.
+ * Untyped counterpart of the generic agent, accepting any object. Messages are queued in an
+ * ActionBlock, either awaited through Send or posted synchronously through Post. Each message is
+ * checked for mailbox workload, then handled. Exceptions complete a CompletionHeader and go to the
+ * error callback, or fault the stop task. Stop completes the block and exposes its outcome through
+ * StopWaiting.
  */
 using AgentModel.Contract;
 using AgentModel.Implementations;
@@ -16,51 +16,38 @@ namespace AgentModel;
 
 /// <summary>
 /// Простой агент. Использует неограниченный буфер сообщений.
-/// При возникновении необработанного исключения или вышеперечисленной ошибки в месте вызова метода <see cref="Send"/>
+/// При возникновении необрабатываемого исключения или в месте вызова метода <see cref="Send"/>
 /// не будет сгенерирована ошибка. Полностью асинхронный.
 /// </summary>
-/// <typeparam name="TMessage">Тип получаемых входящих сообщений.</typeparam>
-public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
+internal class SimpleAgent : IAgent, ISyncAgent
 {
-    /// <summary>
-    /// The block that holds and processes messages in order, one at a time unless options say
-    /// otherwise.
-    /// </summary>
-    private readonly ActionBlock<TMessage> _actionBlock;
+    private readonly ActionBlock<object> _actionBlock;
 
     /// <summary>
-    /// Source of the StopWaiting task; it is set by Stop's continuations, or faulted early by the
-    /// handler.
+    /// Completed by Stop's continuations, or faulted directly by the handler when no error callback
+    /// exists.
     /// </summary>
     private readonly TaskCompletionSource _tcs;
 
     /// <summary>
-    /// Queue length recorded at the last workload log entry, and touched only from the block's
-    /// handler.
+    /// Last logged queue count, used as the baseline for the next workload check.
     /// </summary>
     private int _mailboxWorkload;
 
     public string Name { get; }
 
-    /// <summary>
-    /// Посыает сообщение агенту.
-    /// </summary>
-    /// <param name="message">Сообщение.</param>
-    /// <returns>Задача отправки сообщения агенту.</returns>
-    public async Task Send(TMessage message)
+    public async Task Send(object message)
     {
+        // A false result means the block declined the object, such as after Complete.
         if (!await _actionBlock.SendAsync(message))
         {
             throw new AgentWasStoppedException(string.Format(Properties.Resources.AgentWasStopped, Name, message));
         }
     }
 
-    /// <summary>
-    /// Post never waits: besides a completed block, a full bounded buffer set through options also
-    /// makes it return false and throw here.
-    /// </summary>
-    public void Post(TMessage message)
+    public void Post(object message)
     {
+        // Post returns at once; a declined or postponed message makes it false, which throws here.
         if (!_actionBlock.Post(message))
         {
             throw new AgentWasStoppedException(string.Format(Properties.Resources.AgentWasStopped, Name, message));
@@ -71,8 +58,8 @@ public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
     {
         _actionBlock.Complete();
 
-        // The three continuations are mutually exclusive, and TrySet keeps an earlier handler
-        // fault in place.
+        // Only the continuation that matches Completion's final state runs; TrySet leaves an
+        // earlier fault untouched.
         _actionBlock.Completion.ContinueWith(_ => _tcs.TrySetResult(), TaskContinuationOptions.OnlyOnRanToCompletion);
 
         _actionBlock.Completion.ContinueWith(t => _tcs.TrySetException(t.Exception!), TaskContinuationOptions.OnlyOnFaulted);
@@ -84,7 +71,7 @@ public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
 
     internal SimpleAgent(
         string name,
-        Func<TMessage, Task> handle,
+        Func<object, Task> handle,
         ExecutionDataflowBlockOptions options,
         Func<Exception, Task>? unhandledErrorCallback,
         Func<LogMessage, Task>? writeLogMessage)
@@ -95,22 +82,21 @@ public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
 
         var specification = new MailboxWorkloadSpecification(100);
 
-        _actionBlock = new ActionBlock<TMessage>(
+        _actionBlock = new ActionBlock<object>(
             async msg =>
             {
                 try
                 {
                     if (writeLogMessage != null)
                     {
-                        // Current queue length together with the last logged length, so the log is
-                        // written only when the specification accepts the change.
+                        // The workload joins the block's current InputCount with the previously
+                        // logged count.
                         var workload = new MailboxWorkload(_actionBlock.InputCount, _mailboxWorkload);
 
                         if (specification.IsSatisfied(workload))
                         {
                             await writeLogMessage(new LogMessage(Properties.Resources.MailboxWorkloadMessage, name, workload.CurrentInputQueueCount));
 
-                            // Records the logged count so later messages are measured against it.
                             _mailboxWorkload = workload.CurrentInputQueueCount;
                         }
                     }
@@ -119,8 +105,8 @@ public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
                 }
                 catch (Exception exception)
                 {
-                    // The header of a failed message carrying a CompletionHeader is still
-                    // completed.
+                    // A failing Message with a CompletionHeader has its header completed
+                    // regardless.
                     if (msg is Message<CompletionHeader> message)
                     {
                         message.Header.Complete();
@@ -130,15 +116,15 @@ public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
                     {
                         var ev = unhandledErrorCallback(exception);
 
-                        // A fault in the callback's own task is written as LogError if logging is
-                        // configured; the handler never rethrows, so processing continues.
+                        // Errors raised by the callback's task are logged as LogError when
+                        // possible; the handler swallows them, so the block stays alive.
                         await ev.ContinueWith(t => t.IsFaulted ? writeLogMessage?.Invoke(new LogError(t.Exception!.InnerException!)) ?? Task.CompletedTask
                                                     : Task.CompletedTask).Unwrap();
                     }
                     else
                     {
-                        // Without a callback, the first error faults the stop task and Stop's
-                        // continuations can no longer change it.
+                        // With no callback, the exception becomes the stop task's fault
+                        // immediately.
                         _tcs.TrySetException(exception);
                     }
                 }

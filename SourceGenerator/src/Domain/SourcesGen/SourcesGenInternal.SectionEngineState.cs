@@ -1,5 +1,5 @@
 /*
- * Members of the section-engine back end (PrepareFillTasksAndProgramms, .7): the parallel loops
+ * Members of the section-engine back end (PrepareFillTasksAndProgramms, .SectionEngine.cs): the parallel loops
  * it runs, the target's binary files it copies, and the list of source files it leaves behind for
  * SaveAllSources to return.
  */

@@ -1,9 +1,9 @@
 /*
- * Untyped counterpart of the generic agent, accepting any object. Messages are queued in an
- * ActionBlock, either awaited through Send or posted synchronously through Post. Each message is
- * checked for mailbox workload, then handled. Exceptions complete a CompletionHeader and go to the
- * error callback, or fault the stop task. Stop completes the block and exposes its outcome through
- * StopWaiting.
+ * Typed one-way agent built on an ActionBlock. Send awaits acceptance and Post enqueues without
+ * waiting; both throw AgentWasStoppedException when the block declines. Each message first goes
+ * through the workload logging check and then to handle. Failures complete a CompletionHeader and
+ * go either to the error callback or into the stop task. Stop completes the block and translates
+ * its final state into the task inside StopWaiting.
  */
 using AgentModel.Contract;
 using AgentModel.Implementations;
@@ -16,38 +16,51 @@ namespace AgentModel;
 
 /// <summary>
 /// Простой агент. Использует неограниченный буфер сообщений.
-/// При возникновении необрабатываемого исключения или в месте вызова метода <see cref="Send"/>
+/// При возникновении необработанного исключения или вышеперечисленной ошибки в месте вызова метода <see cref="Send"/>
 /// не будет сгенерирована ошибка. Полностью асинхронный.
 /// </summary>
-internal class SimpleAgent : IAgent, ISyncAgent
+/// <typeparam name="TMessage">Тип получаемых входящих сообщений.</typeparam>
+public class SimpleAgent<TMessage> : IAgent<TMessage>, ISyncAgent<TMessage>
 {
-    private readonly ActionBlock<object> _actionBlock;
+    /// <summary>
+    /// The block that holds and processes messages in order, one at a time unless options say
+    /// otherwise.
+    /// </summary>
+    private readonly ActionBlock<TMessage> _actionBlock;
 
     /// <summary>
-    /// Completed by Stop's continuations, or faulted directly by the handler when no error callback
-    /// exists.
+    /// Source of the StopWaiting task; it is set by Stop's continuations, or faulted early by the
+    /// handler.
     /// </summary>
     private readonly TaskCompletionSource _tcs;
 
     /// <summary>
-    /// Last logged queue count, used as the baseline for the next workload check.
+    /// Queue length recorded at the last workload log entry, and touched only from the block's
+    /// handler.
     /// </summary>
     private int _mailboxWorkload;
 
     public string Name { get; }
 
-    public async Task Send(object message)
+    /// <summary>
+    /// Посыает сообщение агенту.
+    /// </summary>
+    /// <param name="message">Сообщение.</param>
+    /// <returns>Задача отправки сообщения агенту.</returns>
+    public async Task Send(TMessage message)
     {
-        // A false result means the block declined the object, such as after Complete.
         if (!await _actionBlock.SendAsync(message))
         {
             throw new AgentWasStoppedException(string.Format(Properties.Resources.AgentWasStopped, Name, message));
         }
     }
 
-    public void Post(object message)
+    /// <summary>
+    /// Post never waits: besides a completed block, a full bounded buffer set through options also
+    /// makes it return false and throw here.
+    /// </summary>
+    public void Post(TMessage message)
     {
-        // Post returns at once; a declined or postponed message makes it false, which throws here.
         if (!_actionBlock.Post(message))
         {
             throw new AgentWasStoppedException(string.Format(Properties.Resources.AgentWasStopped, Name, message));
@@ -58,8 +71,8 @@ internal class SimpleAgent : IAgent, ISyncAgent
     {
         _actionBlock.Complete();
 
-        // Only the continuation that matches Completion's final state runs; TrySet leaves an
-        // earlier fault untouched.
+        // The three continuations are mutually exclusive, and TrySet keeps an earlier handler
+        // fault in place.
         _actionBlock.Completion.ContinueWith(_ => _tcs.TrySetResult(), TaskContinuationOptions.OnlyOnRanToCompletion);
 
         _actionBlock.Completion.ContinueWith(t => _tcs.TrySetException(t.Exception!), TaskContinuationOptions.OnlyOnFaulted);
@@ -71,7 +84,7 @@ internal class SimpleAgent : IAgent, ISyncAgent
 
     internal SimpleAgent(
         string name,
-        Func<object, Task> handle,
+        Func<TMessage, Task> handle,
         ExecutionDataflowBlockOptions options,
         Func<Exception, Task>? unhandledErrorCallback,
         Func<LogMessage, Task>? writeLogMessage)
@@ -82,21 +95,22 @@ internal class SimpleAgent : IAgent, ISyncAgent
 
         var specification = new MailboxWorkloadSpecification(100);
 
-        _actionBlock = new ActionBlock<object>(
+        _actionBlock = new ActionBlock<TMessage>(
             async msg =>
             {
                 try
                 {
                     if (writeLogMessage != null)
                     {
-                        // The workload joins the block's current InputCount with the previously
-                        // logged count.
+                        // Current queue length together with the last logged length, so the log is
+                        // written only when the specification accepts the change.
                         var workload = new MailboxWorkload(_actionBlock.InputCount, _mailboxWorkload);
 
                         if (specification.IsSatisfied(workload))
                         {
                             await writeLogMessage(new LogMessage(Properties.Resources.MailboxWorkloadMessage, name, workload.CurrentInputQueueCount));
 
+                            // Records the logged count so later messages are measured against it.
                             _mailboxWorkload = workload.CurrentInputQueueCount;
                         }
                     }
@@ -105,8 +119,8 @@ internal class SimpleAgent : IAgent, ISyncAgent
                 }
                 catch (Exception exception)
                 {
-                    // A failing Message with a CompletionHeader has its header completed
-                    // regardless.
+                    // The header of a failed message carrying a CompletionHeader is still
+                    // completed.
                     if (msg is Message<CompletionHeader> message)
                     {
                         message.Header.Complete();
@@ -116,15 +130,15 @@ internal class SimpleAgent : IAgent, ISyncAgent
                     {
                         var ev = unhandledErrorCallback(exception);
 
-                        // Errors raised by the callback's task are logged as LogError when
-                        // possible; the handler swallows them, so the block stays alive.
+                        // A fault in the callback's own task is written as LogError if logging is
+                        // configured; the handler never rethrows, so processing continues.
                         await ev.ContinueWith(t => t.IsFaulted ? writeLogMessage?.Invoke(new LogError(t.Exception!.InnerException!)) ?? Task.CompletedTask
                                                     : Task.CompletedTask).Unwrap();
                     }
                     else
                     {
-                        // With no callback, the exception becomes the stop task's fault
-                        // immediately.
+                        // Without a callback, the first error faults the stop task and Stop's
+                        // continuations can no longer change it.
                         _tcs.TrySetException(exception);
                     }
                 }

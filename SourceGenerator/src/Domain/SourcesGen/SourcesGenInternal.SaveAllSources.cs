@@ -281,7 +281,7 @@ namespace SourceGenerator.Domain.SourcesGen
             AscendedSortedSectionsDictionary = TransformComponentSections2SortedDictionary(AllComponentsSectionsList, true, token);
             DescendedSortedSectionsDictionary = TransformComponentSections2SortedDictionary(AllComponentsSectionsList, false, token);
 
-            // The section engine of PrepareFillTasksAndProgramms (.7) writes the files: it expands
+            // The section engine of PrepareFillTasksAndProgramms (.SectionEngine.cs) writes the files: it expands
             // the {%...%} markers of every component section and of the target's sources, and
             // copies the binary files, into SourceFilesList. It runs on the thread pool, so a
             // caller's synchronization context cannot block the wait.
