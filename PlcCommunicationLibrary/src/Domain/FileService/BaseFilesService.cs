@@ -82,16 +82,15 @@ internal class BaseFilesService : IBaseFilesService
             {
                 using var FileStream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true);
                 int FileSize = (int)FileStream.Length;
-                // The chunk count rounds up, e.g. 10000 bytes with 4096-byte chunks give 2 full
-                // chunks plus 1 partial, so 3.
-                int CountChunks = (FileSize / ChunkSize) + ((FileSize % ChunkSize) > 0 ? 1 : 0);
                 // The buffer is far larger than the chunk, because base64 encoding in place needs
                 // about 4/3 of the input length, e.g. 4096 bytes become 5464.
                 var fileLoadBuffer = new byte[ChunkSize * 8];
                 await (Task.Run(async () =>
                 {
                     int AtFilePosition = 0;
-                    for (int IteratorReadChunk = 0; AtFilePosition < FileSize; ++IteratorReadChunk)
+                    // Chunks are sent until the whole file is, so a smaller chunk size in a reply
+                    // only adds chunks.
+                    while (AtFilePosition < FileSize)
                     {
                         // The last chunk shrinks to what remains, e.g. after 8192 of 10000 bytes
                         // it becomes 1808.
@@ -125,21 +124,10 @@ internal class BaseFilesService : IBaseFilesService
                 using var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true);
                 ulong FileSize = (ulong)stream.Length;
                 var fileLoadBuffer = new byte[stream.Length * 8];
-                var ReadTask = stream.ReadAsync(fileLoadBuffer, 0, (int)FileSize, cancellation);
-                await ReadTask;
-                var C64Task = Task.Run(() =>
-                {
-                    while (stream.Position < stream.Length)
-                    {
-                        Base64.EncodeToUtf8InPlace(fileLoadBuffer.AsSpan(), (int)FileSize, out int _);
-                        cancellation.ThrowIfCancellationRequested();
-                        progress.Report(Convert.ToInt32((50 * stream.Position) / stream.Length));
-                    }
-                    // Progress is left below 50 until the reply, since the read and encode step
-                    // only covers the first half of the reported range.
-                    progress.Report(49);
-                }, cancellation);
-                await Task.WhenAll(ReadTask, C64Task);
+                await stream.ReadAsync(fileLoadBuffer, 0, (int)FileSize, cancellation);
+                // Progress is left below 50 until the reply, since the read and encode step only
+                // covers the first half of the reported range.
+                progress.Report(49);
 
                 // The first FileSize bytes of the buffer are encoded in place, and Base64Size
                 // gives the length of the resulting text, e.g. 10 bytes give 16.
