@@ -63,7 +63,6 @@ internal class CheckService(IHttpClientProvider httpClientProvider, IFileManager
                 var localJson = await fileManager.ReadAllText(fileName);
 
                 var optProduct = await ParseManifest(localJson)
-                    .Map(localManifest => (localManifest , new Uri(localManifest.ServerBase.TrimEnd('/') + "/") ))
                     .Bind(tuple => httpClientProvider.CreateClient()
                         .Using(http => VerifySignature(http, tuple.Item2, publicKey, tuple.Item1, logOpt)))
                     .Bind(tuple => tuple.Apply(async (local, remote) => {
@@ -96,7 +95,11 @@ internal class CheckService(IHttpClientProvider httpClientProvider, IFileManager
     private static string GetDirectoryName(string directory) =>
         Path.GetDirectoryName(directory) is { Length: > 0 } name ? name : ".";
 
-    private static Option<Manifest> ParseManifest(string json)
+    /// <summary>
+    /// The manifest with its server base as a folder URI, or None for text that is not a manifest
+    /// or has no absolute server base.
+    /// </summary>
+    private static Option<(Manifest, Uri)> ParseManifest(string json)
     {
         Manifest? manifest;
         try
@@ -109,9 +112,9 @@ internal class CheckService(IHttpClientProvider httpClientProvider, IFileManager
         }
 
         if (manifest == null || manifest.ServerBase == null
-            || !Uri.TryCreate(manifest.ServerBase.TrimEnd('/') + "/", UriKind.Absolute, out _))
+            || !Uri.TryCreate(manifest.ServerBase.TrimEnd('/') + "/", UriKind.Absolute, out var baseUri))
             return None;
 
-        return manifest.AsOption();
+        return Some((manifest, baseUri));
     }
 }
