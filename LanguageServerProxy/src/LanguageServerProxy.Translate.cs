@@ -32,7 +32,8 @@ partial class LanguageServerProxy
     private void HandleSymbolResponse(object result)
     {
         // Each symbol must carry every field read below except the optional containerName,
-        // including additionalInformation, or it becomes None. A result that is not a list gives None overall.
+        // including additionalInformation, or it becomes None. A result that is not a list gives
+        // None overall.
         result.AsOption()
             .Bind(Extensions.AsList)
             .Map(symbols => symbols.Select(symbol => from symbolObject in symbol.AsOption().Bind(Prelude.AsDictionary)
