@@ -173,8 +173,8 @@ namespace Application
         }
 
         /// <summary>
-        /// A modified project is saved, and the saga continues on any SaveProjectResult without
-        /// inspecting it. An unmodified project continues at once.
+        /// A modified project is saved, and the saga continues on its SaveProjectResult, or fails
+        /// when the save failed. An unmodified project continues at once.
         /// </summary>
         private Task SaveProjectFile()
         {
@@ -184,7 +184,7 @@ namespace Application
                         ? _messageBus.Send(
                             new SaveProjectCommand(
                                 _returnAddress.CreateHeader<SaveProjectResult>(
-                                    _returnAddress.CreateSingleMessageChannel<SaveProjectResult>(_ => ContinueSaga()))))
+                                    _returnAddress.CreateSingleMessageChannel<SaveProjectResult>(r => r.IsFailure ? SagaFailure() : ContinueSaga()))))
                         : ContinueSaga()));
         }
         

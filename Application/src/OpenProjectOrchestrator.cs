@@ -137,12 +137,12 @@ internal sealed class OpenProjectOrchestrator : Orchestrator
     private Task SaveProjectFile()
     {
         // The project tree presenter reports whether the project is modified. If it is, a
-        // SaveProjectCommand is sent and the saga continues on its reply, whatever that reply
-        // contains. Otherwise the saga continues at once.
+        // SaveProjectCommand is sent and the saga continues on its reply, or fails when the save
+        // failed, so the modified project is not reset. Otherwise the saga continues at once.
         return _projectTreePresenter.Send(
             new SaveProjectIfModified(isModified 
                     => isModified 
-                        ? _messageBus.Send(new SaveProjectCommand(_returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<SaveProjectResult>(_ => ContinueSaga()))))
+                        ? _messageBus.Send(new SaveProjectCommand(_returnAddress.CreateHeader(_returnAddress.CreateSingleMessageChannel<SaveProjectResult>(r => r.IsFailure ? SagaFailure() : ContinueSaga()))))
                         : ContinueSaga()));
     }
 

@@ -62,12 +62,12 @@ internal class SaveProjectService : BaseAgent<SaveProject>
     private Task SaveProjectIfModified()
     {
         // The presenter decides through the callback. An unmodified project sends no command, and
-        // MarkAsSaved is sent on any SaveProjectResult.
+        // MarkAsSaved is sent when the SaveProjectResult reports no failure.
         return _projectTreePresenter.Send(
             new Messages.ProjectTree.SaveProjectIfModified(isModified =>
                 isModified
                     ? _messageBus.Send(new SaveProjectCommand(_returnAddress.CreateHeader<SaveProjectResult>(
-                        _returnAddress.CreateSingleMessageChannel<SaveProjectResult>(_ =>
+                        _returnAddress.CreateSingleMessageChannel<SaveProjectResult>(r => r.IsFailure ? Task.CompletedTask :
                             _projectTreePresenter.Send(new Messages.ProjectTree.MarkAsSaved())))))
                     : Task.CompletedTask)
         );

@@ -55,7 +55,7 @@ public sealed class ApplicationJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task A3_Open_RefusesAnotherExtension_ThenResetsAndProjectTreeAnnouncesTheComponentsAndLinks()
+    public async Task A3_Open_RefusesAnotherExtension_ThenResetsAndProjectTreeAnnouncesTheComponentsAndLinks_ButKeepsAProjectThatCouldNotBeSaved()
     {
         var (main, fast) = await _host.ProgramLinkedToTask();
         await _host.Save();
@@ -73,6 +73,13 @@ public sealed class ApplicationJobsTests : IDisposable
         Assert.Equal([fast, main], _host.Heard.OfType<ComponentOpenedEvent>().Select(e => e.Component.UniqueId));
         var link = Assert.Single(_host.Heard.OfType<ProgramLinkedToTaskEvent>());
         Assert.Equal((fast, "Main", "Fast"), (link.TaskComponentUId, link.LinkName, link.TaskName));
+
+        _shell.IsModified = true;
+        File.Delete(_host.File);
+        Directory.CreateDirectory(_host.File);
+        await factory.Create(new OpenProjectContext(_host.PathOf("Other.galtenix"), _shell, new CompletionHeader())).Start();
+        await _shell.Next<ProjectCreationFailed>();
+        Assert.Single(_shell.Heard.OfType<ResetTree>());
     }
 
     [Fact]

@@ -239,7 +239,7 @@ public sealed class ShellTests
                 return Task.CompletedTask;
 
             Saves++;
-            return save.Header.ResultChannel.Send(new SaveProjectResult());
+            return save.Header.ResultChannel.Send(new SaveProjectResult(false));
         }
     }
 }

@@ -1,8 +1,12 @@
 /*
- * Memberless reply to SaveProjectCommand; its arrival alone tells the sender the save is over.
+ * Reply to SaveProjectCommand; its arrival tells the sender the save is over, and IsFailure is true
+ * when the project could not be written.
  */
 using MessageBus;
 
 namespace ProjectTree.Messages.CommandResults;
 
-public sealed class SaveProjectResult : Message;
+public sealed class SaveProjectResult(bool isFailure) : Message
+{
+    public bool IsFailure { get; } = isFailure;
+}

@@ -1,7 +1,7 @@
 /*
  * The job of SaveProjectCommand: a project changed since it was last read or written gets the
  * next revision; the project is written to its .galtenix file and recorded as saved. Replies
- * SaveProjectResult (its content is never read), also when no project is open.
+ * SaveProjectResult, a failure also when no project is open.
  */
 using AgentModel;
 using AgentModel.Contract;
@@ -88,5 +88,5 @@ internal sealed class SaveProjectService : ProjectOrchestrator
         await ContinueSaga();
     }
 
-    protected override Task Reply(bool isFailure) => _command.Header.ResultChannel.Send(new SaveProjectResult());
+    protected override Task Reply(bool isFailure) => _command.Header.ResultChannel.Send(new SaveProjectResult(isFailure));
 }
