@@ -26,6 +26,7 @@ using Galtenix.Tests.Shell;
 using LibraryManager.Application.Services;
 using LibraryManager.Infrastructure.UI.Presenters;
 using LibraryManager.Infrastructure.UI.ViewModels;
+using LibraryManager.Infrastructure.UI.Views;
 using LibraryManager.Infrastructure.UI.Views.Dialogs;
 using LibraryManager.Messages.CommandResults;
 using LibraryManager.Messages.Commands;
@@ -134,6 +135,23 @@ public sealed class LibraryManagerTests : IDisposable
     });
 
     /// <summary>The library-manager tab as the host's dock opens it, once its first load is over.</summary>
+    [Fact]
+    public Task PackageList_StillFitsItsCardsToTheWidth_AfterTheTabWasLeftAndShownAgain() => Headless.Run(() =>
+    {
+        var list = new PackageListView();
+        var window = new Window { Width = 2200, Height = 600, Content = list };
+        window.Show();
+        Assert.Equal(6, list.ColumnCount);
+        window.Content = null;
+        window.Content = list;
+        window.Width = 600;
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        window.UpdateLayout();
+        Assert.Equal(2, list.ColumnCount);
+        window.Close();
+        return Task.CompletedTask;
+    });
+
     private async Task<LibraryManagerViewModel> OpenTab()
     {
         var tab = (LibraryManagerPresenter)await _root.GetDocumentFactory().Single().CreateDocument(Guid.Empty);
