@@ -236,15 +236,16 @@ partial class LanguageServerProxy
             .IfNone(Task.CompletedTask);
 
     /// <summary>
-    /// Builds a request message whose Id is always Some(AgentId), so every request made here
-    /// carries the agent's id.
+    /// Builds a request message with the given params, whose Id is always Some(AgentId), so every
+    /// request made here carries the agent's id.
     /// </summary>
     private static RequestMessage CreateComplexRequestMessage<T>(string method, T @params)
     {
         var request = new RequestMessage
         {
             Method = method,
-            Id = Some(AgentId)
+            Id = Some(AgentId),
+            Params = @params
         };
 
         return request;
