@@ -149,10 +149,11 @@ public class CompletionBox : TemplatedControl
         if (string.IsNullOrWhiteSpace(e.Text)) return;
         
         // The TextInput handler runs before the TextBox applies the input, so the text and caret
-        // are built ahead of time here. The new caret is one past the old one, which assumes a
-        // single typed character.
-        var allText = (_textEditBox.Text ?? string.Empty).Insert(_textEditBox.CaretIndex, e.Text);
-        var newCaretPosition = _textEditBox.CaretIndex + 1;
+        // are built ahead of time here: the input replaces the selected text. The new caret is one
+        // past the selection's start, which assumes a single typed character.
+        var selectionStart = Math.Min(_textEditBox.SelectionStart, _textEditBox.SelectionEnd);
+        var allText = (_textEditBox.Text ?? string.Empty).Remove(selectionStart, Math.Abs(_textEditBox.SelectionEnd - _textEditBox.SelectionStart)).Insert(selectionStart, e.Text);
+        var newCaretPosition = selectionStart + 1;
         
         if (IsTriggerCharacter(e.Text.Last()) || IsInputCharacterEnteredInWord(newCaretPosition, allText, e.Text.Last()))
             ExecuteCompletionCommand(allText, (uint)newCaretPosition);
