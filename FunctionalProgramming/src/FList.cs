@@ -132,7 +132,7 @@ public sealed class FList<T> :
     /// Первый элемент <see cref="FList{T}"/>
     /// Гарантирует безопасный доступ, реализуя null-object pattern
     /// </summary>
-    public Option<T> SafeHead => _head;
+    public Option<T> SafeHead => IsEmpty ? Prelude.None : _head;
 
     /// <summary>
     /// Следующий элемент <see cref="FList{T}"/>

@@ -42,6 +42,7 @@ public class FunctionalProgrammingTests
         Assert.Equal([0, 1, 2, 3, 4, 5], list.AddFirst(0).AddLast(5));
         Assert.True(list == new[] { 1, 2, 3, 4 }.ToFList());
         Assert.True(list.AddLast(5) != list);
+        Assert.Equal((Some(1), false), (list.SafeHead, FList<int>.Empty.SafeHead.IsSome));
     }
 
     [Fact]
