@@ -37,7 +37,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
         // signal reports both breakpoints. A ConcurrentBag has no defined order, so the result
         // need not follow the request order. An error response calls SignalError, which is wired
         // to c.OnFailure. Each parameter first needs a location from FindPossibleLocationBy, whose
-        // Type goes into the specification.
+        // Type goes into the specification; a line without one calls SignalError too.
         return _languageServerProcess
             .ThrowIfNone<InvalidOperationException>()
             .Where(_ => c.Parameters.IsEmpty.Not())
@@ -55,7 +55,7 @@ internal partial class LanguageServerProxy : BaseReplyAgent<ILanguageServerMessa
             .Tap(tuple => tuple.Apply(async (process, breakpoints, trigger) =>
                 await c.Parameters.ForEach(async parameter =>
                     await FindPossibleLocationBy(parameter)
-                        .ThrowIfNone<InvalidOperationException>()
+                        .IfNone(trigger.SignalError)
                         .Map(location => new BreakpointSpecification
                         {
                             TextDocument = new TextDocumentIdentifier

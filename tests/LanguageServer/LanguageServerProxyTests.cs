@@ -119,6 +119,11 @@ public sealed class LanguageServerProxyTests : IAsyncLifetime
         {
             SessionId = session, FileNames = [_file.FileName], OnSuccess = done, OnFailure = () => Task.CompletedTask
         }));
+        Assert.False(await Ask<bool>(done => _proxy.Send(new SetBreakpointsCommand
+        {
+            SessionId = session, Parameters = [new BreakpointParameters { FileName = _file.FileName, LineNumber = 1, Offset = 0 }],
+            OnSuccess = _ => done(true), OnFailure = () => done(false)
+        })));
         await Ask<SetBreakpointsResult>(done => _proxy.Send(new SetBreakpointsCommand
         {
             SessionId = session, Parameters = [new BreakpointParameters { FileName = _file.FileName, LineNumber = 7, Offset = 0 }],
