@@ -128,6 +128,14 @@ public sealed class SourceGeneratorTests : IDisposable
         Assert.Contains("5000", refusal.Message);
     }
 
+    [Fact]
+    public async Task ByteCodes_OfAComponentsChannel_AreWrittenWhereAGlobalSectionOfItAsksForThem()
+    {
+        Package["templates/common.tpl"] = Package["templates/common.tpl"].Replace(" *)</banner>", " %bytecode(*).value(0)% *)</banner>");
+
+        Assert.StartsWith("(* T1 by ACME 16#", (await Generate())["code/components/Plc1.st"]);
+    }
+
     [Theory]
     [InlineData("\"Id\": \"program\", \"Name\"", "\"Id\": \"cpu\", \"Name\"", typeof(TargetExceptionDuplicatedID))]
     [InlineData("{ \"Id\": 0, \"Name\": \"led\" }", "{ \"Id\": 0, \"Name\": \"led\" }, { \"Id\": 0, \"Name\": \"lamp\" }", typeof(SourceGeneratorException))]

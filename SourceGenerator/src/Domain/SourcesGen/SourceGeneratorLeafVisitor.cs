@@ -511,7 +511,7 @@ namespace SourceGenerator.Domain.SourcesGen
             switch (gfs?.ToLower() ?? "")
             {
                 case ("bool"):
-                // For bool and the integer types and real, the linked value is parsed with the
+                // For bool, the integer types, real and lreal, the linked value is parsed with the
                 // type's .NET parser, and on failure the default is parsed instead. If both fail,
                 // the type's zero value comes out; for example, "abc" for INT with default "x"
                 // gives "0".
@@ -598,11 +598,11 @@ namespace SourceGenerator.Domain.SourcesGen
                         return (dintress).ToString();
                     }
                 case ("lreal"):
-                if (double.TryParse(defautValue, out double dpres))
+                if (double.TryParse(LinkedVarOrValue, out double dpres))
                         return (dpres).ToString();
                     else
                     {
-                        double.TryParse(LinkedVarOrValue, out dpres);
+                        double.TryParse(defautValue, out dpres);
                         return (dpres).ToString();
                     }
                 case ("enum"):
@@ -1235,7 +1235,7 @@ namespace SourceGenerator.Domain.SourcesGen
                     foreach (var cv in comp?.Leaf.Component.Sections?.Values ?? Array.Empty<string>())
                     {
                         found |= ((cv?.Contains(onesection_code) ?? false));
-                        break;
+                        if (found) break;
                     }
 
                     // When found is set, the global section text is scanned for byte code tags in
